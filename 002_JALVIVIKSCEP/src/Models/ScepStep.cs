@@ -1,0 +1,11 @@
+namespace JALVIVIK.SCEP.Models
+{
+    public enum ScepStep
+    {
+        Welcome,
+        Steup,
+        Request,
+        Error,
+        Success
+    }
+}

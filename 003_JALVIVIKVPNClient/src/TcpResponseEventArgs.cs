@@ -1,0 +1,22 @@
+using System;
+
+namespace JALVIVIK.VPN.Client
+{
+    /// <summary>
+    /// Handler signature for events carrying a TcpResponseEventArgs.
+    /// </summary>
+    public delegate void TcpResponseEventHandler(Object oObject, TcpResponseEventArgs eObject);
+
+    /// <summary>
+    /// Carries one text message as a public field.
+    /// </summary>
+    public class TcpResponseEventArgs : EventArgs
+    {
+        public String MessageText;
+
+        public TcpResponseEventArgs(String strNewTcpResponseText)
+        {
+            MessageText = strNewTcpResponseText;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using JALVIVIK.VPN.TAP.Modules;
+using Serilog;
+
+namespace JALVIVIK.VPN.TAP.Modules;
+
+/// <summary>
+/// Not used by TapManager.
+/// </summary>
+public enum TapCheckState
+{
+    UNKOWN,
+    OK,
+    REPAIRED,
+    ERROR
+};

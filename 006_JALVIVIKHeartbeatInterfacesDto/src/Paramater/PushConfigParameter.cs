@@ -1,0 +1,7 @@
+namespace JALVIVIK.Heartbeat.Interfaces.Dto.Paramater
+{
+    public class PushConfigParameter
+    {
+        public string Config { get; set; }
+    }
+}

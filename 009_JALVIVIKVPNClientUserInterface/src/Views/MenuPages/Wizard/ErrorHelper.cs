@@ -1,0 +1,48 @@
+using JALVIVIK.VPN.Client.UserInterface.Resources.Languages;
+using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.Wizard;
+using SupportWizard;
+
+namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.Wizard;
+
+/// <summary>
+/// Builds a Retry/Cancel warning box whose header and body come from the profile-wizard language
+/// resource, so the texts follow the user's language.
+/// </summary>
+public class ErrorHelper
+{
+    private MultiLanguageHelper _LangRsrcWizardHelper;
+    private string _ProfileWizardResource = string.Empty;
+    private JALVIVIK.VPN.Client.UserInterface.ViewHelpers.ResourceHelper.ResourceCollection ResourceCollection = new();
+
+    public ErrorHelper()
+    {
+    }
+
+    public void BuildErrorBox()
+    {
+        var loadLangRsrc1 = string.Empty;
+        var title = string.Empty;
+
+        MultiLanguageHelper.BuildLanguageHelperFor(new ProfileWizardViewLanguageRsrc().ToString());
+
+        _ProfileWizardResource = JALVIVIK.VPN.Client.UserInterface.ViewHelpers.ResourceHelper.ResourceCollection.LanguageResources.ProfileWizardResource;
+        // Texts are looked up through this helper; the helper built from the earlier call is
+        // discarded.
+        _LangRsrcWizardHelper = MultiLanguageHelper.BuildLanguageHelperFor(_ProfileWizardResource);
+
+        loadLangRsrc1 = _LangRsrcWizardHelper.GetTranslation("lblErrorHeader");
+
+        var lblErrorText = _LangRsrcWizardHelper.GetTranslation("lblErrorText");
+        var lblErrorExamples = _LangRsrcWizardHelper.GetTranslation("lblErrorExamples");
+		
+        // The blank line keeps the examples visually apart from the explanation in the message
+        // box.
+        var lblErrorText2 = lblErrorText + "\n\n" + lblErrorExamples; 
+		
+        System.Windows.Forms.MessageBoxIcon Icon1 = System.Windows.Forms.MessageBoxIcon.Exclamation;
+        System.Windows.Forms.MessageBoxButtons OKB1 = System.Windows.Forms.MessageBoxButtons.RetryCancel;
+        // The chosen button is returned but ignored here, so Retry and Cancel behave the same to
+        // the caller.
+        System.Windows.Forms.MessageBox.Show(lblErrorText2, loadLangRsrc1, OKB1, Icon1);
+    }
+} // end class ErrorHelper
