@@ -380,7 +380,7 @@ public class Programm
             {
                 continue;
             }
-            Log.Information("Found baseKey "+ string.Join(',', baseKey.GetSubKeyNames())  + " in "+ keyPath);
+            Log.Information("Found baseKey "+ string.Join(",", baseKey.GetSubKeyNames())  + " in "+ keyPath);
             foreach (var subKeyName in baseKey.GetSubKeyNames())
             {
                 try
@@ -405,7 +405,7 @@ public class Programm
                     // BundleUpgradeCode is a multi-string, so its entries are joined with spaces,
                     // and a bundle listing two codes never equals a single code. When the value is
                     // missing, string.Join throws, and the per-subkey catch logs it and moves on.
-                    var bundleUpgradeCode = string.Join(' ', upgradeCode).Trim();
+                    var bundleUpgradeCode = string.Join(" ", upgradeCode).Trim();
                     Log.Information("found "+ displayName + " upgradeCode " + bundleUpgradeCode);
                     if (string.IsNullOrEmpty(bundleUpgradeCode))
                     {

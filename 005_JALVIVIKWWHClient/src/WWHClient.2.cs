@@ -1,6 +1,5 @@
 using JALVIVIK.WWH.Client;
 using JALVIVIK.WWH.Client.Commands;
-using JALVIVIK.WWH.Client.Client.Commands.Events;
 using Serilog;
 using Serilog.Events;
 using System.Net.Http;

@@ -19,6 +19,9 @@ namespace JALVIVIK.Heartbeat.Interfaces.Dto
         NO_USER_FOUND,
         WWH_SERVER_ERROR,
         TRUST_FAILURE,
-        CALL_ERROR
+        CALL_ERROR,
+        WWHOK,
+        WWH_RET_ERR,
+        WWH_ISDOINGSTH
     }
 }
