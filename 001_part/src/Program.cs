@@ -69,7 +69,7 @@ public class Programm
             
             MigrateRegistryValues(Registry.LocalMachine, @"SOFTWARE\WOW6432Node\velretro\scep", @"SOFTWARE\WOW6432Node\AWCP\scep", deleteOriginal: true);
             
-            var aw = Registry.LocalMachine.OpenSubKey(velreTroKey);
+            var aw = Registry.LocalMachine.OpenSubKey(velreTroKey, true);
 
             aw.DeleteSubKey("OpenVPNSettings");
         }
@@ -206,8 +206,8 @@ public class Programm
             
             // This runs after the file is written, so an exception while writing leaves the old
             // keys in place for another run.
-            Registry.CurrentUser.OpenSubKey($"{software}\\velretro").DeleteSubKey("blx");
-            Registry.CurrentUser.OpenSubKey($"{software}\\AWCP").DeleteSubKey("Client");
+            Registry.CurrentUser.OpenSubKey($"{software}\\velretro", true).DeleteSubKey("blx");
+            Registry.CurrentUser.OpenSubKey($"{software}\\AWCP", true).DeleteSubKey("Client");
             
         }
         catch (Exception e)
@@ -317,14 +317,11 @@ public class Programm
                 // is case-sensitive.
                 if (value != null && !value.ToString().Equals("ntlm"))
                 {
-                    proxySetting.IP = openVpnKey.GetValue("ProxyIp").ToString();
+                    proxySetting.IP = openVpnKey.GetValue("ProxyIP").ToString();
                     proxySetting.Port = openVpnKey.GetValue("ProxyPort").ToString();
-                    // Convert.ToBoolean on a string accepts only "True" or "False" in any case. A
-                    // stored "1" throws FormatException, which the catch below logs, and the proxy
-                    // setting comes back only partly filled.
-                    proxySetting.Retry = Convert.ToBoolean(openVpnKey.GetValue("ProxyRetry").ToString());
+                    proxySetting.Retry = Convert.ToBoolean(Convert.ToInt32(openVpnKey.GetValue("ProxyRetry").ToString()));
                     proxySetting.Method = value.ToString();
-                    proxySetting.UseProxy = Convert.ToBoolean(openVpnKey.GetValue("ProxyPort").ToString());
+                    proxySetting.UseProxy = Convert.ToBoolean(Convert.ToInt32(openVpnKey.GetValue("UseProxy").ToString()));
                     // Only basic auth carries a user name. The password is never copied.
                     if (value.ToString().Equals("basic"))
                     {
@@ -336,7 +333,7 @@ public class Programm
                         @"Software\AWCP\OpenVPNSettings", deleteOriginal: true);
                 }
                 
-                Registry.CurrentUser.OpenSubKey($"{software}\\velretro").DeleteSubKey("OpenVPNSettings");
+                Registry.CurrentUser.OpenSubKey($"{software}\\velretro", true).DeleteSubKey("OpenVPNSettings");
                 
             }
             
