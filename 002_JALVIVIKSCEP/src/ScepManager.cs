@@ -196,7 +196,7 @@ namespace JALVIVIK.SCEP
                 {
                     subCaFileV3 = caFile + "-1";
                 }
-                else if (cert.Subject.Contains("Root"))
+                else if (cert.Subject.Contains("ROOT"))
                 {
                     caFileV3 = caFile + "-1";
                 }
@@ -210,7 +210,7 @@ namespace JALVIVIK.SCEP
                 {
                     subCaFileV3 = caFile + "-2";
                 }
-                else if (cert.Subject.Contains("Root"))
+                else if (cert.Subject.Contains("ROOT"))
                 {
                     caFileV3 = caFile + "-2";
                 }
@@ -224,7 +224,7 @@ namespace JALVIVIK.SCEP
                 {
                     subCaFileV3 = caFile + "-3";
                 }
-                else if (cert.Subject.Contains("Root"))
+                else if (cert.Subject.Contains("ROOT"))
                 {
                     caFileV3 = caFile + "-3";
                 }
@@ -297,13 +297,13 @@ namespace JALVIVIK.SCEP
             if (!CreateLocalCSRConfigFile(commonName))
             {
                 CleanUp();
-                return ScepStatus.GET_CA_FAILED;
+                return ScepStatus.CSR_FAILED;
             };
 
             if (!CreateLocalCSRFile(commonName))
             {
                 CleanUp();
-                return ScepStatus.GET_CA_FAILED;
+                return ScepStatus.CSR_FAILED;
             };
 
             if (!EnrollCertificate(commonName))
@@ -460,7 +460,7 @@ namespace JALVIVIK.SCEP
             {
                 Process cmd = new Process();
                 cmd.StartInfo.FileName = opensslExc;
-                cmd.StartInfo.Arguments = $"pkcs12 -export -out \"{p12File}\" -inkey \"{privateKeyFile}\" -in \"{certFile}\" -passout pass:{passphrase}";
+                cmd.StartInfo.Arguments = $"pkcs12 -export -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -out \"{p12File}\" -inkey \"{privateKeyFile}\" -in \"{certFile}\" -passout pass:{passphrase}";
 
                 cmd.StartInfo.WorkingDirectory = "";
                 cmd.StartInfo.UseShellExecute = false;
@@ -491,7 +491,7 @@ namespace JALVIVIK.SCEP
                 {
                     X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                     store.Open(OpenFlags.ReadWrite);
-                    foreach (var certificate in store.Certificates)
+                    foreach (var certificate in new X509Certificate2Collection(store.Certificates))
                     {
                         if (certificate.Subject.Contains(commonName))
                         {
