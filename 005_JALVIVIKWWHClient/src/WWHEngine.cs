@@ -62,6 +62,9 @@ public class WWHEngine
 	{
 		try
 		{
+			// A stop signalled while the loop was not waiting stays set; clear it or the new loop
+			// ends at its first wait.
+			evtWwhThreadThreadStop.Reset();
 			wwhThread = new Thread(HeartbeatLoop);
 			wwhThread.Start();
 		}

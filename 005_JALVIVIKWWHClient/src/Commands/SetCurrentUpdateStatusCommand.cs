@@ -11,7 +11,7 @@ namespace JALVIVIK.WWH.Client.Commands
             queryString = "?push=1";
             // The status and progress values are written as plain JSON numbers inside a
             // single-element call array.
-            clientResponse = "[{\"action\":\"call\",\"function\":\"setUpdateStatus\",\"currentStatus\":" + currentStatus + ",\"progress\":" + progress + "}]";
+            clientResponse = "[{\"action\":\"call\",\"function\":\"setCurrentUpdateStatus\",\"currentStatus\":" + currentStatus + ",\"progress\":" + progress + "}]";
         }
     }
 }

@@ -13,8 +13,8 @@ namespace JALVIVIK.WWH.Client.Commands
 {
     /// <summary>
     /// Base class for one HTTP POST to the current server; subclasses set only the body, query
-    /// string and extra timeout. An instance holds one request and one reset event that is never
-    /// reset, so it is meant to run once.
+    /// string and extra timeout. An instance holds one request at a time; Execute may be called
+    /// again to retry it.
     /// </summary>
     public class WWHClientCommand
     {
@@ -35,6 +35,7 @@ namespace JALVIVIK.WWH.Client.Commands
         public virtual bool Execute()
         {
             byte[] payload = Encoding.UTF8.GetBytes("[]");   // default empty payload
+            allDone.Reset();
             // Without a client certificate nothing is sent and Error keeps its default value.
             if (context.Certificate == null)
             {
