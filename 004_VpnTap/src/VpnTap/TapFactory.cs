@@ -184,7 +184,7 @@ namespace VpnTap
             // BaseDirectory ends with a separator, so appending "VPN\..." gives a valid path.
             if (openVPNPath != null)
             {
-                openVPNPath += @"VPN\insttap.exe";
+                openVPNPath += @"VPN/insttap.exe";
                 log.Information(openVPNPath ?? "");
 
                 proc.StartInfo.FileName = openVPNPath;
@@ -237,7 +237,7 @@ namespace VpnTap
 
             var proc = new Process();
             // The concatenation never yields null, so the block below always runs.
-            var ddinstPath = AppDomain.CurrentDomain.BaseDirectory + @"VPN\";
+            var ddinstPath = AppDomain.CurrentDomain.BaseDirectory + @"VPN/";
             if (ddinstPath != null)
             {
                 proc.StartInfo.FileName = ddinstPath + ddinst;
@@ -314,7 +314,7 @@ namespace VpnTap
 
             var proc = new Process();
 
-            var ddinstPath = AppDomain.CurrentDomain.BaseDirectory + @"VPN\";
+            var ddinstPath = AppDomain.CurrentDomain.BaseDirectory + @"VPN/";
             if (ddinstPath != null)
             {
                 proc.StartInfo.FileName = ddinstPath + ddinst;
@@ -386,9 +386,9 @@ namespace VpnTap
         {
             log.Information("Enabling TAP adapter {0} using wmi...", adapter.NetConnectionID);
 
-            // A null return from InvokeMethod counts as failure. Exceptions are not caught here,
+            // Only a ReturnValue of 0 from Enable counts as success. Exceptions are not caught here,
             // so they bypass the netsh fallback in EnableTapAdapter.
-            if (adapter.ManagementObject == null || adapter.ManagementObject.InvokeMethod("enable", null) == null)
+            if (adapter.ManagementObject == null || adapter.ManagementObject.InvokeMethod("enable", null) is not 0u)
             {
                 log.Information("Enabling TAP adapter failed...");
                 return false;
@@ -458,14 +458,14 @@ namespace VpnTap
 
         //https://support.microsoft.com/en-us/kb/2769827
         //RtlGetVersion
-        [StructLayout(LayoutKind.Sequential)]
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         internal struct OsVersionInfo
         {
             /// <summary>
             /// The field order and the 128-character ByValTStr must match the native layout that
             /// RtlGetVersion fills. Do not reorder or resize them.
             /// </summary>
-            private readonly UInt32 OsVersionInfoSize;
+            internal UInt32 OsVersionInfoSize;
             internal readonly UInt32 MajorVersion;
             internal readonly UInt32 MinorVersion;
             private readonly UInt32 BuildNumber;
@@ -475,7 +475,7 @@ namespace VpnTap
         }
 
         [DllImport("ntdll.dll", SetLastError = true)]
-        internal static extern UInt32 RtlGetVersion(out OsVersionInfo versionInformation);
+        internal static extern UInt32 RtlGetVersion(ref OsVersionInfo versionInformation);
 
         /// <summary>
         /// Reads the version from ntdll and treats any major version of 6 as a match, which covers
@@ -483,8 +483,8 @@ namespace VpnTap
         /// </summary>
         private bool IsWin7()
         {
-            var os = new OsVersionInfo();
-            RtlGetVersion(out os);
+            var os = new OsVersionInfo { OsVersionInfoSize = (uint)Marshal.SizeOf(typeof(OsVersionInfo)) };
+            RtlGetVersion(ref os);
             log.Information($"Windows: {os.MajorVersion} {os.MinorVersion}");
 
             return Environment.OSVersion.Platform == PlatformID.Win32NT &&

@@ -87,7 +87,7 @@ public static class TapSettings
         name = "";
         // The file sits next to the executable, so that directory has to be writable for ownership
         // to persist.
-        string settingsFile = AppDomain.CurrentDomain.BaseDirectory + "\\" + TAP_SETTINGS_FILE;
+        string settingsFile = AppDomain.CurrentDomain.BaseDirectory + "/" + TAP_SETTINGS_FILE;
         string content;
         try
         {
@@ -125,7 +125,7 @@ public static class TapSettings
     {
         // A blank guid writes only the name, the same format as the old files.
         string content = string.IsNullOrWhiteSpace(guid) ? name : guid + TAP_SETTINGS_SEPARATOR + name;
-        string settingsFile = AppDomain.CurrentDomain.BaseDirectory + "\\" + TAP_SETTINGS_FILE;
+        string settingsFile = AppDomain.CurrentDomain.BaseDirectory + "/" + TAP_SETTINGS_FILE;
         try
         {
             File.WriteAllText(settingsFile, content);
