@@ -142,6 +142,9 @@ public class TapManagerTests : IDisposable
         string awcp = IntPtr.Size == 8 ? @"SOFTWARE\Wow6432Node\AWCP\Client" : @"SOFTWARE\AWCP\Client";
         NetAdapter own = AddTap(TapSettings.TapName);
         TapSettings.CurrentTapAdapterGuid = own.Guid;
+        bool existed;
+        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(awcp))
+            existed = key != null;
         Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + awcp, "RequiredTapVersion", "99.0.0.0");
         try
         {
@@ -149,8 +152,11 @@ public class TapManagerTests : IDisposable
         }
         finally
         {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(awcp, true))
-                key.DeleteValue("RequiredTapVersion", false);
+            if (existed)
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(awcp, true))
+                    key.DeleteValue("RequiredTapVersion", false);
+            else
+                Registry.LocalMachine.DeleteSubKeyTree(awcp, false);
         }
     }
 
