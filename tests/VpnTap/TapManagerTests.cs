@@ -142,9 +142,12 @@ public class TapManagerTests : IDisposable
         string awcp = IntPtr.Size == 8 ? @"SOFTWARE\Wow6432Node\AWCP\Client" : @"SOFTWARE\AWCP\Client";
         NetAdapter own = AddTap(TapSettings.TapName);
         TapSettings.CurrentTapAdapterGuid = own.Guid;
-        bool existed;
-        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(awcp))
-            existed = key != null;
+        string[] levels = awcp.Split('\\');
+        string created = Enumerable.Range(1, levels.Length).Select(n => string.Join("\\", levels.Take(n))).FirstOrDefault(k =>
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(k))
+                return key == null;
+        });
         Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + awcp, "RequiredTapVersion", "99.0.0.0");
         try
         {
@@ -152,11 +155,11 @@ public class TapManagerTests : IDisposable
         }
         finally
         {
-            if (existed)
+            if (created == null)
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(awcp, true))
                     key.DeleteValue("RequiredTapVersion", false);
             else
-                Registry.LocalMachine.DeleteSubKeyTree(awcp, false);
+                Registry.LocalMachine.DeleteSubKeyTree(created, false);
         }
     }
 
