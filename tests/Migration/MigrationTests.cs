@@ -84,7 +84,7 @@ public class MigrationTests : IDisposable
             var certs = Path.Combine(_root, "home", ".config", ".mono", "certs");
             Assert.Single(Directory.GetFiles(Path.Combine(certs, "Trust")));
             Assert.Single(Directory.GetFiles(Path.Combine(certs, "TrustedPublisher")));
-            Assert.Contains("Closing Application", File.ReadAllText(Path.Combine(_root, "logs", "migration.log")));
+            Assert.Contains("Closing Application", File.ReadAllText(Directory.GetFiles(Path.Combine(_root, "logs")).Single()));
         }
         finally
         {
