@@ -363,8 +363,8 @@ namespace JALVIVIK.VPN.Client
                     else
                     {
                         // An abort ends the server loop with EXITED. Because the SIGTERM path
-                        // always sets bAbortAndBailOut, a process exit that is not a retry also
-                        // ends up here.
+                        // sets bAbortAndBailOut outside a server reset, a process exit that is not
+                        // a retry or reset also ends up here.
                         if (bAbortAndBailOut)
                         {
                             ChangeStatus(VpnConnectionState.EXITED);
@@ -464,13 +464,17 @@ namespace JALVIVIK.VPN.Client
             if (!openvpnMessage.Contains("BYTECOUNT"))
 				log.Information("OPENVPN: " + openvpnMessage);
 
-            // Other interrupt messages
+            // Other interrupt messages. While EXITING, a SIGTERM line answers ResetStateMachine:
+            // this server is given up and the run goes on with the next one.
             if (openvpnMessage.Contains("SIGTERM"))
             {
-
+                bool bServerReset = curState == VpnConnectionState.EXITING || bTerminateTryNextServer;
                 ChangeStatus(VpnConnectionState.DISCONNECTED);
                 OnReceiveSigterm();
-                StopOpenVPN();
+                if (bServerReset)
+                    bTerminateTryNextServer = true;
+                else
+                    StopOpenVPN();
                 
 				log.Information("OpenVPN stopped.");
 
@@ -765,6 +769,7 @@ namespace JALVIVIK.VPN.Client
                     if (openvpnMessage.StartsWith("SUCCESS: bytecount"))
                     {
                         OpenVPNCmdLineFactory.DeletePasswordFile();
+                        lastError = VpnError.OK;
                         ChangeStatus(VpnConnectionState.CONNECTED);
                         OnConnectedBcToConnectedTransition();
                     }
