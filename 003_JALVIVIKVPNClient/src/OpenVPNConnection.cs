@@ -683,6 +683,7 @@ namespace JALVIVIK.VPN.Client
                     {
                         isReconnecting = false;
                         OnGetConfig();
+                        lastError = VpnError.OK;
                         ChangeStatus(VpnConnectionState.CONNECTED);
                         OnReconnectGetConfigToConnectedTransition();
                     }
@@ -811,6 +812,10 @@ namespace JALVIVIK.VPN.Client
                         if (openvpnMessage.StartsWith(">HOLD:Waiting"))
                         {
                             log.Information("Connection lost...");
+                            // The reconnect is a new CONNECTING phase with its own timeout and
+                            // its own tolerated RESOLVE.
+                            connectingStart = DateTime.MinValue;
+                            resolveCount = 0;
                             SendCmdToOpenVpn("hold release");
                             isReconnecting = true;
                             OnHoldWaiting();
