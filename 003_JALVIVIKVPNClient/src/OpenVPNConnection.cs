@@ -880,8 +880,8 @@ namespace JALVIVIK.VPN.Client
         public void OnIpAssigned(string strTapIp, string strServerIp) { log.Debug("OnIpAssigned"); localVpnIp = strTapIp; remoteServerVpnIp = strServerIp; }
         public void OnConnectedBcToConnectedTransition() { log.Debug("OnConnectedBcToConnectedTransition"); }
         /// <summary>
-        /// connectingStart is MinValue only after a reset or a new server, so this records the
-        /// connection time only in that case.
+        /// connectingStart is MinValue only after a reset, a new server or a lost connection, so this
+        /// records the connection time only in that case.
         /// </summary>
         public void OnConnected() { if (connectingStart == DateTime.MinValue) connectionStart = DateTime.Now; }
         public void OnTrafficInternalError() { }
