@@ -253,7 +253,7 @@ namespace OpenVpnStandIn
             }
             catch (Exception e) when (!exiting.WaitOne(0))
             {
-                Log("N", $"{proto.ToUpperInvariant()}: {(connected ? "" : $"connect to [AF_INET]{address}:{port} failed: ")}{(e as SocketException)?.Message ?? e.Message}");
+                Log("N", (tcp ? "TCP: " : "UDP: ") + (connected ? "" : $"connect to [AF_INET]{address}:{port} failed: ") + e.Message);
                 return connected ? "connection-reset" : tcp ? "init_instance" : "tls-error";
             }
             catch (Exception)
