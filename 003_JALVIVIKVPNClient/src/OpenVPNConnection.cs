@@ -363,8 +363,8 @@ namespace JALVIVIK.VPN.Client
                     else
                     {
                         // An abort ends the server loop with EXITED. Because the SIGTERM path
-                        // always sets bAbortAndBailOut, a process exit that is not a retry also
-                        // ends up here.
+                        // sets bAbortAndBailOut outside a server reset, a process exit that is not
+                        // a retry or reset also ends up here.
                         if (bAbortAndBailOut)
                         {
                             ChangeStatus(VpnConnectionState.EXITED);
@@ -464,13 +464,17 @@ namespace JALVIVIK.VPN.Client
             if (!openvpnMessage.Contains("BYTECOUNT"))
 				log.Information("OPENVPN: " + openvpnMessage);
 
-            // Other interrupt messages
+            // Other interrupt messages. While EXITING, a SIGTERM line answers ResetStateMachine:
+            // this server is given up and the run goes on with the next one.
             if (openvpnMessage.Contains("SIGTERM"))
             {
-
+                bool bServerReset = curState == VpnConnectionState.EXITING || bTerminateTryNextServer;
                 ChangeStatus(VpnConnectionState.DISCONNECTED);
                 OnReceiveSigterm();
-                StopOpenVPN();
+                if (bServerReset)
+                    bTerminateTryNextServer = true;
+                else
+                    StopOpenVPN();
                 
 				log.Information("OpenVPN stopped.");
 
@@ -679,6 +683,7 @@ namespace JALVIVIK.VPN.Client
                     {
                         isReconnecting = false;
                         OnGetConfig();
+                        lastError = VpnError.OK;
                         ChangeStatus(VpnConnectionState.CONNECTED);
                         OnReconnectGetConfigToConnectedTransition();
                     }
@@ -765,6 +770,7 @@ namespace JALVIVIK.VPN.Client
                     if (openvpnMessage.StartsWith("SUCCESS: bytecount"))
                     {
                         OpenVPNCmdLineFactory.DeletePasswordFile();
+                        lastError = VpnError.OK;
                         ChangeStatus(VpnConnectionState.CONNECTED);
                         OnConnectedBcToConnectedTransition();
                     }
@@ -806,6 +812,10 @@ namespace JALVIVIK.VPN.Client
                         if (openvpnMessage.StartsWith(">HOLD:Waiting"))
                         {
                             log.Information("Connection lost...");
+                            // The reconnect is a new CONNECTING phase with its own timeout and
+                            // its own tolerated RESOLVE.
+                            connectingStart = DateTime.MinValue;
+                            resolveCount = 0;
                             SendCmdToOpenVpn("hold release");
                             isReconnecting = true;
                             OnHoldWaiting();
@@ -870,8 +880,8 @@ namespace JALVIVIK.VPN.Client
         public void OnIpAssigned(string strTapIp, string strServerIp) { log.Debug("OnIpAssigned"); localVpnIp = strTapIp; remoteServerVpnIp = strServerIp; }
         public void OnConnectedBcToConnectedTransition() { log.Debug("OnConnectedBcToConnectedTransition"); }
         /// <summary>
-        /// connectingStart is MinValue only after a reset or a new server, so this records the
-        /// connection time only in that case.
+        /// connectingStart is MinValue only after a reset, a new server or a lost connection, so this
+        /// records the connection time only in that case.
         /// </summary>
         public void OnConnected() { if (connectingStart == DateTime.MinValue) connectionStart = DateTime.Now; }
         public void OnTrafficInternalError() { }
