@@ -294,7 +294,7 @@ namespace JALVIVIK.WWH.Client.Commands
         /// </summary>
         public void Abort()
         {
-            request.Abort();
+            request?.Abort();
         }
 
         public string ServerResponse
