@@ -268,7 +268,7 @@ public static class CertificateHelper
               {
                 SCCards.Add(scconfig);
                 // This flag selects the key type and the acceptance rules applied further down.
-                SecureWebLauncher.GlobalContext.IsNextGenSc = true;
+                GlobalContext.IsNextGenSc = true;
               }
             }
 
@@ -310,7 +310,7 @@ public static class CertificateHelper
       // The reader-qualified prefix opens the card without naming a container; container names are
       // appended to it below.
       container = @"\\.\" + SCCards[0].sReaderName + @"\";
-      SecureWebLauncher.GlobalContext.SmartcardReader = SCCards[0].sReaderName;
+      GlobalContext.SmartcardReader = SCCards[0].sReaderName;
     }
     else
     {
@@ -345,7 +345,7 @@ public static class CertificateHelper
         {
           // Matches the AT_KEYEXCHANGE (1) and AT_SIGNATURE (2) constants above: next-gen cards
           // use the exchange key, the others the signature key.
-          uint keyType = (uint)(SecureWebLauncher.GlobalContext.UsesNextGenSc() ? 1 : 2);
+          uint keyType = (uint)(GlobalContext.UsesNextGenSc() ? 1 : 2);
           // hSC is reused as the key handle; the smartcard context was already released above.
           if (Settings.WinCrypt.CryptGetUserKey(pbCert, keyType, ref hSC))
           {
@@ -357,7 +357,11 @@ public static class CertificateHelper
               {
                 // Decode certificate.
                 pCertContext = Settings.WinCrypt.CertCreateCertificateContext((int)(PKCS_7_ASN_ENCODING | X509_ASN_ENCODING), pCC, (int)dwCertLen);
-                certificate = new X509Certificate2(pCertContext);
+                // Mono cannot wrap a native certificate context, so the certificate is built from
+                // the same encoded bytes, read from pCC.
+                byte[] certBytes = new byte[dwCertLen];
+                Marshal.Copy(pCC, certBytes, 0, (int)dwCertLen);
+                certificate = new X509Certificate2(certBytes);
                 loggerProvider.Debug("Found a certificate");
 
                 // Iterate extensions.
@@ -378,7 +382,7 @@ public static class CertificateHelper
                       loggerProvider.Debug("Flag match: DigitalSignature");
                       // Legacy cards need both the O and OU matches in the subject; next-gen cards
                       // are accepted by issuer name instead.
-                      if (!SecureWebLauncher.GlobalContext.UsesNextGenSc())
+                      if (!GlobalContext.UsesNextGenSc())
                       {
                         // A subject with fewer than two parts is skipped without evaluating the
                         // flags.
@@ -435,7 +439,7 @@ public static class CertificateHelper
                         bFindCert = true;
                         // Set together with bFindCert, so the container loop stops on the next
                         // pass.
-                        SecureWebLauncher.GlobalContext.SmartcardAvailable = true;
+                        GlobalContext.SmartcardAvailable = true;
                       }
                       else
                       {
