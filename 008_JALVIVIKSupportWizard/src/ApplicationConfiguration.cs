@@ -11,7 +11,9 @@ namespace JALVIVIK.SupportWizard
             Application.EnableVisualStyles();
             // Must run before the first window is created; Windows Forms throws otherwise.
             Application.SetCompatibleTextRenderingDefault(false);
+#if NETCOREAPP
             Application.SetHighDpiMode(HighDpiMode.SystemAware);
+#endif
         }
     }
 }

@@ -154,7 +154,7 @@ namespace JALVIVIK.SupportWizard
             folderBrowserDialog.FileName = GetFileName();
             DialogResult result = folderBrowserDialog.ShowDialog();
             // This must be the same path CollectLogs writes the archive to; change both together.
-            string tempPath = Path.GetTempPath() + @"\support.zip";
+            string tempPath = Path.GetTempPath() + @"/support.zip";
 
             if (result == DialogResult.OK)
             {
@@ -216,7 +216,7 @@ namespace JALVIVIK.SupportWizard
             string globalInformation = globalCollector.CollectInformation();
             // diagnostic.txt is written before the path list is built, because the zip loop copies
             // it like any log.
-            File.WriteAllText(Path.GetTempPath() + @"\diagnostic.txt", globalInformation);
+            File.WriteAllText(Path.GetTempPath() + @"/diagnostic.txt", globalInformation);
 
             var tempPath = Path.GetTempPath();
 
@@ -227,7 +227,7 @@ namespace JALVIVIK.SupportWizard
 
             List<string> logfilePaths = new List<string>
             {
-                Path.GetTempPath() + @"\diagnostic.txt"
+                Path.GetTempPath() + @"/diagnostic.txt"
             };
 
             // VPN client logs
@@ -263,7 +263,7 @@ namespace JALVIVIK.SupportWizard
 
             // This path is added without a search; if it is absent, the zip loop reports it as not
             // found.
-            logfilePaths.Add(Path.GetTempPath() + @"\openvpn.log0.log");
+            logfilePaths.Add(Path.GetTempPath() + @"/openvpn.log0.log");
 
             System.Threading.Thread.Sleep(1000);
             _loadingForm.LabelProgress.Invoke(new Action(() => {
@@ -271,7 +271,7 @@ namespace JALVIVIK.SupportWizard
             }));
 
             // FileMode.Create truncates an archive left by an earlier run.
-            using (var fileStream = new FileStream(tempPath + @"\support.zip", FileMode.Create))
+            using (var fileStream = new FileStream(tempPath + @"/support.zip", FileMode.Create))
             {
                 using (var archive = new ZipArchive(fileStream, ZipArchiveMode.Create))
                 {
