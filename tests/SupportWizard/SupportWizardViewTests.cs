@@ -44,6 +44,7 @@ public class SupportWizardViewTests
             Environment.CurrentDirectory = oldDir;
             File.Delete(log);
             File.Delete(zipPath);
+            File.Delete(Path.GetTempPath() + "/diagnostic.txt");
         }
     }
 }
