@@ -56,7 +56,10 @@ namespace JALVIVIK.VPN.Client.Models
         CONNECTED_WAIT_BC,
         CONNECTED,
         EXITING,
-        EXITED
+        EXITED,
+        RUNNING,
+        EXCEPTION,
+        RECONNECT_TRIGGERED
     };
 
     /// <summary>

@@ -22,6 +22,9 @@ namespace JALVIVIK.Heartbeat.Interfaces.Dto
         CALL_ERROR,
         WWHOK,
         WWH_RET_ERR,
-        WWH_ISDOINGSTH
+        WWH_ISDOINGSTH,
+        PROXY_NEGOTIATION_ERROR,
+        DNS_FAILED,
+        SSL_CONNECTION
     }
 }

@@ -1,3 +1,6 @@
+using JALVIVIK.VPN.Client.UserInterface.Models;
+using JALVIVIK.VPN.Client.UserInterface.Settings;
+
 namespace JALVIVIK.VPN.Client.UserInterface;
 
 /// <summary>
@@ -13,5 +16,10 @@ public static class GlobalContext
     public static bool UsesNextGenSc()
     {
         return IsNextGenSc;
+    }
+
+    public static AuthenticationType GetAuthenticationType()
+    {
+        return new SettingsManager(string.Empty, string.Empty).GetAuthenticationType();
     }
 }

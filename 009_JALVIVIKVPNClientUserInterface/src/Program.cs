@@ -58,9 +58,9 @@ static class Program
         ConfigureLogging();
         _logger!.Information("Checking for other instances");
 
-        // Matches by process name only, so another exe with the same name also counts; the current
-        // process is always in the list, hence "> 1".
-        if (Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Length > 1)
+        // Matches by process (or, under Mono, exe) name only, so another exe with the same name also
+        // counts; the current process is always in the list, hence "> 1".
+        if (GetInstanceProcesses().Length > 1)
         {
             _logger.Information("Found another instance");
             // The second copy exits without touching services or certificates, whether or not a
@@ -85,7 +85,7 @@ static class Program
 
         // Runs without waiting for it to finish and ignores its exit code, so the window may open
         // before certificates are added.
-        StartProcess("Externals\\addcerts.exe", "");
+        StartProcess("Externals/addcerts.exe", "");
 
         ApplicationConfiguration.Initialize();
 
@@ -355,11 +355,39 @@ static class Program
         }
     }
 
+    /// <summary>
+    /// The processes running this client, this one included. Under Mono every other managed
+    /// program's process is named after the runtime ("mono-sgen"), so there a mono process counts
+    /// when its command line runs this exe.
+    /// </summary>
+    private static Process[] GetInstanceProcesses()
+    {
+        var currentProcess = Process.GetCurrentProcess();
+        if (Type.GetType("Mono.Runtime") == null)
+        {
+            return Process.GetProcessesByName(currentProcess.ProcessName);
+        }
+
+        var exeName = Path.GetFileName(Application.ExecutablePath);
+        return Process.GetProcesses().Where(process =>
+        {
+            try
+            {
+                return process.Id == currentProcess.Id || (process.ProcessName.StartsWith("mono") &&
+                    File.ReadAllText($"/proc/{process.Id}/cmdline").Split('\0').Any(arg => Path.GetFileName(arg) == exeName));
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }).ToArray();
+    }
+
     private static nint GetCurrentInstanceWindowHandle()
     {
         IntPtr target = IntPtr.Zero;
         var currentProcess = Process.GetCurrentProcess();
-        var processesByName = Process.GetProcessesByName(currentProcess.ProcessName);
+        var processesByName = GetInstanceProcesses();
         foreach (var process in processesByName)
         {
             // Reading MainModule of a process of another user or bitness can throw, which this

@@ -9,7 +9,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Diagnostics;
 using Serilog;
-using SecureWebLauncher;
 
 /// <summary>
 /// Encrypts and decrypts data based on the DPAPI.
@@ -340,8 +339,7 @@ public class PinCryptoHelper
     Process process = new Process();
 
     process.StartInfo.FileName = "Resources\\exe\\pinverif.exe";
-    process.StartInfo.ArgumentList.Add(commonName ?? string.Empty);
-    process.StartInfo.ArgumentList.Add(pin ?? string.Empty);
+    process.StartInfo.Arguments = $"\"{commonName ?? string.Empty}\" \"{pin ?? string.Empty}\"";
     process.StartInfo.WorkingDirectory = "";
 
     process.StartInfo.UseShellExecute = false;

@@ -171,7 +171,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Smartcard
         {
             foreach (string argument in arguments)
             {
-                startInfo.ArgumentList.Add(argument ?? "");
+                startInfo.Arguments += $" \"{argument ?? ""}\"";
             }
         }
 

@@ -1,6 +1,5 @@
 using JALVIVIK.VPN.Client.UserInterface.Settings;
 using JALVIVIK.VPN.Client.UserInterface.ViewHelpers;
-using JALVIVIK.VPN.TAP.Communications.VPN;
 using System.Collections.Generic;
 using UVpnClient = JALVIVIK.VPN.Client.UserInterface.VPN;
 
@@ -91,7 +90,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.VPN
         /// <summary>
         /// Reports DISCONNECTED until the engine has produced its first state.
         /// </summary>
-        public Models.VpnConnectionState CurrentConnectionState
+        public Client.Models.VpnConnectionState CurrentConnectionState
         {
             get
             {
@@ -99,7 +98,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.VPN
                 {
                     return Engine.CurrentState.State;
                 }
-                return Models.VpnConnectionState.DISCONNECTED;
+                return Client.Models.VpnConnectionState.DISCONNECTED;
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using JALVIVIK.VPN.Client.UserInterface.Models;
 
 namespace JALVIVIK.VPN.Client.UserInterface.ViewHelpers
 {

@@ -1,5 +1,6 @@
 using JALVIVIK.Heartbeat.Interfaces.Dto;
 using JALVIVIK.VPN.Client.Models;
+using JALVIVIK.VPN.Client.UserInterface.Models;
 using JALVIVIK.VPN.Client.UserInterface.Resources.Languages;
 using JALVIVIK.VpnTap.Modules;
 using Serilog;
@@ -30,16 +31,16 @@ namespace JALVIVIK.VPN.Client.UserInterface.ViewHelpers
 
             switch (vpnError)
             {
-                case VpnError.AUTH_ERROR:
+                case VpnError.AUTH_FAILED:
                     error.Message = GenericContentsRsrc.VpnAuthFailed;
                     break;
-                case VpnError.CONNECT_ERROR:
+                case VpnError.CONNECT_FAILED:
                     error.Message = GenericContentsRsrc.VpnConnectFailed;
                     break;
-                case VpnError.PROXY_ERROR:
+                case VpnError.PROXY_AUTH_FAILED:
                     error.Message = GenericContentsRsrc.ProxyAuthFailed;
                     break;
-                case VpnError.TAP_ERROR:
+                case VpnError.TAP_INVALID:
                     // The second argument is a literal string rather than a looked-up value, so it
                     // is inserted into the message exactly as written.
                     error.Message = string.Format(GenericContentsRsrc.TapInvalid, error.Date, "ConfigurationManager.AppSettings[\"tapName\"]");
@@ -65,7 +66,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.ViewHelpers
 
             switch (tapStatus)
             {
-                case TapStatus.NO_TAP_EXIST:
+                case TapStatus.NO_TAP_FOUND:
                     error.Message = GenericContentsRsrc.NoTapFound;
                     break;
                 case TapStatus.TAP_HAS_BEEN_REMOVED:

@@ -4,20 +4,19 @@ using System.Windows.Forms;
 
 namespace JALVIVIK.VPN.Client.UserInterface.ViewHelpers
 {
-    /// <summary>
-    /// _MainWindow is never assigned in this class, so both tray handlers dereference a null
-    /// reference unless it is set elsewhere.
-    /// </summary>
     class NotifyIconBuilder
     {
         private MainWindow _MainWindow = null; 
 
+        public NotifyIconBuilder(MainWindow mainWindow)
+        {
+            _MainWindow = mainWindow;
+        }
+
     //Tray controls
         public void SetupNotifyIcon(NotifyIcon notifyIcon, IContainer components, ContextMenuStrip contextMenuStrip)
         {
-            notifyIcon = new NotifyIcon();
             notifyIcon.Visible = false;
-            components = new System.ComponentModel.Container();
             notifyIcon.Visible = true;
             notifyIcon.ContextMenuStrip = contextMenuStrip;
             notifyIcon.Text = "Big LinX VPN Client - (Not Connected)";
@@ -40,6 +39,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.ViewHelpers
         {
             //Show the form when the user double clicks on the notify icon.
 
+            _MainWindow.Show();
             //Set the WindowState to normal if the form is minimized.
             _MainWindow.WindowState = FormWindowState.Normal;
         }

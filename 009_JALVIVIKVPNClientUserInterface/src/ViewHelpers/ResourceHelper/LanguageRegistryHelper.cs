@@ -1,6 +1,5 @@
 namespace JALVIVIK.VPN.Client.UserInterface.ViewHelpers.ResourceHelper
 {
-    using JALVIVIK.VPN.Client.Services.Setting;
 
     /// <summary>
     /// Stores and loads the language setting in the registry.

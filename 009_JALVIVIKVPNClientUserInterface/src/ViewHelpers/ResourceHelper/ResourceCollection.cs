@@ -34,112 +34,112 @@ namespace JALVIVIK.VPN.Client.UserInterface.ViewHelpers.ResourceHelper
             /// <summary>
             /// Gets the green progress circle.
             /// </summary>
-            public static Bitmap? ProgressCircle_Green => LoadBitmap(@"Resources\Views\MenuPages\MenuDialogs\ConnectView\ProgressCircle\progresscircle_green.png");
+            public static Bitmap? ProgressCircle_Green => LoadBitmap(@"Resources/Views/MenuPages/MenuDialogs/ConnectView/ProgressCircle/progresscircle_green.png");
 
             /// <summary>
             /// Gets the red progress circle.
             /// </summary>
-            public static Bitmap? ProgressCircle_Red => LoadBitmap(@"Resources\Views\MenuPages\MenuDialogs\ConnectView\ProgressCircle\progresscircle_red.png");
+            public static Bitmap? ProgressCircle_Red => LoadBitmap(@"Resources/Views/MenuPages/MenuDialogs/ConnectView/ProgressCircle/progresscircle_red.png");
 
             /// <summary>
             /// Gets the grey progress circle.
             /// </summary>
-            public static Bitmap? ProgressCircle_Grey => LoadBitmap(@"Resources\Views\MenuPages\MenuDialogs\ConnectView\ProgressCircle\progresscircle_grey.png");
+            public static Bitmap? ProgressCircle_Grey => LoadBitmap(@"Resources/Views/MenuPages/MenuDialogs/ConnectView/ProgressCircle/progresscircle_grey.png");
 
             /// <summary>
             /// Gets the progress sector error.
             /// </summary>
-            public static Bitmap? ProgressCircleLogo_Error => LoadBitmap(@"Resources\Views\MenuPages\MenuDialogs\ConnectView\ProgressCircle\progresscircle_logo_err.png");
+            public static Bitmap? ProgressCircleLogo_Error => LoadBitmap(@"Resources/Views/MenuPages/MenuDialogs/ConnectView/ProgressCircle/progresscircle_logo_err.png");
 
             /// <summary>
             /// Gets the progress sector on.
             /// </summary>
-            public static Bitmap? ProgressCircleLogo_On => LoadBitmap(@"Resources\Views\MenuPages\MenuDialogs\ConnectView\ProgressCircle\progresscircle_logo_on.png");
+            public static Bitmap? ProgressCircleLogo_On => LoadBitmap(@"Resources/Views/MenuPages/MenuDialogs/ConnectView/ProgressCircle/progresscircle_logo_on.png");
 
             /// <summary>
             /// Gets the progress sector off.
             /// </summary>
-            public static Bitmap? ProgressCircleLogo_Off => LoadBitmap(@"Resources\Views\MenuPages\MenuDialogs\ConnectView\ProgressCircle\progresscircle_logo_off.png");
+            public static Bitmap? ProgressCircleLogo_Off => LoadBitmap(@"Resources/Views/MenuPages/MenuDialogs/ConnectView/ProgressCircle/progresscircle_logo_off.png");
 
             /// <summary>
             /// Gets the loading progress circle.
             /// </summary>
-            public static Bitmap? ProgressCircle_Loading => LoadBitmap(@"Resources\Views\MenuPages\MenuDialogs\ConnectView\ProgressCircle\progresscircle_green_loading.png");
+            public static Bitmap? ProgressCircle_Loading => LoadBitmap(@"Resources/Views/MenuPages/MenuDialogs/ConnectView/ProgressCircle/progresscircle_green_loading.png");
 
             /// <summary>
             /// Gets the wwh status connected.
             /// </summary>
-            public static Bitmap? WWH_Status_Connected => LoadBitmap(@"Resources\Views\MenuPages\MenuDialogs\ConnectView\status_connected.png");
+            public static Bitmap? WWH_Status_Connected => LoadBitmap(@"Resources/Views/MenuPages/MenuDialogs/ConnectView/status_connected.png");
 
             /// <summary>
             /// Gets the wwh status disconnected.
             /// </summary>
-            public static Bitmap? WWH_Status_Disconnected => LoadBitmap(@"Resources\Views\MenuPages\MenuDialogs\ConnectView\status.png");
+            public static Bitmap? WWH_Status_Disconnected => LoadBitmap(@"Resources/Views/MenuPages/MenuDialogs/ConnectView/status.png");
 
             /// <summary>
             /// Gets the main window header image.
             /// </summary>
-            public static Bitmap? Header_WM => LoadBitmap(@"Resources\Views\MainWindow\Header\MainHeaderWM_RemoteAccess.png");
+            public static Bitmap? Header_WM => LoadBitmap(@"Resources/Views/MainWindow/Header/MainHeaderWM_RemoteAccess.png");
 
             /// <summary>
             /// Gets the main window header image.
             /// </summary>
-            public static Bitmap? Header_BLX => LoadBitmap(@"Resources\Views\MainWindow\Header\MainHeaderArrow.png");
+            public static Bitmap? Header_BLX => LoadBitmap(@"Resources/Views/MainWindow/Header/MainHeaderArrow.png");
 
             /// <summary>
             /// Gets the main window header image.
             /// </summary>
-            public static Bitmap? Header_BLXE => LoadBitmap(@"Resources\Views\MainWindow\Header\MainHeaderEnergy.png");
+            public static Bitmap? Header_BLXE => LoadBitmap(@"Resources/Views/MainWindow/Header/MainHeaderEnergy.png");
 
             /// <summary>
             /// Gets the main window header image.
             /// </summary>
-            public static Bitmap? BLX => LoadBitmap(@"Resources\Views\MainWindow\Header\Header_White_BLX_Border.png");
+            public static Bitmap? BLX => LoadBitmap(@"Resources/Views/MainWindow/Header/Header_White_BLX_Border.png");
 
             /// <summary>
             /// Gets the main window header image.
             /// </summary>
-            public static Bitmap? BLXE => LoadBitmap(@"Resources\Views\MainWindow\Header\Header_White_BLX_Border.png");
+            public static Bitmap? BLXE => LoadBitmap(@"Resources/Views/MainWindow/Header/Header_White_BLX_Border.png");
 
             /// <summary>
             /// Gets the first profile image.
             /// </summary>
-            public static Bitmap? FirstProfile_BLX => LoadBitmap(@"Resources\Views\adsscep.png");
+            public static Bitmap? FirstProfile_BLX => LoadBitmap(@"Resources/Views/adsscep.png");
 
             /// <summary>
             /// Gets the base icon.
             /// </summary>
-            public static Icon? Icon_Blx => LoadIcon(@"Resources\Icons\BLX.ico");
+            public static Icon? Icon_Blx => LoadIcon(@"Resources/Icons/BLX.ico");
 
             /// <summary>
             /// Gets the ulink icon.
             /// </summary>
-            public static Icon? Icon_Ulink => LoadIcon(@"Resources\Icons\ULINK.ico");
+            public static Icon? Icon_Ulink => LoadIcon(@"Resources/Icons/ULINK.ico");
 
             /// <summary>
             /// Gets the ulink wm disconnect icon.
             /// </summary>
-            public static Icon? Icon_Ulink_Disconnect => LoadIcon(@"Resources\Icons\wmdisconnect.ico");
+            public static Icon? Icon_Ulink_Disconnect => LoadIcon(@"Resources/Icons/wmdisconnect.ico");
 
             /// <summary>
             /// Gets the ulink wm connect icon.
             /// </summary>
-            public static Icon? Icon_Ulink_Connect => LoadIcon(@"Resources\Icons\wmconnect.ico");
+            public static Icon? Icon_Ulink_Connect => LoadIcon(@"Resources/Icons/wmconnect.ico");
 
             /// <summary>
             /// Gets the connect icon.
             /// </summary>
-            public static Icon? Icon_Blx_Connect => LoadIcon(@"Resources\Icons\Connect.ico");
+            public static Icon? Icon_Blx_Connect => LoadIcon(@"Resources/Icons/Connect.ico");
 
             /// <summary>
             /// Gets the disconnect icon.
             /// </summary>
-            public static Icon? Icon_Blx_Disconnect => LoadIcon(@"Resources\Icons\Disconnect.ico");
+            public static Icon? Icon_Blx_Disconnect => LoadIcon(@"Resources/Icons/Disconnect.ico");
 
             /// <summary>
             /// Gets the default icon.
             /// </summary>
-            public static Icon? Icon_Default => LoadIcon(@"Resources\Icons\iconDefault.ico");
+            public static Icon? Icon_Default => LoadIcon(@"Resources/Icons/iconDefault.ico");
         }
 
         /// <summary>
@@ -303,7 +303,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.ViewHelpers.ResourceHelper
         /// </summary>
         private static string ResolveResourcePath(string relativePath)
         {
-            return Path.Combine(AppContext.BaseDirectory, relativePath);
+            return Path.Combine(System.AppContext.BaseDirectory, relativePath);
         }
 
         /// <summary>

@@ -3,14 +3,14 @@ using JALVIVIK.VPN.Client.UserInterface.Views.Wizard;
 using Microsoft.Extensions.Configuration;
 using System.Drawing;
 using JALVIVIK.VPN.Client.Models;
+using JALVIVIK.VPN.Client.UserInterface.Models;
 using JALVIVIK.VPN.Client.UserInterface.Resources.Languages;
 using JALVIVIK.VPN.Client.UserInterface.Settings;
 using JALVIVIK.VPN.Client.UserInterface.ViewHelpers;
-using JALVIVIK.VPN.Client.UserInterface.ViewModels;
 using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.DetailDialogs;
 using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard;
 using Serilog;
-using static JALVIVIK.VPN.Client.UserInterface.ViewHelpers.ResourceHelper;
+using JALVIVIK.VPN.Client.UserInterface.ViewHelpers.ResourceHelper;
 
 namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
 {
@@ -68,7 +68,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
             lblContentUsername.SafeInvoke(lbl => lbl.Text = userData.Username);
             // SMARTCARD shows a fixed text. Every other authentication type shows the software
             // certificate text.
-            lblContentAuthType.SafeInvoke((lbl) => lbl.Text = userData.AuthenticationType == AuthenticationType.SMARTCARD ? GenericContentsRsrc.smartcard : _appContext.GetSoftwareCertificateText());
+            lblContentAuthType.SafeInvoke((lbl) => lbl.Text = userData.AuthenticationType == AuthenticationType.Smartcard ? GenericContentsRsrc.smartcard : _appContext.GetSoftwareCertificateText());
             lblCommonName.SafeInvoke((lbl) => lbl.Text = userData.CertificateCommonName);
         }
 

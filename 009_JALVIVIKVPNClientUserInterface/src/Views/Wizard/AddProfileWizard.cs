@@ -369,7 +369,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
             ScepStatus status = scepm.RequestCertificate(certCommonName);
 
             // Check if Scepstatus is ok
-            if (status != ScepStatus.SCEP_OK)
+            if (status != ScepStatus.OK)
             {
                 throw new InvalidCertificateException("Scepstatus is not ok");
             }

@@ -7,16 +7,12 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using JALVIVIK.VPN.Client.UserInterface.Helpers;
-using JALVIVIK.VPN.Client.UserInterface.Interfaces;
 using JALVIVIK.VPN.Client.UserInterface.Models;
-using JALVIVIK.VPN.Client.UserInterface.Resources.Images;
 using JALVIVIK.VPN.Client.UserInterface.Settings;
 using JALVIVIK.VPN.Client.UserInterface.ViewHelpers;
 using JALVIVIK.VPN.Client.UserInterface.Views.DetailDialogs;
 using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages;
 using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard;
-using Profile = JALVIVIK.VPN.Client.UserInterface.Models.Profile;
 using JALVIVIK.VPN.Client.UserInterface.Resources.Languages;
 namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
 {

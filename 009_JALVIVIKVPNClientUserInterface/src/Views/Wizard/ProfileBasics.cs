@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using JALVIVIK.VPN.Client.UserInterface.Models;
-using JALVIVIK.VPN.Client.UserInterface.Resources;
+using Languages = JALVIVIK.VPN.Client.UserInterface.Resources.Languages;
 
 namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard;
 

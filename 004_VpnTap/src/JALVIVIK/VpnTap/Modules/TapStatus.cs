@@ -10,5 +10,6 @@ public enum TapStatus
     TAP_NAME_NOT_FOUND,
     TAP_FOUND_BUT_INACTIVE,
     TAP_OK,
-    UNKOWN
+    UNKOWN,
+    TAP_HAS_BEEN_REMOVED
 };

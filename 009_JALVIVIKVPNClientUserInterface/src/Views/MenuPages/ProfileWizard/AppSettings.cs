@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using JALVIVIK.VPN.Client.UserInterface.Models;
-using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.Profile;
 using JALVIVIK.WWH.Client;
-using ModuleResources = JALVIVIK.VPN.Client.UserInterface.Resources.Resources;
 
 namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard
 {

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using JALVIVIK.RegKey.Migration;
 using JALVIVIK.VPN.Client.UserInterface.Models;
-using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.Profile;
-using ModuleResources = JALVIVIK.VPN.Client.UserInterface.Resources.Resources;
 
 namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard
 {

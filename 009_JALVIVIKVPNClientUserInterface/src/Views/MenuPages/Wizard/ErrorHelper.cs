@@ -1,6 +1,6 @@
 using JALVIVIK.VPN.Client.UserInterface.Resources.Languages;
 using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.Wizard;
-using SupportWizard;
+using JALVIVIK.VPN.Client.UserInterface.ViewHelpers.ResourceHelper;
 
 namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.Wizard;
 

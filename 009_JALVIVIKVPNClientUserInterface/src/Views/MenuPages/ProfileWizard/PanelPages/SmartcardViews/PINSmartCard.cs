@@ -23,7 +23,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
 
     private Settings.DeviceWatcher? _DeviceWatcher;
 
-    private TapStatus _TapStatus = TapStatus.NO_TAP;
+    private TapStatus _TapStatus = TapStatus.NO_TAP_FOUND;
     private TapManager? _Tm;
 
     private string _CommonName = string.Empty;
