@@ -66,7 +66,7 @@ public class SmartcardSetup : Form
         // meanwhile is seen.
         VisibleChanged += (s, e) =>
         {
-            if (Visible)
+            if (Visible && Parent != null)
             {
                 ReadCard();
             }
@@ -147,7 +147,11 @@ public class SmartcardSetup : Form
         lblError.Text = error;
         lblError.Visible = error != string.Empty;
 
-        OnFormValidChanged?.Invoke(this, IsFormValid);
+        // Only the page the wizard shows decides its Next button.
+        if (Parent != null)
+        {
+            OnFormValidChanged?.Invoke(this, IsFormValid);
+        }
     }
 
     private void txtBxPin_TextChanged(object sender, EventArgs e)
@@ -166,7 +170,7 @@ public class SmartcardSetup : Form
 
     private void cardPollTimer_Tick(object sender, EventArgs e)
     {
-        if (!Visible)
+        if (!Visible || Parent == null)
         {
             cardPollTimer.Enabled = false;
             return;
@@ -206,10 +210,9 @@ public class SmartcardSetup : Form
         lblTitle.Location = new Point(15, 15);
         lblTitle.Name = "lblTitle";
 
-        lblInfo.AutoSize = true;
-        lblInfo.Font = new Font("Arial", 10.2F);
+                lblInfo.Font = new Font("Arial", 10.2F);
         lblInfo.Location = new Point(15, 42);
-        lblInfo.MaximumSize = new Size(580, 0);
+        lblInfo.Size = new Size(580, 46);
         lblInfo.Name = "lblInfo";
 
         lblTitleCommonName.AutoSize = true;

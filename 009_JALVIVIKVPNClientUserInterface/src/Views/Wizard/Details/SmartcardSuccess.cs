@@ -46,16 +46,14 @@ public class SmartcardSuccess : Form
         lblTitle.Location = new Point(15, 15);
         lblTitle.Name = "lblTitle";
 
-        lblInfoSuccess.AutoSize = true;
-        lblInfoSuccess.Font = new Font("Arial", 10.2F);
+                lblInfoSuccess.Font = new Font("Arial", 10.2F);
         lblInfoSuccess.Location = new Point(15, 42);
-        lblInfoSuccess.MaximumSize = new Size(580, 0);
+        lblInfoSuccess.Size = new Size(580, 54);
         lblInfoSuccess.Name = "lblInfoSuccess";
 
-        lblProceed.AutoSize = true;
-        lblProceed.Font = new Font("Arial", 10.2F);
+                lblProceed.Font = new Font("Arial", 10.2F);
         lblProceed.Location = new Point(15, 100);
-        lblProceed.MaximumSize = new Size(580, 0);
+        lblProceed.Size = new Size(580, 54);
         lblProceed.Name = "lblProceed";
 
         AutoScaleDimensions = new SizeF(7F, 15F);

@@ -39,12 +39,18 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
       SetBottomBorder( txtBxCommonName );
 
       // The wizard disables Next when it shows this page; the validity of a name typed earlier is
-      // reported again once that has happened.
+      // reported again once that has happened, unless the page has been left meanwhile.
       VisibleChanged += ( s, e ) =>
       {
         if ( Visible && IsHandleCreated )
         {
-          BeginInvoke( new Action( ValidateForm ) );
+          BeginInvoke( new Action( () =>
+          {
+            if ( Parent != null )
+            {
+              ValidateForm();
+            }
+          } ) );
         }
       };
     }
@@ -114,10 +120,9 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
       labelTitle.Name = "labelTitle";
       labelTitle.Text = "Software Zertifikat";
 
-      lblInfoSetup.AutoSize = true;
-      lblInfoSetup.Font = new Font( "Arial", 10.2f );
+            lblInfoSetup.Font = new Font( "Arial", 10.2f );
       lblInfoSetup.Location = new Point( 15, 42 );
-      lblInfoSetup.MaximumSize = new Size( 580, 0 );
+      lblInfoSetup.Size = new Size( 580, 54 );
       lblInfoSetup.Name = "lblInfoSetup";
 
       lblCommonName.AutoSize = true;
@@ -141,10 +146,9 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
       lblValid.Name = "lblValid";
       lblValid.Visible = false;
 
-      lblProceed.AutoSize = true;
-      lblProceed.Font = new Font( "Arial", 10.2f );
+            lblProceed.Font = new Font( "Arial", 10.2f );
       lblProceed.Location = new Point( 15, 190 );
-      lblProceed.MaximumSize = new Size( 580, 0 );
+      lblProceed.Size = new Size( 580, 54 );
       lblProceed.Name = "lblProceed";
 
       AutoScaleDimensions = new SizeF( 7f, 15f );
