@@ -145,6 +145,10 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
 
         private void AddProfileWizard_Shown(object? sender, EventArgs e)
         {
+            // Mono disables every form that exists when a dialog opens, the page set in the
+            // constructor included; switching it off and on again enables it.
+            _currentForm.Enabled = false;
+            _currentForm.Enabled = true;
             // This refreshes the list of common names in use when the wizard opens. The smartcard
             // setup view is created later and receives this list.
             _certificateList = _userDataStore.GetUserDataList().Select(x => x.CertificateCommonName).ToList();
