@@ -145,6 +145,10 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
 
         private void AddProfileWizard_Shown(object? sender, EventArgs e)
         {
+            // Mono disables every form that exists when a dialog opens, the page set in the
+            // constructor included; switching it off and on again enables it.
+            _currentForm.Enabled = false;
+            _currentForm.Enabled = true;
             // This refreshes the list of common names in use when the wizard opens. The smartcard
             // setup view is created later and receives this list.
             _certificateList = _userDataStore.GetUserDataList().Select(x => x.CertificateCommonName).ToList();
@@ -369,7 +373,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
             ScepStatus status = scepm.RequestCertificate(certCommonName);
 
             // Check if Scepstatus is ok
-            if (status != ScepStatus.SCEP_OK)
+            if (status != ScepStatus.OK)
             {
                 throw new InvalidCertificateException("Scepstatus is not ok");
             }
