@@ -1,9 +1,10 @@
 /* Stand-in for crypt32.dll: CryptMemAlloc/Free, certificate contexts (laid out as CERT_CONTEXT,
    which Mono's X509Certificate(IntPtr) reads) and DPAPI. CryptProtectData really protects: the
    data is encrypted and authenticated with SipHash-2-4 (keystream and tag) under a per-user key,
-   $HOME/.config/winstub-dpapi/user.key (16 random bytes, made on first use, mode 0600), mixed
-   with a random salt and the caller's entropy; CryptUnprotectData restores it only with the same
-   key and entropy. Blob: "WSDP" | flags | salt[16] | ciphertext | tag[8]. */
+   winstub-dpapi/user.key in the user's config folder ($XDG_CONFIG_HOME, else ~/.config; 16 random
+   bytes, made on first use, mode 0600), mixed with a random salt and the caller's entropy;
+   CryptUnprotectData restores it only with the same key and entropy.
+   Blob: "WSDP" | flags | salt[16] | ciphertext | tag[8]. */
 #include <errno.h>
 #include <fcntl.h>
 #include <stdint.h>
@@ -94,7 +95,11 @@ static uint64_t siphash(const uint8_t key[16], const uint8_t *in, size_t len)
 static int user_key(uint8_t key[16])
 {
     char dir[4096], path[4200];
-    snprintf(dir, sizeof dir, "%s/.config/winstub-dpapi", getenv("HOME") ? getenv("HOME") : ".");
+    const char *config = getenv("XDG_CONFIG_HOME");
+    if (config && *config)
+        snprintf(dir, sizeof dir, "%s/winstub-dpapi", config);
+    else
+        snprintf(dir, sizeof dir, "%s/.config/winstub-dpapi", getenv("HOME") ? getenv("HOME") : ".");
     snprintf(path, sizeof path, "%s/user.key", dir);
     int fd = open(path, O_RDONLY);
     if (fd < 0) {

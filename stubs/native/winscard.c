@@ -1,9 +1,9 @@
 /* Stand-in for winscard.dll: one reader, "WinStub Virtual Reader 0", holding at most one card.
-   The card lives in a directory the try or test makes ($WINSTUB_CARD_DIR, else
-   $HOME/.config/winstub-card): cert.der is the card certificate (DER; no file = no card
-   inserted), atr an optional hex ATR (default: a next-generation card's ATR), pin the card's PIN
-   (read by the PIN tool stand-ins). advapi32_csp.c serves the card's key container from the
-   same files. */
+   The card lives in a directory the try or test makes: $WINSTUB_CARD_DIR, else winstub-card in
+   the user's config folder ($XDG_CONFIG_HOME, else ~/.config, where Mono keeps %APPDATA%).
+   cert.der is the card certificate (DER; no file = no card inserted), atr an optional hex ATR
+   (default: a next-generation card's ATR), pin the card's PIN (read by the PIN tool stand-ins).
+   advapi32_csp.c serves the card's key container from the same files. */
 #include <ctype.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -26,9 +26,11 @@ static const uint8_t default_atr[] = { 0x3B, 0xD5, 0x18, 0xFF, 0x81, 0x91, 0xFE,
 /* Path of a file in the card directory. */
 void winstub_card_path(char *out, size_t size, const char *file)
 {
-    const char *dir = getenv("WINSTUB_CARD_DIR");
+    const char *dir = getenv("WINSTUB_CARD_DIR"), *config = getenv("XDG_CONFIG_HOME");
     if (dir && *dir)
         snprintf(out, size, "%s/%s", dir, file);
+    else if (config && *config)
+        snprintf(out, size, "%s/winstub-card/%s", config, file);
     else
         snprintf(out, size, "%s/.config/winstub-card/%s", getenv("HOME") ? getenv("HOME") : ".", file);
 }
