@@ -94,15 +94,16 @@ static uint64_t siphash(const uint8_t key[16], const uint8_t *in, size_t len)
 /* The user's key, made on first use. */
 static int user_key(uint8_t key[16])
 {
-    char dir[4096], path[4200];
-    const char *config = getenv("XDG_CONFIG_HOME");
-    if (config && *config)
-        snprintf(dir, sizeof dir, "%s/winstub-dpapi", config);
+    char config[4096], dir[4200], path[4300];
+    if (getenv("XDG_CONFIG_HOME") && *getenv("XDG_CONFIG_HOME"))
+        snprintf(config, sizeof config, "%s", getenv("XDG_CONFIG_HOME"));
     else
-        snprintf(dir, sizeof dir, "%s/.config/winstub-dpapi", getenv("HOME") ? getenv("HOME") : ".");
+        snprintf(config, sizeof config, "%s/.config", getenv("HOME") ? getenv("HOME") : ".");
+    snprintf(dir, sizeof dir, "%s/winstub-dpapi", config);
     snprintf(path, sizeof path, "%s/user.key", dir);
     int fd = open(path, O_RDONLY);
     if (fd < 0) {
+        mkdir(config, 0700);
         mkdir(dir, 0700);
         int rnd = open("/dev/urandom", O_RDONLY);
         if (rnd < 0 || read(rnd, key, 16) != 16)

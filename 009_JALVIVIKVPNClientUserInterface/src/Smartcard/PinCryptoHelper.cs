@@ -48,7 +48,7 @@ public class PinCryptoHelper
   private static extern bool CryptUnprotectData(ref DATA_BLOB pCipherText, ref String pszDescription, ref DATA_BLOB pEntropy, IntPtr pReserved, ref CRYPTPROTECT_PROMPTSTRUCT pPrompt, int dwFlags, ref DATA_BLOB pPlainText);
 
   // Location of pin files for next gen..
-  private const String PIN_STORE_LOCATION = "\\Big-LinX PIN\\";
+  private const String PIN_STORE_LOCATION = "/Big-LinX PIN/";
 
   // Constants used for DPAPI.
   private const int CRYPTPROTECT_UI_FORBIDDEN = 0x1;

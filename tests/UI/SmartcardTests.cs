@@ -1,0 +1,124 @@
+using System.Diagnostics;
+using JALVIVIK.VPN.Client.UserInterface;
+using JALVIVIK.VPN.Client.UserInterface.Smartcard;
+using Xunit;
+
+namespace Tests.UI;
+
+/// <summary>
+/// CertificateHelper and PinCryptoHelper on the native stand-in's card and DPAPI, with the card,
+/// the DPAPI key and the PIN files in a folder of the test's own.
+/// </summary>
+public class SmartcardTests : IDisposable
+{
+    private const string PinVariable = "{5D4523F2-7C03-40e0-8599-A0B8904C1618}";
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "i9-card-" + Guid.NewGuid().ToString("N"));
+    private readonly Dictionary<string, string> _oldVariables = new();
+
+    public SmartcardTests()
+    {
+        Directory.CreateDirectory(Path.Combine(_dir, "card"));
+        SetVariable("WINSTUB_CARD_DIR", Path.Combine(_dir, "card"));
+        SetVariable("XDG_CONFIG_HOME", Path.Combine(_dir, "config"));
+        SetVariable("XDG_DATA_HOME", Path.Combine(_dir, "data"));
+        SetVariable(PinVariable, null);
+        GlobalContext.IsNextGenSc = false;
+    }
+
+    public void Dispose()
+    {
+        foreach (var variable in _oldVariables)
+        {
+            Environment.SetEnvironmentVariable(variable.Key, variable.Value);
+        }
+        GlobalContext.IsNextGenSc = false;
+        Directory.Delete(_dir, true);
+    }
+
+    private void SetVariable(string name, string value)
+    {
+        _oldVariables[name] = Environment.GetEnvironmentVariable(name);
+        Environment.SetEnvironmentVariable(name, value);
+    }
+
+    /// <summary>Puts a card with a certificate of this subject and key usage in the reader.</summary>
+    private void InsertCard(string subject, string keyUsage, string atr = null)
+    {
+        var certificate = Path.Combine(_dir, "card", "cert.der");
+        var openssl = Process.Start(new ProcessStartInfo("openssl",
+            $"req -x509 -newkey rsa:2048 -nodes -keyout \"{Path.Combine(_dir, "key.pem")}\" -subj \"{subject}\" -days 2 " +
+            $"-addext keyUsage=critical,{keyUsage} -outform DER -out \"{certificate}\"")
+        { UseShellExecute = false, RedirectStandardError = true });
+        openssl.StandardError.ReadToEnd();
+        openssl.WaitForExit();
+        Assert.Equal(0, openssl.ExitCode);
+        var atrFile = Path.Combine(_dir, "card", "atr");
+        if (atr == null)
+        {
+            File.Delete(atrFile);
+        }
+        else
+        {
+            File.WriteAllText(atrFile, atr);
+        }
+    }
+
+    [Fact]
+    public void CardCommonNameComesOnlyFromASignatureCertificateTheCardKindAccepts()
+    {
+        Assert.Null(CertificateHelper.GetCertificateSubject(false));
+
+        // A next-generation card is accepted by its issuer.
+        InsertCard("/CN=card-user1/O=AWCP", "digitalSignature");
+        Assert.Equal("card-user1", CertificateHelper.GetCertificateSubject(false));
+        Assert.True(GlobalContext.UsesNextGenSc());
+        Assert.Equal("WinStub Virtual Reader 0", GlobalContext.SmartcardReader);
+
+        InsertCard("/CN=card-user1/O=AWCP", "keyEncipherment");
+        Assert.Null(CertificateHelper.GetCertificateSubject(false));
+
+        // An older card needs its organisation and unit in the subject.
+        GlobalContext.IsNextGenSc = false;
+        InsertCard("/CN=card-user2/O=velretro/OU=smartcard", "digitalSignature", "3B959540FFAE01030000");
+        Assert.Equal("card-user2", CertificateHelper.GetCertificateSubject(false));
+        Assert.False(GlobalContext.UsesNextGenSc());
+
+        InsertCard("/CN=card-user2/O=velretro", "digitalSignature", "3B959540FFAE01030000");
+        Assert.Null(CertificateHelper.GetCertificateSubject(false));
+
+        // A card of another kind is not taken.
+        InsertCard("/CN=card-user2/O=velretro/OU=smartcard", "digitalSignature", "3B0102");
+        Assert.Null(CertificateHelper.GetCertificateSubject(false));
+    }
+
+    [Fact]
+    public void SavedPinIsPublishedOnlyAsTheFourDigitsOfThisUsersIntactFile()
+    {
+        Assert.False(PinCryptoHelper.CheckIfPinsExists());
+        Assert.True(PinCryptoHelper.SavePin(" card-user1 ", "1234"));
+        Assert.True(PinCryptoHelper.CheckIfPinsExists());
+        Assert.True(new PinCryptoHelper().IsPinAvailable("card-user1 "));
+        Assert.False(new PinCryptoHelper().IsPinAvailable("card-user9"));
+
+        Assert.True(PinCryptoHelper.SetPinForSmartcard("card-user1"));
+        Assert.Equal("1234", Environment.GetEnvironmentVariable(PinVariable));
+        Environment.SetEnvironmentVariable(PinVariable, null);
+
+        // Only a four-digit PIN is handed on.
+        Assert.True(PinCryptoHelper.SavePin("card-user3", "123456"));
+        Assert.False(PinCryptoHelper.SetPinForSmartcard("card-user3"));
+
+        // The stored PIN is encrypted, and a changed file or another user's key does not restore it.
+        var pinFile = Directory.GetFiles(Path.Combine(_dir, "data"), "*card-user1*", SearchOption.AllDirectories).Single();
+        var stored = File.ReadAllBytes(pinFile);
+        Assert.DoesNotContain("1234", System.Text.Encoding.ASCII.GetString(stored));
+        stored[stored.Length - 1] ^= 1;
+        File.WriteAllBytes(pinFile, stored);
+        Assert.False(PinCryptoHelper.SetPinForSmartcard("card-user1"));
+
+        Assert.True(PinCryptoHelper.SavePin("card-user1", "4321"));
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_dir, "other-user"));
+        Assert.False(PinCryptoHelper.SetPinForSmartcard("card-user1"));
+        Assert.Null(Environment.GetEnvironmentVariable(PinVariable));
+    }
+}
