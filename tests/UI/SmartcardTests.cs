@@ -1,7 +1,17 @@
 using System.Diagnostics;
+using System.Reflection;
+using System.Windows.Forms;
 using JALVIVIK.VPN.Client.UserInterface;
+using JALVIVIK.VPN.Client.UserInterface.Models;
+using JALVIVIK.VPN.Client.UserInterface.Settings;
 using JALVIVIK.VPN.Client.UserInterface.Smartcard;
+using JALVIVIK.VPN.Client.UserInterface.ViewHelpers;
+using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard;
+using JALVIVIK.VPN.Client.UserInterface.Views.Wizard;
+using JALVIVIK.VPN.Client.UserInterface.Views.Wizard.Details;
+using Microsoft.Extensions.Configuration;
 using Xunit;
+using AppContext = JALVIVIK.VPN.Client.UserInterface.AppContext;
 
 namespace Tests.UI;
 
@@ -121,4 +131,51 @@ public class SmartcardTests : IDisposable
         Assert.False(PinCryptoHelper.SetPinForSmartcard("card-user1"));
         Assert.Null(Environment.GetEnvironmentVariable(PinVariable));
     }
+
+    [Fact]
+    public void SmartcardPageWaitsForACardThenTakesAPinOfTheCardsLength()
+    {
+        var store = new UserDataStore(Path.Combine(_dir, "userdata.json"));
+        store.AddUserData(new UserData { Username = "Work", AuthenticationType = AuthenticationType.SoftwareCertificate, CertificateCommonName = "user-a1" });
+        var appContext = new AppContext(new ConfigurationBuilder().Build(), new ClientErrorHandler());
+        using var wizard = new AddProfileWizard(appContext, store, new ConfigurationBuilder().Build());
+        wizard.Show();
+        Application.DoEvents();
+        T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        void WaitFor(Func<bool> condition)
+        {
+            for (var i = 0; i < 200 && !condition(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(25);
+            }
+        }
+        var next = Field<Button>(wizard, "btnNext");
+        Field<ProfileBasics>(wizard, "_profileBasics").SmartcardRadioButton.Checked = true;
+        next.PerformClick();
+        var page = Field<SmartcardSetup>(wizard, "_smartcardSetupView");
+        var info = Field<Label>(page, "lblInfo");
+        WaitFor(() => info.Text != ProfileWizardText("lblValidateSmartCard"));
+        Assert.Null(page.CommonName);
+        Assert.Equal(ProfileWizardText("pleaseInsertSc"), info.Text);
+        Assert.False(next.Enabled);
+
+        // The page looks again while it is shown and no card is in.
+        InsertCard("/CN=card-user1/O=AWCP", "digitalSignature");
+        WaitFor(() => page.CommonName != null);
+        Assert.Equal("card-user1", page.CommonName);
+        Assert.False(page.UsesDefaultPin);
+
+        var pin = Field<TextBox>(page, "txtBxPin");
+        pin.Text = "1234";
+        Assert.False(next.Enabled);
+        pin.Text = "123456";
+        Assert.True(next.Enabled);
+        Assert.Equal("123456", page.Pin);
+    }
+
+    private static string ProfileWizardText(string name) =>
+        (string)typeof(SmartcardSetup).Assembly.GetType("JALVIVIK.VPN.Client.UserInterface.Resources.Languages.ProfileWizardViewLanguageRsrc")
+            .GetProperty(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 }
