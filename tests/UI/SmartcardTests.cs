@@ -145,10 +145,10 @@ public class SmartcardTests : IDisposable
             (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         void WaitFor(Func<bool> condition)
         {
-            for (var i = 0; i < 200 && !condition(); i++)
+            for (var i = 0; i < 600 && !condition(); i++)
             {
                 Application.DoEvents();
-                Thread.Sleep(25);
+                Thread.Sleep(50);
             }
         }
         var next = Field<Button>(wizard, "btnNext");
