@@ -683,6 +683,7 @@ namespace JALVIVIK.VPN.Client
                     {
                         isReconnecting = false;
                         OnGetConfig();
+                        lastError = VpnError.OK;
                         ChangeStatus(VpnConnectionState.CONNECTED);
                         OnReconnectGetConfigToConnectedTransition();
                     }
@@ -811,6 +812,10 @@ namespace JALVIVIK.VPN.Client
                         if (openvpnMessage.StartsWith(">HOLD:Waiting"))
                         {
                             log.Information("Connection lost...");
+                            // The reconnect is a new CONNECTING phase with its own timeout and
+                            // its own tolerated RESOLVE.
+                            connectingStart = DateTime.MinValue;
+                            resolveCount = 0;
                             SendCmdToOpenVpn("hold release");
                             isReconnecting = true;
                             OnHoldWaiting();
@@ -875,8 +880,8 @@ namespace JALVIVIK.VPN.Client
         public void OnIpAssigned(string strTapIp, string strServerIp) { log.Debug("OnIpAssigned"); localVpnIp = strTapIp; remoteServerVpnIp = strServerIp; }
         public void OnConnectedBcToConnectedTransition() { log.Debug("OnConnectedBcToConnectedTransition"); }
         /// <summary>
-        /// connectingStart is MinValue only after a reset or a new server, so this records the
-        /// connection time only in that case.
+        /// connectingStart is MinValue only after a reset, a new server or a lost connection, so this
+        /// records the connection time only in that case.
         /// </summary>
         public void OnConnected() { if (connectingStart == DateTime.MinValue) connectionStart = DateTime.Now; }
         public void OnTrafficInternalError() { }
