@@ -1,8 +1,11 @@
+using JALVIVIK.Heartbeat.Interfaces.Dto;
 using JALVIVIK.VPN.Client.UserInterface.Models;
 using JALVIVIK.VPN.Client.UserInterface.Resources.Languages;
 using JALVIVIK.VPN.Client.UserInterface.ViewHelpers;
 using JALVIVIK.VPN.Client.UserInterface.ViewHelpers.ResourceHelper;
 using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard;
+using JALVIVIK.VPN.Client.UserInterface.VPN;
+using JALVIVIK.WWH.Client;
 using Microsoft.Extensions.Configuration;
 
 namespace JALVIVIK.VPN.Client.UserInterface;
@@ -23,6 +26,21 @@ public class AppContext
     }
 
     public ClientType ClientType { get; }
+
+    /// <summary>
+    /// The VPN servers the management-server connection fetched, for connecting.
+    /// </summary>
+    public List<VpnServerListDto> VpnServerList { get; set; } = new();
+
+    /// <summary>
+    /// The user as the management server knows them.
+    /// </summary>
+    public UserInfoResponse? UserInfo { get; set; }
+
+    /// <summary>
+    /// The VPN that connect and disconnect drive, the management server's remote requests too.
+    /// </summary>
+    public VpnClient? VpnClient { get; set; }
 
     public event EventHandler<UserData> OnSelectedProfileUpdated;
 

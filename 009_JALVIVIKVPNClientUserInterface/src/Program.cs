@@ -98,7 +98,11 @@ static class Program
 
             mainWindow.SetMinimized(startMinimized);
 
+            var wwhClient = ServiceCollectionProvider.GetRequiredService<WwhClientFactory>().Create();
+
             Application.Run(mainWindow);
+
+            wwhClient.Stop();
         }
         catch (Exception ex)
         {
@@ -223,6 +227,14 @@ static class Program
             Converters = { new StringEnumConverter() },
         };
 
+        ServiceCollectionProvider = AddServices(_configuration).BuildServiceProvider();
+    }
+
+    /// <summary>
+    /// The services the client is built of, over the given configuration.
+    /// </summary>
+    internal static ServiceCollection AddServices(IConfiguration configuration)
+    {
         var services = new ServiceCollection();
 
         // dispose: false leaves disposal of the static Serilog logger to the application rather
@@ -230,7 +242,7 @@ static class Program
         services.AddLogging(builder => { builder.AddSerilog(dispose: false); }); // you build up a serilog configuration and then added it to the extensions logger.
 
         // Configure services
-        services.AddSingleton<IConfiguration>(_configuration)
+        services.AddSingleton<IConfiguration>(configuration)
                 .AddSingleton<MainWindow>()
                 .AddSingleton<ConfigView>()
                 .AddSingleton<ConnectView>()
@@ -249,7 +261,7 @@ static class Program
         services.AddSingleton<WwhClientFactory>();
 
         // Checked once at startup so a missing server fails early instead of on first request.
-        var wwhServer = _configuration["Settings:WwhServer"] ?? throw new Exception("No wwhServer in config file");
+        var wwhServer = configuration["Settings:WwhServer"] ?? throw new Exception("No wwhServer in config file");
         services.AddHttpClient("wwh", x =>
         {
             x.BaseAddress = new Uri(wwhServer);
@@ -302,7 +314,7 @@ static class Program
         })
         .SetHandlerLifetime(System.Threading.Timeout.InfiniteTimeSpan);
 
-        ServiceCollectionProvider = services.BuildServiceProvider();
+        return services;
     }
 
     private static void ConfigureLogging()

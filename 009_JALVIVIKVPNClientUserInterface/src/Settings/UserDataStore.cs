@@ -21,6 +21,8 @@ public class UserDataStore
 
     public event EventHandler OnLanguageUpdated;
 
+    public event EventHandler OnWwhLegacyUpdated;
+
     public UserDataStore() : this(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Telsarel", "userdata.json"))
     {
     }
@@ -165,6 +167,7 @@ public class UserDataStore
     {
         _userSetting.IsWwhLegacy = isLegacy;
         Save();
+        OnWwhLegacyUpdated?.Invoke(this, EventArgs.Empty);
     }
 
     public bool GetDisableRemoteVpn()

@@ -25,23 +25,41 @@ public class ProxyHttpClientHandler : HttpClientHandler
 
 /// <summary>
 /// Sends through the user's proxy with the client certificate of the selected profile, looked up
-/// by its common name when the handler is built.
+/// by its common name when a request goes out and the selected profile is another than before
+/// (the handler lives as long as the program).
 /// </summary>
 public class CertBasedHttpClientHandler : ProxyHttpClientHandler
 {
+    private readonly UserDataStore _userDataStore;
+    private string? _commonName;
+
     public CertBasedHttpClientHandler(UserDataStore userDataStore, IConfiguration configuration, ILogger<CertBasedHttpClientHandler> logger)
         : base(userDataStore, configuration, logger)
     {
+        _userDataStore = userDataStore;
         ClientCertificateOptions = ClientCertificateOption.Manual;
-        var profile = userDataStore.GetUserDataList().Find(x => x.isSelected);
-        var certificate = profile == null ? null : CertificateHelper.GetCert(profile.CertificateCommonName);
-        if (certificate != null)
+    }
+
+    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    {
+        var commonName = _userDataStore.GetUserDataList().Find(x => x.isSelected)?.CertificateCommonName ?? "";
+        lock (ClientCertificates)
         {
-            ClientCertificates.Add(certificate);
+            if (commonName != _commonName)
+            {
+                _commonName = commonName;
+                ClientCertificates.Clear();
+                var certificate = CertificateHelper.GetCert(commonName);
+                if (certificate != null)
+                {
+                    ClientCertificates.Add(certificate);
+                }
+                else
+                {
+                    _logger.LogWarning("No client certificate for the selected profile");
+                }
+            }
         }
-        else
-        {
-            _logger.LogWarning("No client certificate for the selected profile");
-        }
+        return base.SendAsync(request, cancellationToken);
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in for the management server (WWH) the client talks to: the real one is the maker's and
-// can't be had. A small HTTP server on 127.0.0.1 answering the legacy protocol (LegacyRoutes) from
-// the data file it is started with (WwhState) and from the requests, plus admin requests that queue
-// remote calls (AdminRoutes). Further protocols add their routes with StandInServer.Map.
+// can't be had. A small HTTP server on 127.0.0.1 answering the legacy protocol (LegacyRoutes) and
+// WWH3 (Wwh3Routes) from the data file it is started with (WwhState) and from the requests, plus
+// admin requests that queue remote calls and tasks (AdminRoutes). Further protocols add their routes
+// with StandInServer.Map.
 //   mono WwhServer.exe [--data wwh-data.json] [--port N]   (port 0 or none: a free port)
 using System.Threading;
 

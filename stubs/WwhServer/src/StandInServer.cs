@@ -1,6 +1,6 @@
 // Stand-in for the management server (WWH), see Program.cs: the HTTP listener on 127.0.0.1 and its
-// route table. Each protocol maps its path prefix to a handler (the legacy protocol takes "/", the
-// admin requests "/admin/"); the longest matching prefix answers.
+// route table. Each protocol maps its path prefix to a handler (the legacy protocol takes "/", WWH3
+// "/wwh3/", the admin requests "/admin/"); the longest matching prefix answers.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -28,6 +28,7 @@ public class StandInServer : IDisposable
 		listener.Prefixes.Add(BaseUrl);
 		Map("/", new LegacyRoutes(state).Handle);
 		Map("/admin/", new AdminRoutes(state).Handle);
+		Map(Wwh3Routes.Prefix, new Wwh3Routes(state).Handle);
 	}
 
 	public void Map(string prefix, RouteHandler handler)

@@ -1,6 +1,8 @@
 // Stand-in for the management server (WWH), see Program.cs: what the server knows, loaded from the
 // data file it is started with and changed by the requests it receives (VMs deleted or extended,
-// update status, remote calls queued by the admin route and the client's answers to them).
+// update status, remote calls and WWH3 tasks queued by the admin route and the client's answers to
+// them, WWH3 tokens issued).
+using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace WwhServer;
@@ -14,6 +16,9 @@ public class WwhState
 	readonly JArray acks = new JArray();
 	readonly JArray pushed = new JArray();
 	readonly JObject acceptedDelays = new JObject();
+	readonly List<JObject> tasks = new List<JObject>();
+	readonly JArray results = new JArray();
+	readonly Dictionary<string, DateTime> tokens = new Dictionary<string, DateTime>();
 	JObject updateStatus;
 	JObject xRemote;
 	int inits;
@@ -28,6 +33,11 @@ public class WwhState
 
 	/// <summary>Seconds the client waits between heartbeats ("cdel").</summary>
 	public int ClientDelay => (int?)data["clientDelay"] ?? 5;
+
+	/// <summary>WWH3: failed heartbeats in a row before the client waits waitingPeriod seconds.</summary>
+	public int RetryBeforeWait => (int?)data["retryBeforeWait"] ?? 5;
+
+	public int WaitingPeriod => (int?)data["waitingPeriod"] ?? 30;
 
 	public string MinClientVersion => (string)data["minClientVersion"] ?? "";
 
@@ -138,6 +148,61 @@ public class WwhState
 		}
 	}
 
+	/// <summary>A WWH3 token (HeartbeatAccessTokenDto) living "tokenLifetime" seconds (default 3600).</summary>
+	public JObject IssueToken()
+	{
+		lock (sync)
+		{
+			var begin = DateTime.UtcNow;
+			var end = begin.AddSeconds((int?)data["tokenLifetime"] ?? 3600);
+			var jwt = "standin." + Guid.NewGuid().ToString("N");
+			tokens[jwt] = end;
+			return new JObject { ["BeginDate"] = begin, ["EndDate"] = end, ["Jwt"] = jwt, ["IotTimeseriesUrl"] = "" };
+		}
+	}
+
+	public bool ValidToken(string jwt)
+	{
+		lock (sync)
+			return tokens.TryGetValue(jwt, out var end) && end > DateTime.UtcNow;
+	}
+
+	/// <summary>Queues a WWH3 task (HeartbeatTaskDto) for the next heartbeat.</summary>
+	public JObject QueueTask(string type, string action, JToken parameter)
+	{
+		var task = new JObject
+		{
+			["Type"] = type,
+			["Parameter"] = new JObject { ["Action"] = action, ["ActionId"] = Guid.NewGuid(), ["Parameter"] = parameter },
+		};
+		lock (sync)
+		{
+			tasks.Add(task);
+			Monitor.PulseAll(sync);
+		}
+		return task;
+	}
+
+	/// <summary>Hands out the queued WWH3 tasks, waiting up to the given time for one.</summary>
+	public JArray TakeTasks(TimeSpan wait)
+	{
+		lock (sync)
+		{
+			var until = DateTime.UtcNow + wait;
+			while (tasks.Count == 0 && DateTime.UtcNow < until)
+				Monitor.Wait(sync, until - DateTime.UtcNow);
+			var taken = new JArray(tasks);
+			tasks.Clear();
+			return taken;
+		}
+	}
+
+	public void AddResult(JObject result)
+	{
+		lock (sync)
+			results.Add(result);
+	}
+
 	public JObject Snapshot()
 	{
 		lock (sync)
@@ -152,6 +217,9 @@ public class WwhState
 				["updateStatus"] = updateStatus?.DeepClone(),
 				["xRemote"] = xRemote?.DeepClone(),
 				["pushed"] = pushed.DeepClone(),
+				["tokens"] = tokens.Count,
+				["tasks"] = new JArray(tasks),
+				["results"] = results.DeepClone(),
 			};
 	}
 }

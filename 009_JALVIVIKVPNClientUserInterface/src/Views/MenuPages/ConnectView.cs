@@ -2,6 +2,7 @@ using JALVIVIK.VPN.Client.Models;
 using JALVIVIK.VPN.Client.UserInterface.Resources.Languages;
 using JALVIVIK.VPN.Client.UserInterface.Settings;
 using JALVIVIK.VPN.Client.UserInterface.ViewHelpers.ResourceHelper;
+using JALVIVIK.VPN.Client.UserInterface.Wwh;
 
 namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages;
 
@@ -19,7 +20,7 @@ public class ConnectView : Form
     private readonly Label lblTime = new();
     private VpnConnectionState _state = VpnConnectionState.DISCONNECTED;
 
-    public ConnectView(AppContext appContext, UserDataStore userDataStore)
+    public ConnectView(AppContext appContext, UserDataStore userDataStore, WwhClient wwhClient)
     {
         _appContext = appContext;
         BackColor = SystemColors.Window;
@@ -60,6 +61,8 @@ public class ConnectView : Form
             this.SafeInvoke(x => x.ShowStatus());
         };
         userDataStore.OnLanguageUpdated += (s, e) => this.SafeInvoke(x => x.ShowStatus());
+        wwhClient.OnStatusChanged += (s, online) => imgWwhStatus.SafeInvoke(x => x.Image = online
+            ? ResourceCollection.Images.WWH_Status_Connected : ResourceCollection.Images.WWH_Status_Disconnected);
     }
 
     private void ShowStatus()
