@@ -61,8 +61,14 @@ public class ConnectView : Form
             this.SafeInvoke(x => x.ShowStatus());
         };
         userDataStore.OnLanguageUpdated += (s, e) => this.SafeInvoke(x => x.ShowStatus());
-        wwhClient.OnStatusChanged += (s, online) => imgWwhStatus.SafeInvoke(x => x.Image = online
-            ? ResourceCollection.Images.WWH_Status_Connected : ResourceCollection.Images.WWH_Status_Disconnected);
+        // The connection is stopped once more when the client exits, after this page is gone.
+        wwhClient.OnStatusChanged += (s, online) =>
+        {
+            if (!IsDisposed)
+            {
+                imgWwhStatus.SafeInvoke(x => x.Image = online ? ResourceCollection.Images.WWH_Status_Connected : ResourceCollection.Images.WWH_Status_Disconnected);
+            }
+        };
     }
 
     private void ShowStatus()
