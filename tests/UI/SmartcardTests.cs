@@ -24,6 +24,7 @@ public class SmartcardTests : IDisposable
     private const string PinVariable = "{5D4523F2-7C03-40e0-8599-A0B8904C1618}";
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "i9-card-" + Guid.NewGuid().ToString("N"));
     private readonly Dictionary<string, string> _oldVariables = new();
+    private readonly string _oldDir = Environment.CurrentDirectory;
 
     public SmartcardTests()
     {
@@ -33,10 +34,13 @@ public class SmartcardTests : IDisposable
         SetVariable("XDG_DATA_HOME", Path.Combine(_dir, "data"));
         SetVariable(PinVariable, null);
         GlobalContext.IsNextGenSc = false;
+        // The PIN tools are started from the program's folder, as the program runs in it.
+        Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
     }
 
     public void Dispose()
     {
+        Environment.CurrentDirectory = _oldDir;
         foreach (var variable in _oldVariables)
         {
             Environment.SetEnvironmentVariable(variable.Key, variable.Value);
@@ -173,6 +177,121 @@ public class SmartcardTests : IDisposable
         pin.Text = "123456";
         Assert.True(next.Enabled);
         Assert.Equal("123456", page.Pin);
+    }
+
+    private static T Field<T>(object owner, string name) =>
+        (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+    private static void WaitFor(Func<bool> condition)
+    {
+        for (var i = 0; i < 600 && !condition(); i++)
+        {
+            Application.DoEvents();
+            Thread.Sleep(50);
+        }
+    }
+
+    /// <summary>
+    /// Puts a card with this PIN in the reader, takes the add-profile wizard to its smartcard page
+    /// and waits until the page has read the card; Next then runs the wizard's smartcard setup.
+    /// </summary>
+    private (AddProfileWizard Wizard, UserDataStore Store, Button Next, SmartcardSetup Page) OpenSmartcardPage(
+        string subject, string cardPin, string atr = null)
+    {
+        InsertCard(subject, "digitalSignature", atr);
+        File.WriteAllText(Path.Combine(_dir, "card", "pin"), cardPin);
+        var store = new UserDataStore(Path.Combine(_dir, "userdata.json"));
+        store.AddUserData(new UserData { Username = "Work", AuthenticationType = AuthenticationType.SoftwareCertificate, CertificateCommonName = "user-a1" });
+        var wizard = new AddProfileWizard(new AppContext(new ConfigurationBuilder().Build(), new ClientErrorHandler()), store, new ConfigurationBuilder().Build());
+        wizard.Show();
+        Application.DoEvents();
+        var next = Field<Button>(wizard, "btnNext");
+        Field<ProfileBasics>(wizard, "_profileBasics").SmartcardRadioButton.Checked = true;
+        next.PerformClick();
+        var page = Field<SmartcardSetup>(wizard, "_smartcardSetupView");
+        WaitFor(() => page.CommonName != null);
+        return (wizard, store, next, page);
+    }
+
+    private string CardPin => File.ReadAllText(Path.Combine(_dir, "card", "pin"));
+
+    private string[] PinFiles => Directory.Exists(Path.Combine(_dir, "data"))
+        ? Directory.GetFiles(Path.Combine(_dir, "data"), "*", SearchOption.AllDirectories) : new string[0];
+
+    [Fact]
+    public void CardsPinCheckedByPinverifAddsTheProfileAndStoresThePin()
+    {
+        var (wizard, store, next, page) = OpenSmartcardPage("/CN=card-user2/O=velretro/OU=smartcard", "2468", "3B959540FFAE01030000");
+        using (wizard)
+        {
+            Assert.Equal("card-user2", page.CommonName);
+            Assert.False(page.UsesDefaultPin);
+            Field<TextBox>(page, "txtBxPin").Text = "2468";
+            next.PerformClick();
+            Application.DoEvents();
+
+            Assert.IsType<SmartcardSuccess>(Field<Form>(wizard, "_currentForm"));
+            var profile = store.GetUserDataList().Single(x => x.CertificateCommonName == "card-user2");
+            Assert.Equal(AuthenticationType.Smartcard, profile.AuthenticationType);
+            Assert.True(PinCryptoHelper.SetPinForSmartcard("card-user2"));
+            Assert.Equal("2468", Environment.GetEnvironmentVariable(PinVariable));
+            next.PerformClick();
+            Assert.True(wizard.NewProfileAdded);
+        }
+    }
+
+    [Fact]
+    public void WrongPinIsRefusedAndNothingIsStored()
+    {
+        var (wizard, store, next, page) = OpenSmartcardPage("/CN=card-user1/O=AWCP", "13572468");
+        using (wizard)
+        {
+            Assert.Equal("card-user1", page.CommonName);
+            Assert.False(page.UsesDefaultPin);
+            Field<TextBox>(page, "txtBxPin").Text = "86427531";
+
+            // The refusal is a message box; close it when it shows.
+            var boxes = 0;
+            using var closer = new System.Windows.Forms.Timer { Interval = 100 };
+            closer.Tick += (s, e) =>
+            {
+                foreach (var box in Application.OpenForms.OfType<Form>().Where(x => x.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    boxes++;
+                    box.Close();
+                }
+            };
+            closer.Start();
+            next.PerformClick();
+            closer.Stop();
+
+            Assert.Equal(1, boxes);
+            Assert.Same(page, Field<Form>(wizard, "_currentForm"));
+            Assert.DoesNotContain(store.GetUserDataList(), x => x.CertificateCommonName == "card-user1");
+            Assert.Empty(PinFiles);
+            Assert.Equal("13572468", CardPin);
+        }
+    }
+
+    [Fact]
+    public void CardWithTheDefaultPinGetsTheNewPin()
+    {
+        var (wizard, store, next, page) = OpenSmartcardPage("/CN=card-user1/O=AWCP", "48132173");
+        using (wizard)
+        {
+            Assert.True(page.UsesDefaultPin);
+            Field<TextBox>(page, "txtBxPin").Text = "24681357";
+            Assert.False(next.Enabled);
+            Field<TextBox>(page, "txtBxPinRepeat").Text = "24681357";
+            Assert.True(next.Enabled);
+            next.PerformClick();
+            Application.DoEvents();
+
+            Assert.Equal("24681357", CardPin);
+            Assert.IsType<SmartcardSuccess>(Field<Form>(wizard, "_currentForm"));
+            Assert.Contains(store.GetUserDataList(), x => x.CertificateCommonName == "card-user1" && x.AuthenticationType == AuthenticationType.Smartcard);
+            Assert.Single(PinFiles, x => Path.GetFileName(x) == "card-user1");
+        }
     }
 
     private static string ProfileWizardText(string name) =>

@@ -338,7 +338,7 @@ public class PinCryptoHelper
   {
     Process process = new Process();
 
-    process.StartInfo.FileName = "Resources\\exe\\pinverif.exe";
+    process.StartInfo.FileName = "Resources/exe/pinverif.exe";
     process.StartInfo.Arguments = $"\"{commonName ?? string.Empty}\" \"{pin ?? string.Empty}\"";
     process.StartInfo.WorkingDirectory = "";
 

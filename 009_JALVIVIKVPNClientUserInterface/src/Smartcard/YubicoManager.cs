@@ -11,7 +11,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Smartcard
     /// </summary>
     public class YubicoManager
     {
-        private string pivToolPath = @"yubico\yubico-piv-tool.exe";
+        private string pivToolPath = @"yubico/yubico-piv-tool.exe";
         private string defaultPin = "48132173";
         private ILogger log = Log.ForContext<YubicoManager>();
 
