@@ -76,7 +76,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
             // followed by 3. With none, the default profile name is used.
             string name = userDataList.Any() ? $"{ProfileWizardViewLanguageRsrc.profile} {userDataList.Count() + 1}"
                 : ProfileWizardViewLanguageRsrc.defaultProfile;
-            _firstProfile = new FirstProfile(appContext, userDataStore);
+            _firstProfile = new FirstProfile(appContext, userDataStore, configuration);
             _profileBasics = new ProfileBasics(appContext, name);
 
 
@@ -149,6 +149,12 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
             // constructor included; switching it off and on again enables it.
             _currentForm.Enabled = false;
             _currentForm.Enabled = true;
+            // Mono raises the basics page's Shown when the constructor shows it, before Next
+            // listens to it, so its validity is taken here.
+            if (_currentForm == _profileBasics)
+            {
+                OnFormValidChanged(this, _profileBasics.IsFormValid);
+            }
             // This refreshes the list of common names in use when the wizard opens. The smartcard
             // setup view is created later and receives this list.
             _certificateList = _userDataStore.GetUserDataList().Select(x => x.CertificateCommonName).ToList();

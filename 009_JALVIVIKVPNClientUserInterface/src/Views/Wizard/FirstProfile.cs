@@ -14,6 +14,7 @@ using JALVIVIK.VPN.Client.UserInterface.Views.DetailDialogs;
 using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages;
 using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard;
 using JALVIVIK.VPN.Client.UserInterface.Resources.Languages;
+using Microsoft.Extensions.Configuration;
 namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
 {
     [Serializable]
@@ -46,6 +47,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
         private bool _itemSelected;
         private AppContext _appContext;
         private readonly UserDataStore _userDataStore;
+        private readonly IConfiguration _configuration;
         private IContainer components;
         private Label lblWelcome;
         private Label lblWelcomeInfo;
@@ -62,10 +64,11 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
         #endregion
         #region Constructors
 
-        public FirstProfile(AppContext appContext, UserDataStore userDataStore)
+        public FirstProfile(AppContext appContext, UserDataStore userDataStore, IConfiguration configuration)
         {
             _appContext = appContext;
             _userDataStore = userDataStore;
+            _configuration = configuration;
             InitializeComponent();
             // Must run after InitializeComponent because it overwrites the designer's label text
             // and picture.
@@ -127,14 +130,17 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
                 // The whole request must finish within 1.5 seconds. A timeout cancels it and
                 // throws, so a slow server is handled the same as an unreachable one.
                 var cancellationToken = new CancellationTokenSource(TimeSpan.FromSeconds(1.5));
-                var testRequest = await client.GetAsync("http://www.connectivity-check.example/", cancellationToken.Token);
+                var testRequest = await client.GetAsync(_configuration["Settings:ConnectivityCheckUrl"] ?? "http://www.connectivity-check.example/", cancellationToken.Token);
                 // A non-success HTTP status also counts as a failure and lands in the catch below.
                 testRequest.EnsureSuccessStatusCode();
+                // A check that passes after the proxy was set takes the hint away again.
+                this.SafeInvoke(x => x.lblProxy.Visible = x.btnProxy.Visible = false);
             }
             catch (Exception)
             {
-                this.lblProxy.SafeInvoke(x => x.Visible = true);
-                this.btnProxy.SafeInvoke(x => x.Visible = true);
+                // The first check runs on a worker; the page, whose window exists, carries the
+                // change to the UI thread (the hidden label and button have no window yet).
+                this.SafeInvoke(x => x.lblProxy.Visible = x.btnProxy.Visible = true);
             }
 
         }

@@ -67,12 +67,11 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
       labelTitle.TabIndex = 0;
       labelTitle.Text = "Big-LinX Software Certificate";
 
-      lblInfoSwCertWelcome.AutoSize = true;
       lblInfoSwCertWelcome.Font = new Font( "Arial", 10.2f, FontStyle.Regular, GraphicsUnit.Point, 0 );
       lblInfoSwCertWelcome.Location = new Point( 15, 42 );
       lblInfoSwCertWelcome.MaximumSize = new Size( 580, 0 );
       lblInfoSwCertWelcome.Name = "lblInfoSwCertWelcome";
-      lblInfoSwCertWelcome.Size = new Size( 565, 32 );
+      lblInfoSwCertWelcome.Size = new Size( 565, 54 );
       lblInfoSwCertWelcome.TabIndex = 4;
       lblInfoSwCertWelcome.Text = "This procedure downloads a certificate to assign the Big-LinX Client software to the user account which you will use for log into your Big-LinX Web Portal.";
       lblInfoSwCertWelcome.Click += new EventHandler( lblInfoSwCertWelcome_Click );

@@ -1,0 +1,188 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using System.Windows.Forms;
+using JALVIVIK.VPN.Client.UserInterface.Models;
+using JALVIVIK.VPN.Client.UserInterface.Settings;
+using JALVIVIK.VPN.Client.UserInterface.Smartcard;
+using JALVIVIK.VPN.Client.UserInterface.ViewHelpers;
+using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard;
+using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelPages.SoftwareCertViews;
+using JALVIVIK.VPN.Client.UserInterface.Views.Wizard;
+using Microsoft.Extensions.Configuration;
+using Xunit;
+using UiContext = JALVIVIK.VPN.Client.UserInterface.AppContext;
+
+namespace Tests.UI;
+
+// The add-profile wizard's software-certificate path through its own buttons, on the sscep stand-in
+// (beside the tests) and Debian's openssl; a loopback listener stands for the SCEP server.
+public class AddProfileWizardTests : IDisposable
+{
+    private const string CnPrefix = "i13-wizard-test-";
+    private readonly TcpListener _scepServer = new TcpListener(IPAddress.Loopback, 0);
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "i13-wizard-" + Guid.NewGuid().ToString("N"));
+    private readonly IConfiguration _configuration;
+    private readonly UiContext _appContext;
+    private readonly UserDataStore _store;
+    private readonly SynchronizationContext _oldContext = SynchronizationContext.Current;
+
+    public AddProfileWizardTests()
+    {
+        // as under Application.Run, the wizard's awaits come back to the UI thread
+        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        _scepServer.Start();
+        var closed = new TcpListener(IPAddress.Loopback, 0);
+        closed.Start();
+        var closedPort = ((IPEndPoint)closed.LocalEndpoint).Port;
+        closed.Stop();
+        _configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["Settings:ScepUrl"] = $"http://127.0.0.1:{((IPEndPoint)_scepServer.LocalEndpoint).Port}/scep/pkiclient.exe",
+            ["Settings:ScepPath"] = "/sscep.exe",
+            ["Settings:OpensslPath"] = "/../../../../../../../../../../usr/bin/openssl",
+            ["Settings:ConnectivityCheckUrl"] = $"http://127.0.0.1:{closedPort}/",
+        }).Build();
+        _appContext = new UiContext(_configuration, new ClientErrorHandler());
+        _store = new UserDataStore(Path.Combine(_dir, "userdata.json"));
+    }
+
+    public void Dispose()
+    {
+        SynchronizationContext.SetSynchronizationContext(_oldContext);
+        _scepServer.Stop();
+        if (Directory.Exists(_dir))
+        {
+            Directory.Delete(_dir, true);
+        }
+        var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+        store.Open(OpenFlags.ReadWrite);
+        foreach (var certificate in new X509Certificate2Collection(store.Certificates))
+        {
+            if (certificate.Subject.Contains(CnPrefix))
+            {
+                store.Remove(certificate);
+            }
+        }
+        store.Close();
+    }
+
+    private static T Field<T>(object owner, string name)
+    {
+        return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+    }
+
+    private static Form Page(AddProfileWizard wizard)
+    {
+        return Field<Form>(wizard, "_currentForm");
+    }
+
+    // pumps the UI until the condition holds (checks and the certificate request run on workers)
+    private static void WaitFor(Func<bool> condition, int seconds = 60)
+    {
+        var end = DateTime.Now.AddSeconds(seconds);
+        while (!condition())
+        {
+            Assert.True(DateTime.Now < end, "timed out");
+            Application.DoEvents();
+            Thread.Sleep(20);
+        }
+    }
+
+    [Fact]
+    public void FirstProfileGetsItsCertificateOverScepAndIsStored()
+    {
+        using var wizard = new AddProfileWizard(_appContext, _store, _configuration);
+        wizard.Show();
+        var next = Field<Button>(wizard, "btnNext");
+
+        // the connectivity check's address is unreachable: the page offers the proxy setting
+        var firstProfile = Assert.IsType<FirstProfile>(Page(wizard));
+        WaitFor(() => firstProfile.Controls["btnProxy"].Visible, 10);
+
+        next.PerformClick();
+        var basics = Assert.IsType<ProfileBasics>(Page(wizard));
+        basics.ProfileNameTextBox.Text = "Work";
+        next.PerformClick();
+        Assert.IsType<SwCertWelcome>(Page(wizard));
+        next.PerformClick();
+        var setup = Assert.IsType<SwCertSetup>(Page(wizard));
+        Assert.False(next.Enabled);
+        setup.SoftwareCertTextBox.Text = CnPrefix + "a";
+        Assert.True(next.Enabled);
+        next.PerformClick();
+        WaitFor(() => Page(wizard) is SwCertSuccess or SwCertError);
+        Assert.IsType<SwCertSuccess>(Page(wizard));
+        WaitFor(() => _store.GetUserDataList().Any());
+
+        Assert.NotNull(CertificateHelper.GetCert(CnPrefix + "a"));
+        var profile = Assert.Single(_store.GetUserDataList());
+        Assert.Equal(("Work", AuthenticationType.SoftwareCertificate, CnPrefix + "a"),
+            (profile.Username, profile.AuthenticationType, profile.CertificateCommonName));
+
+        next.PerformClick();
+        Assert.True(wizard.NewProfileAdded);
+        Assert.False(wizard.Visible);
+    }
+
+    [Fact]
+    public void FailedEnrollmentShowsTheErrorPageAndBackReturnsToTheSetup()
+    {
+        _store.AddUserData(new UserData { Username = "Home", CertificateCommonName = CnPrefix + "home" });
+        _scepServer.Stop();
+        using var wizard = new AddProfileWizard(_appContext, _store, _configuration);
+        wizard.Show();
+        Application.DoEvents();
+        var next = Field<Button>(wizard, "btnNext");
+
+        // with a profile the wizard starts on the basics page, whose suggested name is valid
+        Assert.IsType<ProfileBasics>(Page(wizard));
+        Assert.True(next.Enabled);
+        next.PerformClick();
+        next.PerformClick();
+        var setup = Assert.IsType<SwCertSetup>(Page(wizard));
+        setup.SoftwareCertTextBox.Text = CnPrefix + "b";
+        next.PerformClick();
+        WaitFor(() => Page(wizard) is SwCertError);
+        Assert.False(next.Enabled);
+
+        Field<Button>(wizard, "btnBack").PerformClick();
+        Assert.Same(setup, Page(wizard));
+        Assert.Equal(CnPrefix + "b", setup.SoftwareCertTextBox.Text);
+        Assert.True(next.Enabled);
+        Assert.Equal(new[] { "Home" }, _store.GetUserDataList().Select(x => x.Username));
+        Assert.Null(CertificateHelper.GetCert(CnPrefix + "b"));
+    }
+
+    [Fact]
+    public void SetupAcceptsOnlyACommonNameNoProfileUsesAndEnterPassesItsValidity()
+    {
+        using var setup = new SwCertSetup(new List<string> { CnPrefix + "used" }, _appContext);
+        var reported = new List<bool>();
+        bool? entered = null;
+        setup.OnFormValidChanged += (s, valid) => reported.Add(valid);
+        setup.OnEnterPressed += (s, valid) => entered = valid;
+        var pressEnter = typeof(SwCertSetup).GetMethod("txtBxCommonName_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        foreach (var (text, valid, used) in new[]
+        {
+            ("   ", false, false),
+            (CnPrefix.ToUpperInvariant() + "USED", false, true),
+            (" " + CnPrefix + "used ", false, true),
+            (CnPrefix + "new", true, false),
+            ("", false, false),
+        })
+        {
+            setup.SoftwareCertTextBox.Text = text;
+            Assert.Equal(valid, setup.IsFormValid);
+            Assert.Equal(valid, reported.Last());
+            Assert.Equal(used, setup.ValidLabel.Text != string.Empty);
+
+            var key = new KeyEventArgs(Keys.Enter);
+            pressEnter.Invoke(setup, new object[] { setup.SoftwareCertTextBox, key });
+            Assert.Equal(valid, entered);
+            Assert.True(key.SuppressKeyPress);
+        }
+    }
+}
