@@ -109,7 +109,8 @@ public class AddProfileWizardTests : IDisposable
         next.PerformClick();
         var setup = Assert.IsType<SwCertSetup>(Page(wizard));
         Assert.False(next.Enabled);
-        setup.SoftwareCertTextBox.Text = CnPrefix + "a";
+        // the name is taken as the setup page checks it, without surrounding blanks
+        setup.SoftwareCertTextBox.Text = " " + CnPrefix + "a ";
         Assert.True(next.Enabled);
         next.PerformClick();
         WaitFor(() => Page(wizard) is SwCertSuccess or SwCertError);

@@ -353,14 +353,14 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
                 AuthStatus = false,
                 isSelected = false,
                 SmartCardPassword = string.Empty,
-                CertificateCommonName = _swCertSetupView.SoftwareCertTextBox.Text,
+                CertificateCommonName = _swCertSetupView.SoftwareCertTextBox.Text.Trim(),
                 Username = _profileBasics.ProfileNameTextBox.Text,
             });
         }
 
         private void RequestCertificate()
         {
-            string certCommonName = _swCertSetupView.SoftwareCertTextBox.Text;
+            string certCommonName = _swCertSetupView.SoftwareCertTextBox.Text.Trim();
             // All three settings are required; a missing key throws, and the caller shows the
             // error page.
             string scepPath = _configuration["Settings:ScepPath"] ?? throw new Exception("No scepPath in config file");
