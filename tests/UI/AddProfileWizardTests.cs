@@ -157,33 +157,56 @@ public class AddProfileWizardTests : IDisposable
     }
 
     [Fact]
-    public void SetupAcceptsOnlyACommonNameNoProfileUsesAndEnterPassesItsValidity()
+    public void CommonNameGoesOnOnlyWhenNotBlankAndNotUsedByAProfile()
     {
-        using var setup = new SwCertSetup(new List<string> { CnPrefix + "used" }, _appContext);
-        var reported = new List<bool>();
-        bool? entered = null;
-        setup.OnFormValidChanged += (s, valid) => reported.Add(valid);
-        setup.OnEnterPressed += (s, valid) => entered = valid;
-        var pressEnter = typeof(SwCertSetup).GetMethod("txtBxCommonName_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
-
-        foreach (var (text, valid, used) in new[]
+        var file = Path.Combine(Path.GetTempPath(), "i9-wizard-" + Guid.NewGuid().ToString("N") + ".json");
+        var store = new UserDataStore(file);
+        store.AddUserData(new UserData { Username = "Work", AuthenticationType = AuthenticationType.SoftwareCertificate, CertificateCommonName = "user-a1" });
+        var appContext = new UiContext(new ConfigurationBuilder().Build(), new ClientErrorHandler());
+        try
         {
-            ("   ", false, false),
-            (CnPrefix.ToUpperInvariant() + "USED", false, true),
-            (" " + CnPrefix + "used ", false, true),
-            (CnPrefix + "new", true, false),
-            ("", false, false),
-        })
-        {
-            setup.SoftwareCertTextBox.Text = text;
-            Assert.Equal(valid, setup.IsFormValid);
-            Assert.Equal(valid, reported.Last());
-            Assert.Equal(used, setup.ValidLabel.Text != string.Empty);
+            using var wizard = new AddProfileWizard(appContext, store, new ConfigurationBuilder().Build());
+            wizard.Show();
+            Application.DoEvents();
+            var next = Field<Button>(wizard, "btnNext");
+            var basics = Field<ProfileBasics>(wizard, "_profileBasics");
+            var setup = Field<SwCertSetup>(wizard, "_swCertSetupView");
 
-            var key = new KeyEventArgs(Keys.Enter);
-            pressEnter.Invoke(setup, new object[] { setup.SoftwareCertTextBox, key });
-            Assert.Equal(valid, entered);
-            Assert.True(key.SuppressKeyPress);
+            // Basics (name, software certificate) -> welcome -> common name.
+            basics.ProfileNameTextBox.Text = "Home";
+            next.PerformClick();
+            next.PerformClick();
+            Application.DoEvents();
+            Assert.Same(setup, Field<Form>(wizard, "_currentForm"));
+            Assert.False(next.Enabled);
+
+            setup.SoftwareCertTextBox.Text = "   ";
+            Assert.False(setup.IsFormValid);
+            Assert.False(next.Enabled);
+
+            // Used by a profile, whatever the case and surrounding blanks.
+            setup.SoftwareCertTextBox.Text = " USER-A1";
+            Assert.False(setup.IsFormValid);
+            Assert.False(next.Enabled);
+            Assert.NotEqual(string.Empty, setup.ValidLabel.Text);
+
+            setup.SoftwareCertTextBox.Text = "user-b2";
+            Assert.True(setup.IsFormValid);
+            Assert.True(next.Enabled);
+            Assert.Equal(string.Empty, setup.ValidLabel.Text);
+
+            // Enter on a blank name stays on the page and says why.
+            setup.SoftwareCertTextBox.Text = string.Empty;
+            var validateText = setup.ValidLabel.Text;
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(setup.SoftwareCertTextBox, new object[] { new KeyEventArgs(Keys.Enter) });
+            Application.DoEvents();
+            Assert.Same(setup, Field<Form>(wizard, "_currentForm"));
+            Assert.NotEqual(validateText, setup.ValidLabel.Text);
+        }
+        finally
+        {
+            File.Delete(file);
         }
     }
 }
