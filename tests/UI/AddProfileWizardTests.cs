@@ -112,7 +112,9 @@ public class AddProfileWizardTests : IDisposable
         // the name is taken as the setup page checks it, without surrounding blanks
         setup.SoftwareCertTextBox.Text = " " + CnPrefix + "a ";
         Assert.True(next.Enabled);
-        next.PerformClick();
+        // Enter in the name box goes on as Next does
+        typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(setup.SoftwareCertTextBox, new object[] { new KeyEventArgs(Keys.Enter) });
         WaitFor(() => Page(wizard) is SwCertSuccess or SwCertError);
         Assert.IsType<SwCertSuccess>(Page(wizard));
         WaitFor(() => _store.GetUserDataList().Any());
