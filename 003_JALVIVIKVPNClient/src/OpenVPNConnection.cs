@@ -125,6 +125,15 @@ namespace JALVIVIK.VPN.Client
             curState = VpnConnectionState.DISCONNECTED;
         }
 
+        /// <summary>
+        /// Waits for the run StartOpenVPN began to end, its OpenVPN process closed; false when it
+        /// still runs after the given time.
+        /// </summary>
+        public bool WaitForStop(int milliseconds)
+        {
+            return openVpnThread == null || openVpnThread == Thread.CurrentThread || openVpnThread.Join(milliseconds);
+        }
+
         public void AbortOpenVPN()
         {
             log.Information("stopOpenVPNBin(): setting bAbortAndBailOut");
@@ -1064,6 +1073,11 @@ namespace JALVIVIK.VPN.Client
             );
 
         public string LocalVpnIp => localVpnIp;
+
+        /// <summary>
+        /// The id of the OpenVPN process the run has started, -1 while there is none.
+        /// </summary>
+        public int ProcessId => vpnProcess?.Id ?? -1;
 
         public string RemoteServerVpnIp => remoteServerVpnIp;
 

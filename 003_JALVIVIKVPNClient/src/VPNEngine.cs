@@ -148,6 +148,25 @@ namespace JALVIVIK.VPN.Client
         }
 
         /// <summary>
+        /// Waits until the connection's run has ended after StopVPN; true when there is none.
+        /// </summary>
+        public bool WaitForStop(int milliseconds)
+        {
+            return this.vpnConnection == null || this.vpnConnection.WaitForStop(milliseconds);
+        }
+
+        /// <summary>
+        /// The connection's OpenVPN process id, -1 when none runs.
+        /// </summary>
+        public int OpenVpnProcessId
+        {
+            get
+            {
+                return this.vpnConnection == null ? -1 : this.vpnConnection.ProcessId;
+            }
+        }
+
+        /// <summary>
         /// Falls back to UNKOWN when no connection exists.
         /// </summary>
         public VpnError GetLastError()

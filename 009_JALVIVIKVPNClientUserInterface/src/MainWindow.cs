@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using JALVIVIK.VPN.Client.Models;
 using JALVIVIK.VPN.Client.UserInterface.Resources.Languages;
 using JALVIVIK.VPN.Client.UserInterface.Settings;
 using JALVIVIK.VPN.Client.UserInterface.ViewHelpers;
@@ -86,6 +87,8 @@ public class MainWindow : Form
 
         notifyIcon = new NotifyIcon(components) { Icon = Icon };
         new NotifyIconBuilder(this).SetupNotifyIcon(notifyIcon, components, new ContextMenuStrip());
+        ShowVpnStatusInTray(VpnConnectionState.DISCONNECTED);
+        _appContext.VPNStatusChangedEventHandler += arg => this.SafeInvoke(x => x.ShowVpnStatusInTray(arg.NewStatus));
 
         PrepareLanguage();
         _userDataStore.OnLanguageUpdated += (s, e) => this.SafeInvoke(x => x.PrepareLanguage());
@@ -98,6 +101,18 @@ public class MainWindow : Form
         menuConnect.Text = MainWindowLanguageRsrc.menuConnect;
         menuConfig.Text = MainWindowLanguageRsrc.menuSettings;
         menuSupport.Text = MainWindowLanguageRsrc.menuSupport;
+    }
+
+    /// <summary>
+    /// The tray icon shows the connected icon while the VPN is connected, else the disconnected one.
+    /// </summary>
+    private void ShowVpnStatusInTray(VpnConnectionState state)
+    {
+        var connected = state == VpnConnectionState.CONNECTED;
+        notifyIcon.Icon = _appContext.ClientType == ClientType.ULINK
+            ? (connected ? ResourceCollection.Images.Icon_Ulink_Connect : ResourceCollection.Images.Icon_Ulink_Disconnect)
+            : (connected ? ResourceCollection.Images.Icon_Blx_Connect : ResourceCollection.Images.Icon_Blx_Disconnect);
+        notifyIcon.Text = connected ? "Big LinX VPN Client - (Connected)" : "Big LinX VPN Client - (Not Connected)";
     }
 
     private void ShowPage(Form page)

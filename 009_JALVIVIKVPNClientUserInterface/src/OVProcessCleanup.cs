@@ -49,7 +49,7 @@ public static class OVProcessCleanup
         {
             // Matching the name as well as the ID avoids killing an unrelated process that reused
             // the recorded ID after a reboot.
-            if(process.ProcessName.StartsWith("openvpn") && process.Id == id)
+            if(IsOpenVpn(process) && process.Id == id)
             {
                 try {
                     process.Kill();
@@ -63,5 +63,22 @@ public static class OVProcessCleanup
         }
         // Cleared even when no process matched or the kill failed, so a stale ID is never retried.
         WriteID(-1);
+    }
+
+    /// <summary>
+    /// By the process name; under Mono a managed program runs as "mono", so there its command line
+    /// names it.
+    /// </summary>
+    private static bool IsOpenVpn(Process process)
+    {
+        try
+        {
+            return process.ProcessName.StartsWith("openvpn") || (process.ProcessName.StartsWith("mono") &&
+                File.ReadAllText($"/proc/{process.Id}/cmdline").Split('\0').Any(arg => Path.GetFileName(arg).StartsWith("openvpn")));
+        }
+        catch (Exception)
+        {
+            return false;
+        }
     }
 }

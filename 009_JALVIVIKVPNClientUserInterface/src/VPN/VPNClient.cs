@@ -37,12 +37,17 @@ namespace JALVIVIK.VPN.Client.UserInterface.VPN
         }
 
         /// <summary>
-        /// Each call builds a fresh session context and subscribes to the engine again, so calling
-        /// it twice delivers each status change twice. The result is always true; failures surface
-        /// only through status events.
+        /// Each call builds a fresh session context and subscribes to its connection; a connection
+        /// started before is ended first, its OpenVPN process included. The result is always true;
+        /// failures surface only through status and error events.
         /// </summary>
         public bool Connect(List<Heartbeat.Interfaces.Dto.VpnServerListDto> serverList)
         {
+            if (this.context != null)
+            {
+                Disconnect();
+                this.Engine.WaitForStop(10000);
+            }
             this.serverList = serverList;
             // The bandwidth limit is read from settings at connect time, so a changed limit takes
             // effect only on the next Connect.
@@ -50,6 +55,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.VPN
             this.context = new VpnSessionContext(this.commonName, this.proxyConfig, this.openVPNExecutable, this.tapAdapterName, settingsManager.GetBandwidthLimit(), serverList);
             this.Engine.SetContext(context);
             this.Engine.SubscribeVpnStatusChangedEvent(OnVPNStatusChangedEvent);
+            this.Engine.SubscribeErrorCallbackEvent(OnVPNErrorEvent);
             this.Engine.StartVPN();
 
             return true;
@@ -61,10 +67,9 @@ namespace JALVIVIK.VPN.Client.UserInterface.VPN
         }
 
 
-        /// <summary>
-        /// Starts null, so with no subscriber registered a status event will throw when raised.
-        /// </summary>
         private VPNStatusChangedEventHandler VPNStatusChangedEventHandler { get; set; } = null;
+
+        private VPNErrorEventHandler VPNErrorEventHandler { get; set; } = null;
 
         public bool SubscribeVpnStatusChangedEvent(VPNStatusChangedEventHandler handler)
         {
@@ -78,13 +83,35 @@ namespace JALVIVIK.VPN.Client.UserInterface.VPN
             return true;
         }
 
+        public bool SubscribeVpnErrorEvent(VPNErrorEventHandler handler)
+        {
+            this.VPNErrorEventHandler += handler;
+            return true;
+        }
+
+        public bool UnsubscribeVpnErrorEvent(VPNErrorEventHandler handler)
+        {
+            this.VPNErrorEventHandler -= handler;
+            return true;
+        }
+
         /// <summary>
         /// Raised by the engine and relayed as is; it runs on whatever thread the engine raises it
-        /// from.
+        /// from. Once the management interface answers, the OpenVPN process's id is kept for
+        /// OVProcessCleanup.
         /// </summary>
         public void OnVPNStatusChangedEvent(VPNStatusChangedEventArg arg)
         {
-            this.VPNStatusChangedEventHandler(arg);
+            if (arg.NewStatus == Client.Models.VpnConnectionState.HOLDRELEASE)
+            {
+                OVProcessCleanup.WriteID(this.Engine.OpenVpnProcessId);
+            }
+            this.VPNStatusChangedEventHandler?.Invoke(arg);
+        }
+
+        public void OnVPNErrorEvent(VPNErrorArg arg)
+        {
+            this.VPNErrorEventHandler?.Invoke(arg);
         }
 
         /// <summary>

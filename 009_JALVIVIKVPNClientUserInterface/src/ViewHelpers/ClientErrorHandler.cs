@@ -3,6 +3,7 @@ using JALVIVIK.VPN.Client.Models;
 using JALVIVIK.VPN.Client.UserInterface.Models;
 using JALVIVIK.VPN.Client.UserInterface.Resources.Languages;
 using JALVIVIK.VpnTap.Modules;
+using Microsoft.Extensions.Configuration;
 using Serilog;
 using System;
 
@@ -17,6 +18,13 @@ namespace JALVIVIK.VPN.Client.UserInterface.ViewHelpers
         private static ILogger log = Log.ForContext(typeof(ClientErrorHandler));
 
         private ClientError? currentError;
+
+        private readonly string tapAdapterName;
+
+        public ClientErrorHandler(IConfiguration configuration)
+        {
+            tapAdapterName = configuration["Settings:TapAdapterName"] ?? "";
+        }
 
         public void AddVpnError(VpnError vpnError)
         {
@@ -41,9 +49,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.ViewHelpers
                     error.Message = GenericContentsRsrc.ProxyAuthFailed;
                     break;
                 case VpnError.TAP_INVALID:
-                    // The second argument is a literal string rather than a looked-up value, so it
-                    // is inserted into the message exactly as written.
-                    error.Message = string.Format(GenericContentsRsrc.TapInvalid, error.Date, "ConfigurationManager.AppSettings[\"tapName\"]");
+                    error.Message = string.Format(GenericContentsRsrc.TapInvalid, error.Date, tapAdapterName);
                     break;
                 // An unlisted value clears a displayed VPN error and leaves the message empty, so
                 // nothing is added.

@@ -48,6 +48,12 @@ namespace JALVIVIK.VPN.Client.UserInterface.Resources.Languages {
             }
         }
         
+        internal static string connect {
+            get {
+                return ResourceManager.GetString("connect", resourceCulture);
+            }
+        }
+        
         internal static string connected {
             get {
                 return ResourceManager.GetString("connected", resourceCulture);
@@ -60,6 +66,12 @@ namespace JALVIVIK.VPN.Client.UserInterface.Resources.Languages {
             }
         }
         
+        internal static string disconnect {
+            get {
+                return ResourceManager.GetString("disconnect", resourceCulture);
+            }
+        }
+        
         internal static string disconnected {
             get {
                 return ResourceManager.GetString("disconnected", resourceCulture);
@@ -69,6 +81,18 @@ namespace JALVIVIK.VPN.Client.UserInterface.Resources.Languages {
         internal static string status {
             get {
                 return ResourceManager.GetString("status", resourceCulture);
+            }
+        }
+        
+        internal static string traffic {
+            get {
+                return ResourceManager.GetString("traffic", resourceCulture);
+            }
+        }
+        
+        internal static string vpnIp {
+            get {
+                return ResourceManager.GetString("vpnIp", resourceCulture);
             }
         }
     }

@@ -1,0 +1,168 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Resources;
+using JALVIVIK.Heartbeat.Interfaces.Dto;
+using JALVIVIK.VPN.Client;
+using JALVIVIK.VPN.Client.Models;
+using JALVIVIK.VPN.Client.UserInterface;
+using JALVIVIK.VPN.Client.UserInterface.Settings;
+using JALVIVIK.VPN.Client.UserInterface.ViewHelpers;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Win32;
+using Tests.VPN;
+using Xunit;
+using AppContext = JALVIVIK.VPN.Client.UserInterface.AppContext;
+
+namespace Tests.UI;
+
+/// <summary>
+/// The UI's connect jobs through AppContext and its VpnClient, on the openvpn stand-in with the
+/// stand-in's server mode as the VPN server.
+/// </summary>
+[Collection("VPN")]
+public class VpnConnectTests : IDisposable
+{
+    private readonly string userDataFile = Path.Combine(Path.GetTempPath(), "i12-ui-" + Guid.NewGuid().ToString("N"), "userdata.json");
+    private readonly object savedProcessId = Registry.GetValue(BLXCRegistry.GetUserKeyName(), "OVPID", null);
+    private readonly BlockingCollection<VPNStatusChangedEventArg> pending = new();
+    private readonly ClientErrorHandler errors;
+    private readonly AppContext appContext;
+    private Process vpnServer;
+
+    public VpnConnectTests()
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(userDataFile));
+        File.WriteAllText(userDataFile, "{\"UserDataList\":[{\"Username\":\"Profil 1\",\"AuthenticationType\":1,\"CertificateCommonName\":\"Test User\",\"isSelected\":true}]}");
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["Settings:OpenVpnPath"] = VpnEngineTests.OpenVpnPath,
+            ["Settings:TapAdapterName"] = "BLX-TAP",
+        }).Build();
+        errors = new ClientErrorHandler(configuration);
+        appContext = new AppContext(configuration, errors, new UserDataStore(userDataFile));
+        appContext.VPNStatusChangedEventHandler += pending.Add;
+    }
+
+    public void Dispose()
+    {
+        appContext.DisconnectVpn();
+        appContext.VpnClient.Engine.WaitForStop(10000);
+        vpnServer?.Kill();
+        vpnServer?.Dispose();
+        Directory.Delete(Path.GetDirectoryName(userDataFile), true);
+        if (savedProcessId == null)
+            Registry.CurrentUser.OpenSubKey(@"Software\AWCP\Client", true)?.DeleteValue("OVPID", false);
+        else
+            Registry.SetValue(BLXCRegistry.GetUserKeyName(), "OVPID", savedProcessId);
+    }
+
+    [Fact]
+    public void ConnectShowsTheAddressAndTrafficAndDisconnectEndsOpenVpn()
+    {
+        appContext.VpnServerList = new List<VpnServerListDto> { Server(FreePort()), Server(StartVpnServer()) };
+
+        appContext.ConnectVpn();
+        WaitFor(VpnConnectionState.CONNECTED);
+
+        VPNConnectionState connection = appContext.VpnClient.Engine.CurrentState;
+        Assert.Equal("10.8.0.2", connection.ClientIp);
+        Assert.Null(errors.GetCurrentError());
+        int processId = OVProcessCleanup.ReadID();
+        Assert.False(Process.GetProcessById(processId).HasExited);
+        Stopwatch watch = Stopwatch.StartNew();
+        while (appContext.VpnClient.Engine.CurrentState.ReceivedBytes == 0 && watch.Elapsed < TimeSpan.FromSeconds(15))
+            Thread.Sleep(200);
+        Assert.True(appContext.VpnClient.Engine.CurrentState.ReceivedBytes > 0 && appContext.VpnClient.Engine.CurrentState.SendBytes > 0);
+
+        appContext.DisconnectVpn();
+        WaitFor(VpnConnectionState.EXITED);
+        Assert.True(HasEnded(processId));
+    }
+
+    [Fact]
+    public void NoReachableServerShowsTheConnectError()
+    {
+        appContext.VpnServerList = new List<VpnServerListDto> { Server(FreePort()), Server(FreePort()) };
+
+        appContext.ConnectVpn();
+        WaitFor(VpnConnectionState.DISCONNECTED, VpnConnectionState.EXITING);
+        WaitFor(VpnConnectionState.DISCONNECTED, VpnConnectionState.EXITING);
+
+        ClientError error = errors.GetCurrentError();
+        Assert.Equal(GenericText("VpnConnectFailed"), error?.Message);
+        Assert.Equal(JALVIVIK.VPN.Client.UserInterface.Models.ClientErrorType.VPN, error.Type);
+    }
+
+    [Fact]
+    public void ASecondConnectEndsTheFirstConnectionAndItsOpenVpn()
+    {
+        appContext.VpnServerList = new List<VpnServerListDto> { Server(StartVpnServer()) };
+        appContext.ConnectVpn();
+        WaitFor(VpnConnectionState.CONNECTED);
+        int firstProcessId = OVProcessCleanup.ReadID();
+
+        appContext.VpnClient.Connect(appContext.VpnServerList);
+        WaitFor(VpnConnectionState.CONNECTED);
+
+        Assert.True(HasEnded(firstProcessId));
+        Assert.NotEqual(firstProcessId, OVProcessCleanup.ReadID());
+        Assert.Equal("10.8.0.3", appContext.VpnClient.Engine.CurrentState.ClientIp);
+    }
+
+    internal static string GenericText(string name)
+    {
+        return new ResourceManager("JALVIVIK.VPN.Client.UserInterface.Resources.Languages.GenericContentsRsrc", typeof(AppContext).Assembly).GetString(name);
+    }
+
+    private static bool HasEnded(int processId)
+    {
+        try
+        {
+            return Process.GetProcessById(processId).HasExited;
+        }
+        catch (ArgumentException)
+        {
+            return true;
+        }
+    }
+
+    private void WaitFor(VpnConnectionState newState, VpnConnectionState? oldState = null)
+    {
+        while (pending.TryTake(out VPNStatusChangedEventArg arg, TimeSpan.FromSeconds(30)))
+        {
+            if (arg.NewStatus == newState && (oldState == null || arg.OldStatus == oldState))
+                return;
+        }
+        Assert.Fail($"no change to {newState}");
+    }
+
+    private static VpnServerListDto Server(int port)
+    {
+        return new VpnServerListDto { Name = "server " + port, Dns = "localhost", Port = port, Protocol = "tcp", Config = "" };
+    }
+
+    private int StartVpnServer()
+    {
+        int port = FreePort();
+        vpnServer = Process.Start(new ProcessStartInfo(VpnEngineTests.OpenVpnPath, $"--server 10.8.0.0 255.255.255.0 --proto tcp --port {port}")
+        {
+            UseShellExecute = false,
+            RedirectStandardOutput = true
+        });
+        while (vpnServer.StandardOutput.ReadLine() is string line && !line.Contains("Initialization Sequence Completed"))
+        {
+        }
+        return port;
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+}
