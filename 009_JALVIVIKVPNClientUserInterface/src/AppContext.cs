@@ -8,6 +8,7 @@ using JALVIVIK.VPN.Client.UserInterface.ViewHelpers.ResourceHelper;
 using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard;
 using JALVIVIK.VPN.Client.UserInterface.VPN;
 using JALVIVIK.VpnTap.Modules;
+using JALVIVIK.WWH.Client;
 using Microsoft.Extensions.Configuration;
 
 namespace JALVIVIK.VPN.Client.UserInterface;
@@ -39,6 +40,11 @@ public class AppContext
     /// The VPN servers the management-server connection fetched, for connecting.
     /// </summary>
     public List<VpnServerListDto> VpnServerList { get; set; } = new();
+
+    /// <summary>
+    /// The user as the management server knows them.
+    /// </summary>
+    public UserInfoResponse? UserInfo { get; set; }
 
     /// <summary>
     /// The VPN that connect and disconnect drive, the management server's remote requests too.

@@ -3,6 +3,7 @@ using JALVIVIK.VPN.Client.UserInterface.Resources.Languages;
 using JALVIVIK.VPN.Client.UserInterface.Settings;
 using JALVIVIK.VPN.Client.UserInterface.ViewHelpers;
 using JALVIVIK.VPN.Client.UserInterface.ViewHelpers.ResourceHelper;
+using JALVIVIK.VPN.Client.UserInterface.Wwh;
 
 namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages;
 
@@ -34,7 +35,7 @@ public class ConnectView : Form
     private double _speedOut;
     private int _ticks;
 
-    public ConnectView(AppContext appContext, UserDataStore userDataStore, ClientErrorHandler clientErrorHandler)
+    public ConnectView(AppContext appContext, UserDataStore userDataStore, WwhClient wwhClient, ClientErrorHandler clientErrorHandler)
     {
         _appContext = appContext;
         _clientErrorHandler = clientErrorHandler;
@@ -87,6 +88,8 @@ public class ConnectView : Form
         ShowStatus();
         _appContext.VPNStatusChangedEventHandler += arg => this.SafeInvoke(x => x.OnVpnStatusChanged(arg.NewStatus));
         userDataStore.OnLanguageUpdated += (s, e) => this.SafeInvoke(x => x.ShowStatus());
+        wwhClient.OnStatusChanged += (s, online) => imgWwhStatus.SafeInvoke(x => x.Image = online
+            ? ResourceCollection.Images.WWH_Status_Connected : ResourceCollection.Images.WWH_Status_Disconnected);
         timer.Tick += Timer_Tick;
         timer.Start();
     }
