@@ -9,9 +9,13 @@ using JALVIVIK.VPN.Client.Models;
 using JALVIVIK.VPN.Client.UserInterface;
 using JALVIVIK.VPN.Client.UserInterface.Settings;
 using JALVIVIK.VPN.Client.UserInterface.ViewHelpers;
+using JALVIVIK.VPN.Client.UserInterface.Wwh;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using System.Reflection;
 using Microsoft.Win32;
 using Tests.VPN;
+using WwhServer;
 using Xunit;
 using AppContext = JALVIVIK.VPN.Client.UserInterface.AppContext;
 
@@ -109,6 +113,51 @@ public class VpnConnectTests : IDisposable
         Assert.True(HasEnded(firstProcessId));
         Assert.NotEqual(firstProcessId, OVProcessCleanup.ReadID());
         Assert.Equal("10.8.0.3", appContext.VpnClient.Engine.CurrentState.ClientIp);
+    }
+
+    [Fact]
+    public void RemoteStartAndStopFromTheManagementServerDriveTheVpnAsTheButtonDoes()
+    {
+        var data = Path.Combine(Path.GetDirectoryName(userDataFile), "wwh-data.json");
+        File.WriteAllText(data, "{ \"serverDelay\": 1, \"clientDelay\": 1, \"retryBeforeWait\": 1, \"waitingPeriod\": 1, \"minClientVersion\": \"\", \"user\": { \"login\": \"jdoe\" }, "
+            + "\"vpnServers\": [ { \"Name\": \"Local\", \"Ip\": \"127.0.0.1\", \"Dns\": \"localhost\", \"Protocol\": \"tcp\", \"Port\": " + StartVpnServer() + " } ] }");
+        using var server = new StandInServer(new WwhState(data), 0);
+        server.Start();
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["Settings:WwhServer"] = server.BaseUrl + "wwh3/",
+            ["Settings:OpenVpnPath"] = VpnEngineTests.OpenVpnPath,
+        }).Build();
+        // The program's own service registrations, with the user data of this test.
+        var services = ((ServiceCollection)typeof(AppContext).Assembly.GetType("JALVIVIK.VPN.Client.UserInterface.Program")
+            .GetMethod("AddServices", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { configuration }))
+            .AddSingleton(new UserDataStore(userDataFile)).BuildServiceProvider();
+        using var _ = services;
+        var remoteContext = services.GetRequiredService<AppContext>();
+        remoteContext.VPNStatusChangedEventHandler += pending.Add;
+        var wwhClient = services.GetRequiredService<WwhClientFactory>().Create();
+        try
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (remoteContext.VpnServerList.Count == 0 && watch.Elapsed < TimeSpan.FromSeconds(15))
+                Thread.Sleep(100);
+            server.State.QueueTask("process_action", "start_vpn", null);
+            WaitFor(VpnConnectionState.CONNECTED);
+            Assert.Equal("10.8.0.2", remoteContext.VpnClient.Engine.CurrentState.ClientIp);
+
+            server.State.QueueTask("process_action", "stop_vpn", null);
+            WaitFor(VpnConnectionState.EXITED);
+            watch.Restart();
+            while (server.State.Snapshot()["results"].Count() < 2 && watch.Elapsed < TimeSpan.FromSeconds(15))
+                Thread.Sleep(100);
+            Assert.Equal(new[] { "ok", "ok" }, server.State.Snapshot()["results"].Select(result => (string)(result["data"] ?? result["Data"])));
+        }
+        finally
+        {
+            wwhClient.Stop();
+            remoteContext.DisconnectVpn();
+            remoteContext.VpnClient.Engine.WaitForStop(10000);
+        }
     }
 
     internal static string GenericText(string name)
