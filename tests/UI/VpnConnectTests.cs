@@ -116,6 +116,27 @@ public class VpnConnectTests : IDisposable
     }
 
     [Fact]
+    public void ExitEndsTheRecordedOpenVpnProcessAndNoOtherProcess()
+    {
+        appContext.VpnServerList = new List<VpnServerListDto> { Server(StartVpnServer()) };
+        appContext.ConnectVpn();
+        WaitFor(VpnConnectionState.CONNECTED);
+        int processId = OVProcessCleanup.ReadID();
+
+        OVProcessCleanup.KillByID();
+
+        WaitFor(VpnConnectionState.EXITED);
+        Assert.True(HasEnded(processId));
+        Assert.Equal(-1, OVProcessCleanup.ReadID());
+
+        using var other = Process.Start("sleep", "30");
+        OVProcessCleanup.WriteID(other.Id);
+        OVProcessCleanup.KillByID();
+        Assert.False(other.HasExited);
+        other.Kill();
+    }
+
+    [Fact]
     public void RemoteStartAndStopFromTheManagementServerDriveTheVpnAsTheButtonDoes()
     {
         var data = Path.Combine(Path.GetDirectoryName(userDataFile), "wwh-data.json");
