@@ -23,11 +23,14 @@ public class AppContext
     private readonly IConfiguration _configuration;
     private readonly UserDataStore _userDataStore;
 
-    public AppContext(IConfiguration configuration, ClientErrorHandler clientErrorHandler, UserDataStore userDataStore)
+    /// <summary>
+    /// Without a UserDataStore, the user's own settings file is read.
+    /// </summary>
+    public AppContext(IConfiguration configuration, ClientErrorHandler clientErrorHandler, UserDataStore? userDataStore = null)
     {
         _clientErrorHandler = clientErrorHandler;
         _configuration = configuration;
-        _userDataStore = userDataStore;
+        _userDataStore = userDataStore ?? new UserDataStore();
         // Settings:ClientType names the brand (BLX, BLXE or ULINK); anything else is BLX.
         ClientType = Enum.TryParse(configuration["Settings:ClientType"], true, out ClientType type) ? type : ClientType.BLX;
         RenewVpnClient();

@@ -88,7 +88,13 @@ public class MainWindow : Form
         notifyIcon = new NotifyIcon(components) { Icon = Icon };
         new NotifyIconBuilder(this).SetupNotifyIcon(notifyIcon, components, new ContextMenuStrip());
         ShowVpnStatusInTray(VpnConnectionState.DISCONNECTED);
-        _appContext.VPNStatusChangedEventHandler += arg => this.SafeInvoke(x => x.ShowVpnStatusInTray(arg.NewStatus));
+        _appContext.VPNStatusChangedEventHandler += arg =>
+        {
+            if (!IsDisposed)
+            {
+                this.SafeInvoke(x => x.ShowVpnStatusInTray(arg.NewStatus));
+            }
+        };
 
         PrepareLanguage();
         _userDataStore.OnLanguageUpdated += (s, e) => this.SafeInvoke(x => x.PrepareLanguage());

@@ -21,9 +21,9 @@ namespace JALVIVIK.VPN.Client.UserInterface.ViewHelpers
 
         private readonly string tapAdapterName;
 
-        public ClientErrorHandler(IConfiguration configuration)
+        public ClientErrorHandler(IConfiguration? configuration = null)
         {
-            tapAdapterName = configuration["Settings:TapAdapterName"] ?? "";
+            tapAdapterName = configuration?["Settings:TapAdapterName"] ?? "";
         }
 
         public void AddVpnError(VpnError vpnError)

@@ -86,10 +86,23 @@ public class ConnectView : Form
         Controls.AddRange(new Control[] { lblHeaderStatus, imgStatus, lblStatus, lblTime, lblIp, lblTraffic, btnConnect, lblError, imgWwhStatus });
 
         ShowStatus();
-        _appContext.VPNStatusChangedEventHandler += arg => this.SafeInvoke(x => x.OnVpnStatusChanged(arg.NewStatus));
+        // The VPN ends once more when the client exits, after this page is gone.
+        _appContext.VPNStatusChangedEventHandler += arg =>
+        {
+            if (!IsDisposed)
+            {
+                this.SafeInvoke(x => x.OnVpnStatusChanged(arg.NewStatus));
+            }
+        };
         userDataStore.OnLanguageUpdated += (s, e) => this.SafeInvoke(x => x.ShowStatus());
-        wwhClient.OnStatusChanged += (s, online) => imgWwhStatus.SafeInvoke(x => x.Image = online
-            ? ResourceCollection.Images.WWH_Status_Connected : ResourceCollection.Images.WWH_Status_Disconnected);
+        // The connection is stopped once more when the client exits, after this page is gone.
+        wwhClient.OnStatusChanged += (s, online) =>
+        {
+            if (!IsDisposed)
+            {
+                imgWwhStatus.SafeInvoke(x => x.Image = online ? ResourceCollection.Images.WWH_Status_Connected : ResourceCollection.Images.WWH_Status_Disconnected);
+            }
+        };
         timer.Tick += Timer_Tick;
         timer.Start();
     }
