@@ -184,6 +184,8 @@ public class MainWindow : Form
         _exiting = true;
         log.Information("Exiting");
         CleanupOpenVpnProcess();
+        // The VPN's run ends while the pages can still take its last status changes.
+        _appContext.VpnClient?.Engine.WaitForStop(5000);
         notifyIcon.Visible = false;
         Application.Exit();
     }
