@@ -347,6 +347,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.DetailDialogs
                 txtBxPort.Text = "65535";
                 txtBxPort.SelectionStart = txtBxPort.Text.Length;
             }
+            ValidateEntries();
         }
     }
 }

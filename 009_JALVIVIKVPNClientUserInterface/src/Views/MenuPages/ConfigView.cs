@@ -82,10 +82,11 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
                 return;
 
             // A selected profile without a username opens the profiles dialog modally. Afterwards
-            // the labels are filled from the profile read before the dialog opened.
+            // the labels are filled from the profile selected then.
             if (String.IsNullOrEmpty(userData.Username))
             {
                 new ProfilesOverViewDetailDialog(_appContext, _userDataService, _configuration).ShowDialog();
+                userData = _userDataService.GetUserDataList().Find((userData) => userData.isSelected == true);
             }
 
             OnSelectedProfileChanged(this, userData);
@@ -276,7 +277,8 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
 
             lblContentProxyServerStatus.SafeInvoke(x => x.Text = proxySettings.UseProxy ? GenericContentsRsrc.activeY : GenericContentsRsrc.NoProxyServerConfigured);
             lblTitleAuthType.SafeInvoke(x => x.Text = GenericContentsRsrc.authType);
-            lblContentAuthType.SafeInvoke((x) => x.Text = _appContext.GetSoftwareCertificateText());
+            UserData? selected = _userDataService.GetUserDataList().Find((userData) => userData.isSelected == true);
+            lblContentAuthType.SafeInvoke((x) => x.Text = selected?.AuthenticationType == AuthenticationType.Smartcard ? GenericContentsRsrc.smartcard : _appContext.GetSoftwareCertificateText());
             bool showTaskBar = _userDataService.GetShowTaskbarSetting();
             // Setting Checked raises CheckedChanged when the value differs, so these lines also
             // run the update handlers. Those handlers write the same value back to the store or to

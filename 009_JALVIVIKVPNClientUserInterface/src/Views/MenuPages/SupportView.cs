@@ -140,10 +140,10 @@ public partial class SupportView : Form {
     public void linkLabelMailAddr_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
         if (this._appContext.ClientType == ClientType.ULINK) {
             try {
-                Process.Start(new ProcessStartInfo {
+                Process.Start(ThroughSystem(new ProcessStartInfo {
                     FileName = "https://support.partner.example",
                     UseShellExecute = true
-                });
+                }));
             }
             catch (Exception) {
             }
@@ -157,13 +157,24 @@ public partial class SupportView : Form {
 
     private void OpenMailClient(string emailAddress) {
         try {
-            Process.Start(new ProcessStartInfo("mailto:" + emailAddress) {
+            Process.Start(ThroughSystem(new ProcessStartInfo("mailto:" + emailAddress) {
                 UseShellExecute = true
-            });
+            }));
         }
         catch (Exception ex) {
             Log.Error("OpenMailClient error occurred: " + ex.Message);
         }
+    }
+
+    /// <summary>
+    /// Mono off Windows does not hand a URL started with UseShellExecute to the desktop's opener
+    /// (mono/mono#19836), so there the link goes to xdg-open itself.
+    /// </summary>
+    private static ProcessStartInfo ThroughSystem(ProcessStartInfo startInfo) {
+        if (Environment.OSVersion.Platform == PlatformID.Win32NT) {
+            return startInfo;
+        }
+        return new ProcessStartInfo("xdg-open", "\"" + startInfo.FileName + "\"") { UseShellExecute = false };
     }
 
     private void btnOpenLog_Click(object sender, EventArgs e) {
@@ -220,10 +231,10 @@ public partial class SupportView : Form {
     private void linkLabelInfo_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
         var url = e.Link.LinkData.ToString();
         try {
-            Process.Start(new ProcessStartInfo {
+            Process.Start(ThroughSystem(new ProcessStartInfo {
                 FileName = url,
                 UseShellExecute = true
-            });
+            }));
         }
         catch (Exception) {
         }
