@@ -10,6 +10,7 @@ public class SupportWizardViewTests
     [Fact]
     public void NextCollectsDiagnosticsAndLogsIntoTheZip()
     {
+        Tests.UI.ViewTestHelpers.ClaimWinFormsThread();
         var log = Path.Combine(Path.GetTempPath(), $"AwcpVpnClientLog-i8test-{Guid.NewGuid():N}.txt");
         File.WriteAllText(log, "client log line");
         var zipPath = Path.GetTempPath() + "/support.zip";

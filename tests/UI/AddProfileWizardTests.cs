@@ -30,6 +30,7 @@ public class AddProfileWizardTests : IDisposable
 
     public AddProfileWizardTests()
     {
+        ViewTestHelpers.ClaimWinFormsThread();
         // as under Application.Run, the wizard's awaits come back to the UI thread
         SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         _scepServer.Start();

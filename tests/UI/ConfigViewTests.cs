@@ -33,6 +33,7 @@ public class ConfigViewTests : IDisposable
 
     public ConfigViewTests()
     {
+        ViewTestHelpers.ClaimWinFormsThread();
         _file = Path.Combine(_dir, "Telsarel", "userdata.json");
         Directory.CreateDirectory(Path.GetDirectoryName(_file));
         // The views load their images from ./Resources, as the UI runs in its own folder.

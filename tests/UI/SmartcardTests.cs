@@ -28,6 +28,7 @@ public class SmartcardTests : IDisposable
 
     public SmartcardTests()
     {
+        ViewTestHelpers.ClaimWinFormsThread();
         Directory.CreateDirectory(Path.Combine(_dir, "card"));
         SetVariable("WINSTUB_CARD_DIR", Path.Combine(_dir, "card"));
         SetVariable("XDG_CONFIG_HOME", Path.Combine(_dir, "config"));

@@ -19,6 +19,7 @@ public class SupportViewTests : IDisposable
 
     public SupportViewTests()
     {
+        ViewTestHelpers.ClaimWinFormsThread();
         Directory.CreateDirectory(_dir);
         // The page opens ./Resources/Licences/License_en.txt, as the UI runs in its own folder.
         Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;

@@ -11,6 +11,23 @@ namespace Tests.UI;
 /// </summary>
 internal static class ViewTestHelpers
 {
+    /// <summary>
+    /// Mono's WindowsFormsSynchronizationContext posts every await continuation to one control,
+    /// made by whichever thread first used Windows Forms; xunit may run a later test class on
+    /// another thread, whose message loop would then never see them. Makes that control on this
+    /// thread when it stands on another one.
+    /// </summary>
+    public static void ClaimWinFormsThread()
+    {
+        var field = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
+        if (field?.GetValue(null) is Control control && control.InvokeRequired)
+        {
+            var own = new Control();
+            own.CreateControl();
+            field.SetValue(null, own);
+        }
+    }
+
     public static T Find<T>(Control parent, string name) where T : Control
     {
         return (T)parent.Controls.Find(name, true).Single();

@@ -134,7 +134,9 @@ public class WwhConnectionTests : IDisposable
 		server.Dispose();
 		WaitFor(() => !client.IsOnline);
 		Assert.Equal(new[] { false }, statuses.Skip(statuses.Count - 1));
-		Assert.Equal(ClientErrorType.WWH, services.GetRequiredService<ClientErrorHandler>().GetCurrentError()?.Type);
+		// The legacy engine reports each failed attempt; the one that drops the connection may end
+		// with an error the handler does not show, the next attempts are refused.
+		WaitFor(() => services.GetRequiredService<ClientErrorHandler>().GetCurrentError()?.Type == ClientErrorType.WWH);
 	}
 
 	[Theory]
