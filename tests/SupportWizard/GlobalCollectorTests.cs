@@ -16,6 +16,7 @@ public class GlobalCollectorTests
         var smartcard = info.IndexOf("== Smartcard Related Information ==");
         Assert.True(os == 0 && os < network && network < smartcard);
         Assert.Contains($"Processor Count: {Environment.ProcessorCount}", info);
+        Assert.Contains("TotalVisibleMemorySize: ", info);
         Assert.DoesNotContain("=== IP Configuration ===", info);
         Assert.DoesNotContain("=== Routes ===", info);
         Assert.Contains("=== Smartcard Reader ===" + Environment.NewLine + "<Key Not Found>", info);
