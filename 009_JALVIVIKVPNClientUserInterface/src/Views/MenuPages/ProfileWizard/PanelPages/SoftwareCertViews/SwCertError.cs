@@ -48,17 +48,17 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
       labelTitle.Location = new Point( 15, 15 );
       labelTitle.Name = "labelTitle";
 
-            lblErrorText.Font = new Font( "Arial", 10.2f );
+      lblErrorText.Font = new Font( "Arial", 10.2f );
       lblErrorText.Location = new Point( 15, 42 );
       lblErrorText.Size = new Size( 580, 54 );
       lblErrorText.Name = "lblErrorText";
 
-            lblErrorExamples.Font = new Font( "Arial", 10.2f );
+      lblErrorExamples.Font = new Font( "Arial", 10.2f );
       lblErrorExamples.Location = new Point( 15, 100 );
       lblErrorExamples.Size = new Size( 580, 54 );
       lblErrorExamples.Name = "lblErrorExamples";
 
-            lblProceed.Font = new Font( "Arial", 10.2f );
+      lblProceed.Font = new Font( "Arial", 10.2f );
       lblProceed.Location = new Point( 15, 160 );
       lblProceed.Size = new Size( 580, 54 );
       lblProceed.Name = "lblProceed";

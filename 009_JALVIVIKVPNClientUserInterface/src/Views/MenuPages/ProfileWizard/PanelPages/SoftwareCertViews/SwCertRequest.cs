@@ -44,7 +44,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
       labelTitle.Location = new Point( 15, 15 );
       labelTitle.Name = "labelTitle";
 
-            lblInfoRequest.Font = new Font( "Arial", 10.2f );
+      lblInfoRequest.Font = new Font( "Arial", 10.2f );
       lblInfoRequest.Location = new Point( 15, 42 );
       lblInfoRequest.Size = new Size( 580, 54 );
       lblInfoRequest.Name = "lblInfoRequest";

@@ -120,7 +120,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
       labelTitle.Name = "labelTitle";
       labelTitle.Text = "Software Zertifikat";
 
-            lblInfoSetup.Font = new Font( "Arial", 10.2f );
+      lblInfoSetup.Font = new Font( "Arial", 10.2f );
       lblInfoSetup.Location = new Point( 15, 42 );
       lblInfoSetup.Size = new Size( 580, 54 );
       lblInfoSetup.Name = "lblInfoSetup";
@@ -146,7 +146,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
       lblValid.Name = "lblValid";
       lblValid.Visible = false;
 
-            lblProceed.Font = new Font( "Arial", 10.2f );
+      lblProceed.Font = new Font( "Arial", 10.2f );
       lblProceed.Location = new Point( 15, 190 );
       lblProceed.Size = new Size( 580, 54 );
       lblProceed.Name = "lblProceed";

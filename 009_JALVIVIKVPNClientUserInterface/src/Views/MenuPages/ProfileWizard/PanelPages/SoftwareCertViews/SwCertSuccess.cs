@@ -45,12 +45,12 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
       labelTitle.Location = new Point( 15, 15 );
       labelTitle.Name = "labelTitle";
 
-            lblInfoSuccess.Font = new Font( "Arial", 10.2f );
+      lblInfoSuccess.Font = new Font( "Arial", 10.2f );
       lblInfoSuccess.Location = new Point( 15, 42 );
       lblInfoSuccess.Size = new Size( 580, 54 );
       lblInfoSuccess.Name = "lblInfoSuccess";
 
-            lblProceed.Font = new Font( "Arial", 10.2f );
+      lblProceed.Font = new Font( "Arial", 10.2f );
       lblProceed.Location = new Point( 15, 100 );
       lblProceed.Size = new Size( 580, 54 );
       lblProceed.Name = "lblProceed";
