@@ -65,7 +65,7 @@ public class VpnConnectTests : IDisposable
     [Fact]
     public void ConnectShowsTheAddressAndTrafficAndDisconnectEndsOpenVpn()
     {
-        appContext.VpnServerList = new List<VpnServerListDto> { Server(FreePort()), Server(StartVpnServer()) };
+        appContext.VpnServerList = new List<VpnServerListDto> { Server(VpnEngineTests.FreePort()), Server(StartVpnServer()) };
 
         appContext.ConnectVpn();
         WaitFor(VpnConnectionState.CONNECTED);
@@ -88,7 +88,7 @@ public class VpnConnectTests : IDisposable
     [Fact]
     public void NoReachableServerShowsTheConnectError()
     {
-        appContext.VpnServerList = new List<VpnServerListDto> { Server(FreePort()), Server(FreePort()) };
+        appContext.VpnServerList = new List<VpnServerListDto> { Server(VpnEngineTests.FreePort()), Server(VpnEngineTests.FreePort()) };
 
         appContext.ConnectVpn();
         WaitFor(VpnConnectionState.DISCONNECTED, VpnConnectionState.EXITING);
@@ -215,24 +215,7 @@ public class VpnConnectTests : IDisposable
 
     private int StartVpnServer()
     {
-        int port = FreePort();
-        vpnServer = Process.Start(new ProcessStartInfo(VpnEngineTests.OpenVpnPath, $"--server 10.8.0.0 255.255.255.0 --proto tcp --port {port}")
-        {
-            UseShellExecute = false,
-            RedirectStandardOutput = true
-        });
-        while (vpnServer.StandardOutput.ReadLine() is string line && !line.Contains("Initialization Sequence Completed"))
-        {
-        }
-        return port;
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        vpnServer = VpnEngineTests.StartVpnServer(out int port);
         return port;
     }
 }

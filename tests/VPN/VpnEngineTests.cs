@@ -32,7 +32,7 @@ public class VpnEngineTests : IDisposable
     [Fact]
     public void ConnectsThroughTheFirstReachableServerCountsBytesAndStops()
     {
-        int port = StartVpnServer();
+        vpnServer = StartVpnServer(out int port);
         VPNEngine engine = Start(Server(FreePort()), Server(port));
 
         WaitFor(VpnConnectionState.CONNECTED);
@@ -113,21 +113,22 @@ public class VpnEngineTests : IDisposable
         return new VpnServerListDto { Name = "server " + port, Dns = "localhost", Port = port, Protocol = "tcp", Config = "--cipher AES-256-GCM" };
     }
 
-    private int StartVpnServer()
+    /// <summary>The openvpn stand-in's server mode on a free loopback port, once it is listening.</summary>
+    internal static Process StartVpnServer(out int port)
     {
-        int port = FreePort();
-        vpnServer = Process.Start(new ProcessStartInfo(OpenVpnPath, $"--server 10.8.0.0 255.255.255.0 --proto tcp --port {port}")
+        port = FreePort();
+        var server = Process.Start(new ProcessStartInfo(OpenVpnPath, $"--server 10.8.0.0 255.255.255.0 --proto tcp --port {port}")
         {
             UseShellExecute = false,
             RedirectStandardOutput = true
         });
-        while (vpnServer.StandardOutput.ReadLine() is string line && !line.Contains("Initialization Sequence Completed"))
+        while (server.StandardOutput.ReadLine() is string line && !line.Contains("Initialization Sequence Completed"))
         {
         }
-        return port;
+        return server;
     }
 
-    private static int FreePort()
+    internal static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
