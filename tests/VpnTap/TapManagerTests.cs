@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using JALVIVIK.VPN.TAP.Modules;
 using JALVIVIK.VpnTap.Modules;
 using Microsoft.Win32;
 using VpnTap;
@@ -160,6 +161,30 @@ public class TapManagerTests : IDisposable
                     key.DeleteValue("RequiredTapVersion", false);
             else
                 Registry.LocalMachine.DeleteSubKeyTree(created, false);
+        }
+    }
+
+    [Fact]
+    public void TapCheckEndsWithErrorWithoutOpenVpnAndPassesOverAnAdapterWithoutVersion()
+    {
+        // StartCheck's loop ends the process on the state, so the check is called as the loop calls it.
+        TapCheck check = new TapCheck(TapSettings.TapName, TapSettings.RequiredTapVersion);
+        check.CheckAdapters();
+        Assert.Equal(TapCheckState.ERROR, check.CheckState);
+
+        AddTap("Ethernet 98", "");
+        NetAdapter tap = AddTap("Ethernet 99");
+        Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\velretro\OpenVPN", "Path", @"C:\Program Files\OpenVPN");
+        try
+        {
+            check = new TapCheck(TapSettings.TapName, TapSettings.RequiredTapVersion);
+            check.CheckAdapters();
+            Assert.Equal(TapCheckState.REPAIRED, check.CheckState);
+            Assert.Equal(TapSettings.TapName, Get(tap.Guid).ConnectionName);
+        }
+        finally
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\velretro", false);
         }
     }
 

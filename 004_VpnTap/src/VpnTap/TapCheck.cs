@@ -66,8 +66,8 @@ namespace VpnTap
             int waitCheck = 3;
             while(true)
             {
-                // The state only changes inside CheckAdapters. If a call leaves it untouched (for
-                // example, no Path value found), the loop calls it again straight away.
+                // The state only changes inside CheckAdapters. If a call leaves it untouched (an
+                // adapter was just enabled), the loop calls it again straight away.
                 switch (checkState)
                 {
                     case TapCheckState.ERROR:
@@ -102,11 +102,11 @@ namespace VpnTap
         {
             string strTapName = adapterName;
 
-            // A missing Path value returns without touching checkState, so the loop keeps
-            // retrying.
+            // A missing Path value means OpenVPN is not installed, which ends the check with ERROR.
             if ((string)Registry.GetValue(strOpenVPNKey, "Path", null) == null)
             {
                 bOpenVPNFound = false;
+                checkState = TapCheckState.ERROR;
                 return;
             }
             else
@@ -116,8 +116,8 @@ namespace VpnTap
             // LIKE '%TAP-%' is broad, so the loop below narrows the results to descriptions
             // containing "TAP-Win".
             ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_NetworkAdapter WHERE Description LIKE '%TAP-%'");
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
-            ManagementObjectCollection queryCollection = searcher.Get();
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
+            using ManagementObjectCollection queryCollection = searcher.Get();
             foreach (ManagementObject mo in queryCollection)
             {
                 if (mo["Description"].ToString().Contains("TAP-Win"))
@@ -130,8 +130,8 @@ namespace VpnTap
                     NetworkInterface? tapInterface;
                     tapInterface = GetNetworkInterface(mo["NetConnectionID"].ToString());
 
-                    // The version stays empty when the registry values are missing.
-                    // CheckTapVersion throws on an empty string.
+                    // The version stays empty when the registry values are missing, and
+                    // CheckTapVersion does not accept it.
                     GetVersion(netEnum, out strTapVersion);
 
                     TapAdapter tapAdapter = new TapAdapter();
@@ -150,7 +150,7 @@ namespace VpnTap
             // First pass: an adapter already carrying the requested name with an acceptable
             // version. If it is enabled, the result is OK. If it is disabled, it is enabled and
             // the method returns, leaving the state unchanged so the loop checks again, unless the
-            // interface still cannot be found.
+            // enable throws or the interface still cannot be found.
             foreach (TapAdapter tapAdapter in adapterList)
             {
                 if (tapAdapter.NetConnectionID == strTapName)
@@ -176,6 +176,7 @@ namespace VpnTap
                                 }
                                 catch (Exception)
                                 {
+                                    checkState = TapCheckState.ERROR;
                                     return;
                                 }
                             }
@@ -200,10 +201,18 @@ namespace VpnTap
                     // NetConnectionStatus 0 means the adapter is disabled.
                     if (tapAdapter.NetConnectionStatus == 0)
                     {
-                        if (IsWinXP())
-                            Activate(tapAdapter.NetConnectionID);
-                        else
-                            tapAdapter.ManagementObject.InvokeMethod("enable", null);
+                        try
+                        {
+                            if (IsWinXP())
+                                Activate(tapAdapter.NetConnectionID);
+                            else
+                                tapAdapter.ManagementObject.InvokeMethod("enable", null);
+                        }
+                        catch (Exception)
+                        {
+                            checkState = TapCheckState.ERROR;
+                            return;
+                        }
 
                         tapAdapter.NetworkInterface = GetNetworkInterface(tapAdapter.NetConnectionID);
                         if (tapAdapter.NetworkInterface == null)
@@ -231,8 +240,8 @@ namespace VpnTap
                                     tapAdapter.ManagementObject.SetPropertyValue("NetConnectionID", strTapName);
                                     if (tapAdapter.ManagementObject.Put() == null)
                                         checkState = TapCheckState.ERROR;
-
-                                    checkState = TapCheckState.REPAIRED;
+                                    else
+                                        checkState = TapCheckState.REPAIRED;
                                     return;
                                 }
                                 else
@@ -265,8 +274,8 @@ namespace VpnTap
                                     tapAdapter.ManagementObject.SetPropertyValue("NetConnectionID", strTapName);
                                     if (tapAdapter.ManagementObject.Put() == null)
                                         checkState = TapCheckState.ERROR;
-
-                                    checkState = TapCheckState.REPAIRED;
+                                    else
+                                        checkState = TapCheckState.REPAIRED;
                                     return;
                                 }
                                 else
@@ -321,13 +330,14 @@ namespace VpnTap
         }
 
         /// <summary>
-        /// The Version constructor throws on an empty or malformed string. The result is true when
+        /// An empty or malformed version (missing driver values) gives false. The result is true when
         /// the current version is at least the minimum, compared part by part: 9.21.2 against 9.9
         /// gives true, because 21 &gt; 9.
         /// </summary>
         protected bool CheckTapVersion(string version)
         {
-            Version curVersion = new System.Version(version);
+            if (!System.Version.TryParse(version, out Version curVersion))
+                return false;
             Version minVersion = new System.Version(tapVersion);
 
             int compReturn = curVersion.CompareTo(minVersion);
