@@ -190,7 +190,7 @@ namespace VpnTap
                 proc.StartInfo.FileName = openVPNPath;
                 proc.StartInfo.Arguments = "add";
                 proc.StartInfo.CreateNoWindow = true;
-                proc.StartInfo.UseShellExecute = false;
+                proc.StartInfo.UseShellExecute = true;
                 
                 
                 if (System.Environment.OSVersion.Version.Major >= 6)
@@ -244,7 +244,7 @@ namespace VpnTap
                 var args = $"update \"{ddinstPath + tapDriverInf}\" tap0901";
                 proc.StartInfo.Arguments = args;
                 proc.StartInfo.CreateNoWindow = true;
-                proc.StartInfo.UseShellExecute = false;
+                proc.StartInfo.UseShellExecute = true;
                 if (Environment.OSVersion.Version.Major >= 6)
                     proc.StartInfo.Verb = "runas";
 
@@ -323,7 +323,7 @@ namespace VpnTap
                 proc.StartInfo.Arguments = args;
 
                 proc.StartInfo.CreateNoWindow = true;
-                proc.StartInfo.UseShellExecute = false;
+                proc.StartInfo.UseShellExecute = true;
                 if (System.Environment.OSVersion.Version.Major >= 6)
                     proc.StartInfo.Verb = "runas";
 
