@@ -34,9 +34,9 @@ public class TapManager
     public void CleanUp()
     {
         inspector.UpdateAdapter();
-        TapAdapter tapAdapter = new TapAdapter();
-        TapStatus status = GetTapStatus(inspector, out tapAdapter);
-        if (status == TapStatus.TAP_OK && tapAdapter != null)
+        // The own adapter is removed in any state, also when it is disabled, outdated or misnamed.
+        TapAdapter tapAdapter = GetOwnAdapter(inspector);
+        if (tapAdapter != null)
         {
             factory.Remove(tapAdapter);
             TapSettings.ClearCurrentTapAdapterGuid();
