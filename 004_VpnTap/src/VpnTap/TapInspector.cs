@@ -64,8 +64,8 @@ namespace VpnTap
             {
                 ManagementScope scope = new ManagementScope(@"\\.\ROOT\cimv2");
                 ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_NetworkAdapter WHERE Description LIKE '%TAP-%'");
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
-                ManagementObjectCollection queryCollection = searcher.Get();
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
+                using ManagementObjectCollection queryCollection = searcher.Get();
                 foreach (ManagementObject mo in queryCollection)
                 {
                     log.Information("Found adapter: {0}", mo["Description"].ToString());
@@ -208,8 +208,7 @@ namespace VpnTap
         /// <returns></returns>
         public bool CheckTapVersion(string tapVersion, string minTapVersion)
         {  
-            // Unlike TapCheck, an empty, unparsable or missing version is accepted instead of
-            // throwing.
+            // Unlike TapCheck, an empty, unparsable or missing version is accepted.
             if (string.IsNullOrWhiteSpace(tapVersion))
             {
                 log.Information("Can't find tap version... ok");
