@@ -402,14 +402,20 @@ static class Program
         var processesByName = GetInstanceProcesses();
         foreach (var process in processesByName)
         {
-            // Reading MainModule of a process of another user or bitness can throw, which this
-            // loop does not catch.
-            if (process.Id != currentProcess.Id && process.MainModule!.FileName.Equals(currentProcess.MainModule!.FileName, StringComparison.OrdinalIgnoreCase))
+            // Reading MainModule of a process of another user or bitness can throw; such a
+            // process is skipped.
+            try
             {
-                _logger!.Information($"Found another instance process! {process.MainWindowHandle} {process.MainModule!.FileName}");
-                // If several matches exist, the last one wins; the handle is zero when that
-                // process has no visible main window.
-                target = process.MainWindowHandle;
+                if (process.Id != currentProcess.Id && process.MainModule!.FileName.Equals(currentProcess.MainModule!.FileName, StringComparison.OrdinalIgnoreCase))
+                {
+                    _logger!.Information($"Found another instance process! {process.MainWindowHandle} {process.MainModule!.FileName}");
+                    // If several matches exist, the last one wins; the handle is zero when that
+                    // process has no visible main window.
+                    target = process.MainWindowHandle;
+                }
+            }
+            catch (Exception)
+            {
             }
         }
 

@@ -77,7 +77,8 @@ namespace JALVIVIK.VPN.Client.UserInterface
                         printValues(key);
                         // OpenSubKey returns null without access and the recursion then throws;
                         // the empty catch skips that subkey. indent++ passes the old value.
-                        Traverse(key.OpenSubKey(subkey), indent++);
+                        using var subKeyHandle = key.OpenSubKey(subkey);
+                        Traverse(subKeyHandle, indent++);
                     }
                     catch
                     {

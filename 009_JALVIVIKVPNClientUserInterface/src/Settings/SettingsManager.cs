@@ -446,7 +446,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Settings
                     Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\Software\\MELLARA\\Client",
                                           "AutoStartOnStartUp", 0, Microsoft.Win32.RegistryValueKind.DWord);
                     string subKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
-                    RegistryKey rkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(subKey, true);
+                    using RegistryKey rkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(subKey, true);
                     // With throwOnMissingValue false, removing an entry that does not exist does
                     // nothing.
                     rkey.DeleteValue("MELLARA-Vpn-Client", false);

@@ -138,13 +138,15 @@ namespace JALVIVIK.VPN.Client.UserInterface.ViewHelpers
 
         /// <summary>
         /// Overwrites Date with the current time. An identical error by message, priority and type
-        /// is ignored, so repeated reports neither log nor extend its expiry.
+        /// is ignored while the stored one has not expired, so repeated reports neither log nor
+        /// extend its expiry.
         /// </summary>
         public void AddError(ClientError error)
         {
             error.Date = DateTime.Now;
 
             if (currentError != null &&
+                currentError.Expiration >= DateTime.Now &&
                 error.Message == currentError.Message &&
                 error.Priority == currentError.Priority &&
                 error.Type == currentError.Type)

@@ -221,7 +221,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.ViewHelpers.ResourceHelper
             /// <summary>
             /// Color ADS BLX Black.
             /// </summary>
-            public static readonly Color Schwarz = Color.FromArgb(238, 226, 216);
+            public static readonly Color Schwarz = Color.FromArgb(0, 0, 0);
 
             /// <summary>
             /// Color.

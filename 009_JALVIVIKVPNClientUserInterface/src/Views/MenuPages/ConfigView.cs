@@ -143,6 +143,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
         private void ShowView(Form form, Button btn)
         {
             form.ShowDialog();
+            form.Dispose();
             RemoveFocusBorder(btn);
         }
 

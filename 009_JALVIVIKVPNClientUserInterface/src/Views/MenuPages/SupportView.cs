@@ -145,7 +145,8 @@ public partial class SupportView : Form {
                     UseShellExecute = true
                 }));
             }
-            catch (Exception) {
+            catch (Exception ex) {
+                Log.Error("Opening the support site failed: " + ex.Message);
             }
         }
         else {
@@ -236,7 +237,8 @@ public partial class SupportView : Form {
                 UseShellExecute = true
             }));
         }
-        catch (Exception) {
+        catch (Exception ex) {
+            Log.Error("Opening " + url + " failed: " + ex.Message);
         }
     }
 }

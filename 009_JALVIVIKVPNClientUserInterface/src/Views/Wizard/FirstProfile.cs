@@ -225,6 +225,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
         private void ShowView(Form form, Button btn)
         {
             form.ShowDialog();
+            form.Dispose();
         }
 
         protected override void Dispose(bool disposing)

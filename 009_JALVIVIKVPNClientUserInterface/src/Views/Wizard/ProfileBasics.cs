@@ -72,7 +72,7 @@ public class ProfileBasics : Form
 
     private void SetBottomBorderForAllTextBoxes()
     {
-        foreach (var textBox in this.Controls.OfType<TextBox>())
+        foreach (var textBox in flowLayoutPanel1.Controls.OfType<TextBox>())
         {
             SetBottomBorder(textBox);
         }

@@ -18,7 +18,7 @@ public class ErrorHelper
     {
     }
 
-    public void BuildErrorBox()
+    public System.Windows.Forms.DialogResult BuildErrorBox()
     {
         var loadLangRsrc1 = string.Empty;
         var title = string.Empty;
@@ -41,8 +41,7 @@ public class ErrorHelper
 		
         System.Windows.Forms.MessageBoxIcon Icon1 = System.Windows.Forms.MessageBoxIcon.Exclamation;
         System.Windows.Forms.MessageBoxButtons OKB1 = System.Windows.Forms.MessageBoxButtons.RetryCancel;
-        // The chosen button is returned but ignored here, so Retry and Cancel behave the same to
-        // the caller.
-        System.Windows.Forms.MessageBox.Show(lblErrorText2, loadLangRsrc1, OKB1, Icon1);
+        // The chosen button is returned to the caller.
+        return System.Windows.Forms.MessageBox.Show(lblErrorText2, loadLangRsrc1, OKB1, Icon1);
     }
 } // end class ErrorHelper
