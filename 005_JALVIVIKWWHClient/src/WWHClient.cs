@@ -156,7 +156,7 @@ public class WWHClient
 		{
 			userResponse.Customer = userInfo["customer"].ToString();
 		}		
-		if (userInfo["vmCnt"] != null)
+		if (!string.IsNullOrEmpty(userInfo["vmCnt"]?.ToString()))
 		{
 			// Throws FormatException when vmCnt is not an integer string.
 			userResponse.VmCnt = Convert.ToInt32(userInfo["vmCnt"].ToString());

@@ -318,10 +318,18 @@ public class WWHEngine
 			catch (System.Exception ex)
 			{
 				// Any exception, including a failed delay conversion, drops the session back to
-				// Offline so that the init step runs again.
+				// Offline so that the init step runs again after the same pause as a failed init.
+				log.Error("WWH heartbeat failed: " + ex.Message);
+				currentError = WwhError.WWH_SERVER_ERROR;
 				lastCmd = null;
 				currentCmd = null;
 				UpdateWWHStatus(WWHStatus.Offline);
+
+				if (evtWwhThreadThreadStop.WaitOne(new System.TimeSpan(0, 0, WAIT_TILL_NEXT_SERVER)))
+				{
+					// Main Engine loop shall be terminated
+					return;
+				}
 			}
 		}
 	}

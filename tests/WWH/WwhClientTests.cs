@@ -84,7 +84,7 @@ public class WwhClientTests : IDisposable
 	public void QueuedRemoteCallReachesTheSubscriberAndIsAcknowledgedAfterARestart()
 	{
 		client.SubscribeWWHFunctionCallbackEvent(arg =>
-			new JsonRpcFunctionResponse(arg.Key + " " + arg.Parameter + " done", arg.Key, arg.Action));
+			new JsonRpcFunctionResponse(arg.Key + " " + arg.Parameter + @" done in C:\VPN", arg.Key, arg.Action));
 		var online = new ManualResetEventSlim();
 		client.SubscribeWWHStatusChangedEvent(arg => { if (arg.NewStatus == WWHStatus.Online) online.Set(); });
 		client.StartHeartbeat();
@@ -99,8 +99,23 @@ public class WwhClientTests : IDisposable
 		WaitFor(() => server.State.Snapshot()["acks"].Any());
 		var ack = server.State.Snapshot()["acks"][0];
 		Assert.Equal("connectvpn", (string)ack["call"]["key"]);
-		Assert.Equal("connectvpn LOCAL done", (string)ack["answer"]["result"]);
+		Assert.Equal(@"connectvpn LOCAL done in C:\VPN", (string)ack["answer"]["result"]);
 		Assert.Empty(server.State.Snapshot()["sent"]);
+	}
+
+	[Fact]
+	public void UnreadableDelayWaitsBeforeTheNextInit()
+	{
+		var offline = new ManualResetEventSlim();
+		client.SubscribeWWHStatusChangedEvent(arg => { if (arg.NewStatus == WWHStatus.Offline) offline.Set(); });
+		client.StartHeartbeat();
+		WaitFor(() => client.Status == WWHStatus.Online);
+
+		server.State.Queue(new JObject { ["action"] = "param", ["key"] = "sdel", ["values"] = new JArray("soon") });
+
+		Assert.True(offline.Wait(20000));
+		Thread.Sleep(2000);
+		Assert.Equal(1, (int)server.State.Snapshot()["inits"]);
 	}
 
 	[Fact]

@@ -1,6 +1,7 @@
 using JALVIVIK.WWH.Client;
 using JALVIVIK.WWH.Client.Commands;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace JALVIVIK.WWH.Client.Commands
 {
@@ -31,11 +32,10 @@ namespace JALVIVIK.WWH.Client.Commands
                     {
                         clientResponse += ",";
                     }
-                    // Only double quotes are escaped here; backslashes and control characters in
-                    // the result pass through unchanged, and Key and action are inserted without
-                    // any escaping.
-                    string _result = response.JsonResponse.Replace("\"", "\\\"");
-                    clientResponse += "{\"key\":\"" + response.Key + "\",\"result\":\"" + _result + "\",\"error\":null,\"action\":\"" + response.action + "\",\"val1\":\"\"  }";
+                    // Result, key and action are written as JSON strings, with quotes, backslashes
+                    // and control characters escaped.
+                    string _result = JsonConvert.ToString(response.JsonResponse);
+                    clientResponse += "{\"key\":" + JsonConvert.ToString(response.Key) + ",\"result\":" + _result + ",\"error\":null,\"action\":" + JsonConvert.ToString(response.action) + ",\"val1\":\"\"  }";
                     isFirst = false;
                 }
             }

@@ -114,14 +114,15 @@ namespace JALVIVIK.WWH.Client.Commands
                 catch (Exception exc)
                 {
                     log.Error("Command Error: {0}", exc.Message);
+                    error = WwhError.WWH_SERVER_ERROR;
                     return false;
                 }
             }
 
             try
             {
-                // The response is handled on a callback thread, and Execute then blocks on allDone
-                // until RequestFinished has set it.
+                // The response is handled on a callback thread, and Execute then waits on allDone
+                // until RequestFinished has set it or the timeout has passed.
                 request.BeginGetResponse(new AsyncCallback(RequestFinished), null);
             }
             catch (WebException exc)
@@ -139,6 +140,7 @@ namespace JALVIVIK.WWH.Client.Commands
                         log.Error("Executing WWH Command failed: " + exc.Message);
                         error = WwhError.WWH_SERVER_ERROR;
                     }
+                    exc.Response.Close();
                 }
                 else
                 {
@@ -154,9 +156,17 @@ namespace JALVIVIK.WWH.Client.Commands
                 return false;
             }
 
-            // Waits without a limit, so every path in RequestFinished must call Set or this call
-            // never returns.
-            allDone.WaitOne();
+            // BeginGetResponse does not apply request.Timeout, so the wait does: a request still
+            // unanswered then is aborted and fails as timed out. Every path in RequestFinished
+            // must call Set.
+            if (!allDone.WaitOne(request.Timeout))
+            {
+                request.Abort();
+                allDone.WaitOne();
+                log.Error("Executing WWH Command failed: timed out");
+                error = WwhError.CONNECT_TIMEOUT;
+                return false;
+            }
 
             if (serverResponse != "")
             {
@@ -242,6 +252,8 @@ namespace JALVIVIK.WWH.Client.Commands
                         log.Error("Executing WWH Command failed: " + exc.Message);
                         error = WwhError.WWH_SERVER_ERROR;
                     }
+                    // Closing the reply frees its keep-alive connection for the next command.
+                    exc.Response.Close();
                 }
                 else if (exc.Status == WebExceptionStatus.SecureChannelFailure)
                 {
@@ -260,18 +272,34 @@ namespace JALVIVIK.WWH.Client.Commands
                 // body stored.
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    using (Stream stream = response.GetResponseStream())
+                    try
                     {
-                        using (StreamReader sr = new StreamReader(stream))
+                        using (Stream stream = response.GetResponseStream())
                         {
-                            serverResponse = (string)sr.ReadToEnd();
+                            using (StreamReader sr = new StreamReader(stream))
+                            {
+                                serverResponse = (string)sr.ReadToEnd();
+                            }
                         }
                     }
-                    response.Close();
+                    catch (Exception exc)
+                    {
+                        // The connection dropped while the body was read.
+                        log.Error("Executing WWH Command failed: " + exc.Message);
+                        error = WwhError.WWH_SERVER_ERROR;
+                        success = false;
+                        allDone.Set();
+                        return;
+                    }
+                    finally
+                    {
+                        response.Close();
+                    }
                 }
                 else
                 {
                     log.Error("Executing WWH Command failed: No Response found!");
+                    response.Close();
                     success = false;
                     allDone.Set();
                     return;
