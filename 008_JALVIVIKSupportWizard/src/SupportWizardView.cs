@@ -14,6 +14,7 @@ namespace JALVIVIK.SupportWizard
         private WelcomeForm _welcomeForm;
         private LoadingForm _loadingForm;
         private SuccessForm _successForm;
+        private Task? _collectTask;
         private static ILogger log = Log.ForContext(typeof(SupportWizardView));
         public bool IsTelsarelClient
         {
@@ -134,8 +135,12 @@ namespace JALVIVIK.SupportWizard
                     btnNext.Enabled = false;
 
                     // Collection runs off the UI thread, so every control access inside
-                    // CollectLogs goes through Invoke.
-                    Task.Run(() => CollectLogs());
+                    // CollectLogs goes through Invoke. A collection still running after Back goes
+                    // on and enables Next; a second one would write the same archive.
+                    if (_collectTask == null || _collectTask.IsCompleted)
+                    {
+                        _collectTask = Task.Run(() => CollectLogs());
+                    }
                     break;
 
                 case LoadingForm:
@@ -298,9 +303,10 @@ namespace JALVIVIK.SupportWizard
                         {
                             // For example, a second AwcpOpenVpnService.log under SystemTemp\AWCP
                             // becomes AWCP_AwcpOpenVpnService.log. A file at a root, which has no
-                            // parent folder, gets a random prefix instead.
+                            // parent folder, or whose prefixed name is taken as well (a third
+                            // AWCP folder), gets a random prefix instead.
                             var parentFolder = Path.GetFileName(Path.GetDirectoryName(logPath) ?? string.Empty);
-                            entryName = string.IsNullOrEmpty(parentFolder) ? Guid.NewGuid().ToString("N") + "_" + entryName : parentFolder + "_" + entryName;
+                            entryName = string.IsNullOrEmpty(parentFolder) || usedEntryNames.Contains(parentFolder + "_" + entryName) ? Guid.NewGuid().ToString("N") + "_" + entryName : parentFolder + "_" + entryName;
                             usedEntryNames.Add(entryName);
                         }
 

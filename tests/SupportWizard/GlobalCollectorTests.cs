@@ -1,4 +1,5 @@
 using JALVIVIK.SupportWizard.Collector;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Tests.SupportWizard;
@@ -20,5 +21,25 @@ public class GlobalCollectorTests
         Assert.DoesNotContain("=== IP Configuration ===", info);
         Assert.DoesNotContain("=== Routes ===", info);
         Assert.Contains("=== Smartcard Reader ===" + Environment.NewLine + "<Key Not Found>", info);
+    }
+
+    [Fact]
+    public void CspSectionListsTheProviders()
+    {
+        const string microsoft = @"SOFTWARE\Microsoft", provider = microsoft + @"\Cryptography\Defaults\Provider\Test Smart Card Provider";
+        bool existed;
+        using (var key = Registry.LocalMachine.OpenSubKey(microsoft))
+            existed = key != null;
+        Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + provider, "Type", 1);
+        try
+        {
+            var report = new SmartcardCollector().GetAll();
+
+            Assert.Contains(@"\Defaults\Provider\Test Smart Card Provider]", report.Substring(report.IndexOf("=== CSP ===")), StringComparison.OrdinalIgnoreCase);
+        }
+        finally
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(existed ? provider : microsoft, false);
+        }
     }
 }

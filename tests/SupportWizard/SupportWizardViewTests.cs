@@ -23,6 +23,9 @@ public class SupportWizardViewTests
             wizard.Show();
             var next = (Button)wizard.Controls.Find("btnNext", true).Single();
             next.PerformClick();
+            // Back while collecting, then Next again, goes on with the same collection.
+            ((Button)wizard.Controls.Find("btnBack", true).Single()).PerformClick();
+            next.PerformClick();
             Assert.False(next.Enabled);
             for (var until = DateTime.Now.AddSeconds(60); !next.Enabled && DateTime.Now < until;)
             {
@@ -30,6 +33,8 @@ public class SupportWizardViewTests
                 Thread.Sleep(20);
             }
             Assert.True(next.Enabled);
+            var progress = wizard.Controls.Find("lblProgress", true).Single().Text;
+            Assert.Equal(3, progress.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Length);
 
             using var zip = ZipFile.OpenRead(zipPath);
             var names = zip.Entries.Select(e => e.FullName).ToList();

@@ -86,7 +86,9 @@ namespace JALVIVIK.SupportWizard.Collector
             {
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher($"SELECT * FROM {className}"))
                 {
-                    foreach (ManagementObject obj in searcher.Get())
+                    using (ManagementObjectCollection results = searcher.Get())
+                    foreach (ManagementObject obj in results)
+                    using (obj)
                     {
                         foreach (var prop in properties)
                         {

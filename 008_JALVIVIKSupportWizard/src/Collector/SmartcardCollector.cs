@@ -16,6 +16,7 @@ namespace JALVIVIK.SupportWizard.Collector
 
             string smartcardReaderKeyPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Cryptography\Calais\Readers";
             string smartcardKeyPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Cryptography\Calais\SmartCards";
+            string cspKeyPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Cryptography\Defaults\Provider";
 
             // An exception stops the remaining sections, but the text gathered before it is still
             // returned.
@@ -28,7 +29,7 @@ namespace JALVIVIK.SupportWizard.Collector
                 sb.AppendLine("=== Smartcards ===");
                 sb.Append(DumpRegistryKey(smartcardKeyPath));
                 sb.AppendLine("=== CSP ===");
-                sb.Append(DumpRegistryKey(smartcardKeyPath));
+                sb.Append(DumpRegistryKey(cspKeyPath));
             }
             catch (Exception ex)
             {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace System.Management
 {
-    public class ManagementBaseObject
+    public class ManagementBaseObject : IDisposable
     {
         internal readonly string ClassName;
         internal readonly Dictionary<string, object> Properties;
@@ -21,6 +21,10 @@ namespace System.Management
         public void SetPropertyValue(string propertyName, object propertyValue)
         {
             Properties[propertyName] = propertyValue;
+        }
+
+        public void Dispose()
+        {
         }
     }
 
