@@ -5,6 +5,7 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Resources;
 using System.Security.Cryptography.X509Certificates;
@@ -173,60 +174,91 @@ namespace JALVIVIK.SCEP
                     log.Error("CA files missing!");
                     return false;
                 }
-                var cert = new X509Certificate2(caFile + "-0");
-                if (cert.Subject.Contains("RA"))
+                // the first RA certificate of the answer is the signature one (-c), the next the encryption one (-e)
+                ra1FileV3 = ra2FileV3 = caFile;
+                try
                 {
-                    ra1FileV3 = caFile + "-0";
-                }
-                else if (cert.Subject.Contains("SUB"))
-                {
-                    subCaFileV3 = caFile + "-0";
-                }
-                else if (cert.Subject.Contains("ROOT"))
-                {
-                    caFileV3 = caFile + "-0";
-                }
+                    var cert = new X509Certificate2(caFile + "-0");
+                    if (cert.Subject.Contains("RA"))
+                    {
+                        ra1FileV3 = caFile + "-0";
+                    }
+                    else if (cert.Subject.Contains("SUB"))
+                    {
+                        subCaFileV3 = caFile + "-0";
+                    }
+                    else if (cert.Subject.Contains("ROOT"))
+                    {
+                        caFileV3 = caFile + "-0";
+                    }
 
-                cert = new X509Certificate2(caFile + "-1");
-                if (cert.Subject.Contains("RA"))
-                {
-                    ra2FileV3 = caFile + "-1";
-                }
-                else if (cert.Subject.Contains("SUB"))
-                {
-                    subCaFileV3 = caFile + "-1";
-                }
-                else if (cert.Subject.Contains("ROOT"))
-                {
-                    caFileV3 = caFile + "-1";
-                }
+                    cert = new X509Certificate2(caFile + "-1");
+                    if (cert.Subject.Contains("RA"))
+                    {
+                        if (ra1FileV3 == caFile)
+                        {
+                            ra1FileV3 = caFile + "-1";
+                        }
+                        else
+                        {
+                            ra2FileV3 = caFile + "-1";
+                        }
+                    }
+                    else if (cert.Subject.Contains("SUB"))
+                    {
+                        subCaFileV3 = caFile + "-1";
+                    }
+                    else if (cert.Subject.Contains("ROOT"))
+                    {
+                        caFileV3 = caFile + "-1";
+                    }
 
-                cert = new X509Certificate2(caFile + "-2");
-                if (cert.Subject.Contains("RA"))
-                {
-                    ra1FileV3 = caFile + "-2";
-                }
-                else if (cert.Subject.Contains("SUB"))
-                {
-                    subCaFileV3 = caFile + "-2";
-                }
-                else if (cert.Subject.Contains("ROOT"))
-                {
-                    caFileV3 = caFile + "-2";
-                }
+                    cert = new X509Certificate2(caFile + "-2");
+                    if (cert.Subject.Contains("RA"))
+                    {
+                        if (ra1FileV3 == caFile)
+                        {
+                            ra1FileV3 = caFile + "-2";
+                        }
+                        else
+                        {
+                            ra2FileV3 = caFile + "-2";
+                        }
+                    }
+                    else if (cert.Subject.Contains("SUB"))
+                    {
+                        subCaFileV3 = caFile + "-2";
+                    }
+                    else if (cert.Subject.Contains("ROOT"))
+                    {
+                        caFileV3 = caFile + "-2";
+                    }
 
-                cert = new X509Certificate2(caFile + "-3");
-                if (cert.Subject.Contains("RA"))
-                {
-                    ra1FileV3 = caFile + "-3";
+                    cert = new X509Certificate2(caFile + "-3");
+                    if (cert.Subject.Contains("RA"))
+                    {
+                        if (ra1FileV3 == caFile)
+                        {
+                            ra1FileV3 = caFile + "-3";
+                        }
+                        else
+                        {
+                            ra2FileV3 = caFile + "-3";
+                        }
+                    }
+                    else if (cert.Subject.Contains("SUB"))
+                    {
+                        subCaFileV3 = caFile + "-3";
+                    }
+                    else if (cert.Subject.Contains("ROOT"))
+                    {
+                        caFileV3 = caFile + "-3";
+                    }
                 }
-                else if (cert.Subject.Contains("SUB"))
+                catch (Exception ex)
                 {
-                    subCaFileV3 = caFile + "-3";
-                }
-                else if (cert.Subject.Contains("ROOT"))
-                {
-                    caFileV3 = caFile + "-3";
+                    log.Error("CA parse error: " + ex.Message);
+                    return false;
                 }
             }
             else
@@ -269,7 +301,14 @@ namespace JALVIVIK.SCEP
             var cert = new X509Certificate2(fileName);
             if (cert.Subject.Contains("RA"))
             {
-                ra1FileV3 = fileName;
+                if (ra1FileV3 == caFile)
+                {
+                    ra1FileV3 = fileName;
+                }
+                else
+                {
+                    ra2FileV3 = fileName;
+                }
             }
             else if (cert.Subject.Contains("SUB"))
             {
@@ -493,7 +532,7 @@ namespace JALVIVIK.SCEP
                     store.Open(OpenFlags.ReadWrite);
                     foreach (var certificate in new X509Certificate2Collection(store.Certificates))
                     {
-                        if (certificate.Subject.Contains(commonName))
+                        if (certificate.GetNameInfo(X509NameType.SimpleName, false) == commonName)
                         {
                             store.Remove(certificate);
                         }
@@ -515,25 +554,34 @@ namespace JALVIVIK.SCEP
 
         private bool CheckCertificate()
         {
-            X509Certificate2 ca = new X509Certificate2(caFileV3);
-            X509Certificate2 subca = new X509Certificate2(subCaFileV3);
-            X509Certificate2 client = new X509Certificate2(certFile);
-
-            if (DateTime.Now < client.NotBefore)
+            try
             {
-                Thread.Sleep(((int)client.NotBefore.Subtract(DateTime.Now).TotalSeconds + 5) * 1000);
+                X509Certificate2 ca = new X509Certificate2(caFileV3);
+                X509Certificate2 subca = new X509Certificate2(subCaFileV3);
+                X509Certificate2 client = new X509Certificate2(certFile);
+
+                if (DateTime.Now < client.NotBefore)
+                {
+                    Thread.Sleep(((int)client.NotBefore.Subtract(DateTime.Now).TotalSeconds + 5) * 1000);
+                }
+
+                X509Chain chain = new X509Chain();
+                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                chain.ChainPolicy.RevocationFlag = X509RevocationFlag.ExcludeRoot;
+                chain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllowUnknownCertificateAuthority;
+                chain.ChainPolicy.VerificationTime = DateTime.Now;
+                chain.ChainPolicy.UrlRetrievalTimeout = new TimeSpan(0, 0, 0);
+                chain.ChainPolicy.ExtraStore.Add(ca);
+                chain.ChainPolicy.ExtraStore.Add(subca);
+
+                // an unknown root is allowed, so the chain must reach the certificate of the CA file
+                return chain.Build(client) && chain.ChainElements.Cast<X509ChainElement>().Any(element => element.Certificate.Thumbprint == ca.Thumbprint);
             }
-
-            X509Chain chain = new X509Chain();
-            chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-            chain.ChainPolicy.RevocationFlag = X509RevocationFlag.ExcludeRoot;
-            chain.ChainPolicy.VerificationFlags = X509VerificationFlags.AllowUnknownCertificateAuthority;
-            chain.ChainPolicy.VerificationTime = DateTime.Now;
-            chain.ChainPolicy.UrlRetrievalTimeout = new TimeSpan(0, 0, 0);
-            chain.ChainPolicy.ExtraStore.Add(ca);
-            chain.ChainPolicy.ExtraStore.Add(subca);
-
-            return chain.Build(client);
+            catch (Exception ex)
+            {
+                log.Error("Certificate check failed: " + ex.Message);
+                return false;
+            }
         }
     }
 }

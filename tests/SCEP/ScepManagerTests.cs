@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
@@ -75,20 +76,20 @@ public class ScepManagerTests : IDisposable
         var manager = new ScepManager(Url, Sscep, Openssl);
 
         Assert.Equal(ScepStatus.OK, manager.RequestCertificate(CnPrefix + "a"));
-        Assert.Equal(ScepStatus.OK, manager.RequestCertificate(CnPrefix + "b"));
-        // a second request for a name replaces its certificate
+        Assert.Equal(ScepStatus.OK, manager.RequestCertificate(CnPrefix + "a1"));
+        // a second request for a name replaces its certificate, and only its own
         Assert.Equal(ScepStatus.OK, manager.RequestCertificate(CnPrefix + "a"));
 
         Assert.Contains("SUB CA", FindInStore(CnPrefix + "a").Issuer);
-        Assert.NotNull(FindInStore(CnPrefix + "b"));
+        Assert.NotNull(FindInStore(CnPrefix + "a1"));
         Assert.Empty(Directory.GetFiles(Path.GetTempPath(), "awcpscep*"));
     }
 
     [Fact]
     public void CaCertificatesAreSortedBySubjectInAnyPosition()
     {
-        // the stand-in answers RA signature, RA encryption, SUB, ROOT: here SUB, RA encryption, ROOT, RA signature
-        var manager = new ScepManager(Url, StandInAnswering(2, 1, 3, 0), Openssl);
+        // the stand-in answers RA signature, RA encryption, SUB, ROOT: here SUB, ROOT, RA signature, RA encryption
+        var manager = new ScepManager(Url, StandInAnswering(2, 3, 0, 1), Openssl);
 
         Assert.Equal(ScepStatus.OK, manager.RequestCertificate(CnPrefix + "sorted"));
     }
@@ -102,6 +103,26 @@ public class ScepManagerTests : IDisposable
 
         Assert.Equal(ScepStatus.GET_CA_FAILED, manager.RequestCertificate(CnPrefix + "bad-ca"));
         Assert.Null(FindInStore(CnPrefix + "bad-ca"));
+    }
+
+    [Theory]
+    [InlineData(false)] // no ROOT in the answer: the SUB CA twice
+    [InlineData(true)]  // a ROOT that did not sign the SUB CA, e.g. a renewed one
+    public void AnswerWithoutTheIssuingRootFailsTheCertificateCheck(bool otherRoot)
+    {
+        var sscep = StandInAnswering(0, 1, 2, 2);
+        var answer = Path.Combine(Path.GetDirectoryName(sscep), "sscep-ca", "getca.pem");
+        if (otherRoot)
+        {
+            var root = Path.ChangeExtension(answer, "g2");
+            Process.Start(new ProcessStartInfo(Openssl, $"req -x509 -newkey rsa:2048 -nodes -keyout \"{root}.key\" -out \"{root}\" -subj \"/CN=JALVIVIK Test ROOT CA G2\" -days 30") { UseShellExecute = false, RedirectStandardError = true }).WaitForExit();
+            var text = File.ReadAllText(answer);
+            File.WriteAllText(answer, text.Substring(0, text.LastIndexOf("-----BEGIN")) + File.ReadAllText(root));
+        }
+        var manager = new ScepManager(Url, sscep, Openssl);
+
+        Assert.Equal(ScepStatus.CERTIFICAT_INVALID, manager.RequestCertificate(CnPrefix + "no-root"));
+        Assert.Null(FindInStore(CnPrefix + "no-root"));
     }
 
     [Fact]
