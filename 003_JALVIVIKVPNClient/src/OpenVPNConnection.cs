@@ -158,8 +158,9 @@ namespace JALVIVIK.VPN.Client
             OpenVPNCleaner cleaner = new OpenVPNCleaner(context);
             cleaner.CleanUpProcesses();
 
-            // Subscribed on every run. Calling StartOpenVPN again on the same instance adds
-            // another handler, so each message would then be processed once per run.
+            // Subscribed on every run, the handler of an earlier run on this instance removed first,
+            // so each message is processed once.
+            OpenVpnResponse -= new TcpResponseEventHandler(OpenVpnProcessMessage);
             OpenVpnResponse += new TcpResponseEventHandler(OpenVpnProcessMessage);
 
             // The two variables carry the cancel event and pin mapping handles as text. They exist
@@ -203,10 +204,10 @@ namespace JALVIVIK.VPN.Client
                         while (mgmtConn == null && retries < MAX_MGMT_CONNECTS)
                         {
                             // If the process has already died, the loop stops waiting for the
-                            // management port. The outer code still runs Close and deletes the
-                            // temp files.
+                            // management port. The outer code still runs Close, deletes the
+                            // temp files and goes on with the next server.
                             if (vpnProcess.HasExited)
-                                return;
+                                break;
 
                             try
                             {

@@ -439,7 +439,9 @@ namespace JALVIVIK.VPN.Client
             var result = new StringBuilder();
             foreach (OptionGroup group in groups)
             {
-                result.Append(' ').Append(group.Name);
+                // A quoted option token may hold whitespace too; it is quoted as well, so that it
+                // is not split into an option the deny list never saw and its arguments.
+                result.Append(' ').Append(group.Name.IndexOf(' ') >= 0 || group.Name.IndexOf('\t') >= 0 ? "\"" + group.Name + "\"" : group.Name);
 
                 foreach (string value in group.Values)
                 {

@@ -22,11 +22,14 @@ public class VpnEngineTests : IDisposable
     private readonly ConcurrentQueue<VpnConnectionState> states = new();
     private readonly ConcurrentQueue<JALVIVIK.VPN.Client.ErrorType> errors = new();
     private Process vpnServer;
+    private string openVpnPath = OpenVpnPath;
 
     public void Dispose()
     {
         vpnServer?.Kill();
         vpnServer?.Dispose();
+        if (openVpnPath != OpenVpnPath)
+            File.Delete(openVpnPath);
     }
 
     [Fact]
@@ -84,10 +87,48 @@ public class VpnEngineTests : IDisposable
         Assert.Equal(VpnError.UNKOWN, engine.GetLastError());
     }
 
+    [Fact]
+    public void OpenVpnEndingBeforeItsManagementInterfaceAnswersGoesOnWithTheNextServer()
+    {
+        vpnServer = StartVpnServer(out int port);
+        int badPort = FreePort();
+        // an openvpn that ends at once on the first server's config, as on a config error
+        openVpnPath = Path.Combine(Path.GetTempPath(), $"openvpn-{Guid.NewGuid():N}");
+        File.WriteAllText(openVpnPath, $"#!/bin/sh\ncase \"$*\" in *\"--remote localhost {badPort} \"*) exit 1;; esac\nexec mono \"{OpenVpnPath}\" \"$@\"\n");
+        Process.Start("chmod", $"+x \"{openVpnPath}\"").WaitForExit();
+        VPNEngine engine = Start(Server(badPort), Server(port));
+
+        WaitFor(VpnConnectionState.CONNECTED);
+        Assert.Equal(port, engine.GetCurrentServer.Port);
+        engine.StopVPN();
+        WaitFor(VpnConnectionState.EXITED);
+    }
+
+    [Fact]
+    public void SecondStartOnTheSameEngineHandlesEachLineOnce()
+    {
+        vpnServer = StartVpnServer(out int port);
+        VPNEngine engine = Start(Server(port));
+        WaitFor(VpnConnectionState.CONNECTED);
+        engine.StopVPN();
+        WaitFor(VpnConnectionState.EXITED);
+        Assert.True(engine.WaitForStop(10000));
+
+        engine.StartVPN();
+        WaitFor(VpnConnectionState.CONNECTED);
+        while (states.TryDequeue(out _))
+        {
+        }
+        // OpenVPN ends on its own: one DISCONNECTED from its SIGTERM line, then the run's EXITED
+        Process.GetProcessById(engine.OpenVpnProcessId).Kill();
+        WaitFor(VpnConnectionState.EXITED);
+        Assert.Equal("DISCONNECTED EXITED", string.Join(" ", states));
+    }
+
     private VPNEngine Start(params VpnServerListDto[] servers)
     {
         var engine = new VPNEngine();
-        engine.SetContext(new VpnSessionContext("Test User", null, OpenVpnPath, "TAP-Windows", -1, servers.ToList()));
+        engine.SetContext(new VpnSessionContext("Test User", null, openVpnPath, "TAP-Windows", -1, servers.ToList()));
         engine.SubscribeVpnStatusChangedEvent(arg =>
         {
             states.Enqueue(arg.NewStatus);

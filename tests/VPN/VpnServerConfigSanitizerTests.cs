@@ -11,12 +11,12 @@ public class VpnServerConfigSanitizerTests
     [Fact]
     public void OptionsAreRebuiltWithQuotedValuesAndOneFilePerPlaceholder()
     {
-        VpnServerListDto server = Server("--cipher \"AES-256-GCM\" --verify-x509-name \"vpn server\" name --ca %CA% --tls-auth %ca% 1 --float");
+        VpnServerListDto server = Server("--cipher \"AES-256-GCM\" --verify-x509-name \"vpn server\" name --ca %CA% --tls-auth %ca% 1 --float \"--ping 10\"");
         server.Files.Add(new VpnConfigFile { Id = "ca", Content = "-----BEGIN CERTIFICATE-----" });
 
         string options = new VpnServerConfigSanitizer().BuildServerOptions(server);
 
-        Match match = Regex.Match(options, @"^ --cipher AES-256-GCM --verify-x509-name ""vpn server"" name --ca (\S+) --tls-auth \1 1 --float$");
+        Match match = Regex.Match(options, @"^ --cipher AES-256-GCM --verify-x509-name ""vpn server"" name --ca (\S+) --tls-auth \1 1 --float ""--ping 10""$");
         Assert.True(match.Success, options);
         string caFile = match.Groups[1].Value;
         Assert.Equal("-----BEGIN CERTIFICATE-----", File.ReadAllText(caFile));
