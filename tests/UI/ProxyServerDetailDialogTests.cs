@@ -11,6 +11,11 @@ namespace Tests.UI;
 
 public class ProxyServerDetailDialogTests
 {
+    public ProxyServerDetailDialogTests()
+    {
+        ViewTestHelpers.ClaimWinFormsThread();
+    }
+
     [Fact]
     public void SaveStaysDisabledWhileARequiredFieldIsEmptyOrTheHostInvalid()
     {
@@ -48,5 +53,39 @@ public class ProxyServerDetailDialogTests
         Assert.False(save.Enabled);
         Click(toggle);
         Assert.True(save.Enabled);
+    }
+
+    [Fact]
+    public void PastedPortKeepsOnlyItsDigitsWithinThePortRange()
+    {
+        var appContext = new AppContext(new ConfigurationBuilder().Build(), new ClientErrorHandler());
+        using var dialog = new ProxyServerDetailDialog(appContext, new ProxySetting());
+        dialog.Show();
+        Application.DoEvents();
+        var port = Find<TextBox>(dialog, "txtBxPort");
+
+        // Pasted text bypasses the key filter.
+        port.Text = "80a80";
+        Assert.Equal("8080", port.Text);
+        port.Text = "99999999999";
+        Assert.Equal("65535", port.Text);
+    }
+
+    [Fact]
+    public void NtlmProxySwitchedOnTakesUserAndPassword()
+    {
+        var appContext = new AppContext(new ConfigurationBuilder().Build(), new ClientErrorHandler());
+        // A stored Ntlm proxy that was switched off.
+        using var dialog = new ProxyServerDetailDialog(appContext, new ProxySetting { UseProxy = false, IP = "127.0.0.1", Port = "3128", Method = "ntlm" });
+        dialog.Show();
+        Application.DoEvents();
+        var user = Find<TextBox>(dialog, "txtBxUsername");
+        var password = Find<TextBox>(dialog, "txtBxPassword");
+
+        Click(Find<CheckBox>(dialog, "toggleBtnActiveProxyServerDetails"));
+        Assert.True(user.Enabled && password.Enabled);
+        user.Text = "bob";
+        password.Text = "pw";
+        Assert.True(Find<Button>(dialog, "btnSaveProxyServerDetails").Enabled);
     }
 }

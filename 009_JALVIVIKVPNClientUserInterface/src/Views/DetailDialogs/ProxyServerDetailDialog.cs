@@ -169,15 +169,15 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.DetailDialogs
             txtBxIp.Enabled = isEnabled;
             txtBxPort.Enabled = isEnabled;
             comboBoxAuthenticationType.Enabled = isEnabled;
-            // The credential boxes always start disabled, and only Basic (index 1) re-enables them
-            // here.
+            // The credential boxes always start disabled, and Basic or Ntlm (index 1 or 2)
+            // re-enables them here.
             txtBxUsername.Enabled = false;
             txtBxPassword.Enabled = false;
 
             if (isEnabled)
             {
                 ValidateEntries();
-                if (comboBoxAuthenticationType.SelectedIndex == 1)
+                if (comboBoxAuthenticationType.SelectedIndex > 0)
                 {
                     txtBxUsername.Enabled = isEnabled;
                     txtBxPassword.Enabled = isEnabled;
@@ -338,13 +338,18 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.DetailDialogs
 
         private void txtBxPort_TextChanged(object sender, EventArgs e)
         {
-            string port = txtBxPort.Text;
-            // Values above the port range are clamped. For example, typing 70000 becomes 65535.
-            // Setting Text moves the caret to the start, so it is put back at the end. The new
-            // value no longer exceeds 65535, so the re-raised TextChanged stops.
-            if (!string.IsNullOrEmpty(port) && Convert.ToInt32(port) > 65535)
+            // Pasted text bypasses the key filter, so its non-digits are dropped here as typed ones
+            // are. Values above the port range, however long, are clamped. For example, typing
+            // 70000 becomes 65535. Setting Text moves the caret to the start, so it is put back at
+            // the end. The new value is digits within the range, so the re-raised TextChanged stops.
+            string port = new string(txtBxPort.Text.Where(c => c >= '0' && c <= '9').ToArray());
+            if (port.Length > 0 && (!int.TryParse(port, out var number) || number > 65535))
             {
-                txtBxPort.Text = "65535";
+                port = "65535";
+            }
+            if (port != txtBxPort.Text)
+            {
+                txtBxPort.Text = port;
                 txtBxPort.SelectionStart = txtBxPort.Text.Length;
             }
             ValidateEntries();
