@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Windows.Forms;
 using JALVIVIK.VPN.Client.UserInterface;
+using JALVIVIK.VPN.Client.UserInterface.Models;
 using JALVIVIK.VPN.Client.UserInterface.Settings;
 using JALVIVIK.VPN.Client.UserInterface.ViewHelpers;
 using JALVIVIK.VPN.Client.UserInterface.Views.DetailDialogs;
@@ -8,6 +9,7 @@ using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages;
 using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.DetailDialogs;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static Tests.UI.ViewTestHelpers;
 using AppContext = JALVIVIK.VPN.Client.UserInterface.AppContext;
@@ -125,6 +127,36 @@ public class ConfigViewTests : IDisposable
             autostart.Checked = false;
             Assert.Null(Registry.CurrentUser.OpenSubKey(RunKey).GetValue(RunValue));
             Assert.False(new SettingsManager("", "").IsAutoStartOnSystemStartUp());
+        }
+    }
+
+    [Fact]
+    public void SettingsWrittenToTheRoamingCopyAreReadBack()
+    {
+        // The roaming copies the update methods write (Mono's %APPDATA% is XDG_CONFIG_HOME), without
+        // the keys written here; the working folder's appsettings_IDA.json holds 1 for both.
+        var roaming = Directory.CreateDirectory(Path.Combine(_dir, "testBLX")).FullName;
+        File.WriteAllText(Path.Combine(roaming, "appsettings_IDA.json"), "{\"Settings\":{\"Client\":{\"language\":\"de\"}}}");
+        File.WriteAllText(Path.Combine(roaming, "appsettings_ZENTARIX.json"), "{\"settings\":{\"client\":{\"language\":\"de\"}}}");
+        var oldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _dir);
+        try
+        {
+            var sm = new SettingsManager("", "");
+            sm.SetAuthenticationType(AuthenticationType.Smartcard);
+            Assert.Equal(AuthenticationType.Smartcard, sm.GetAuthenticationType());
+            sm.SetRemoteVpnAllowed(false);
+            Assert.False(sm.IsRemoteVpnEnableAllowed());
+            sm.SetRemoteVpnAllowed(true);
+            Assert.True(sm.IsRemoteVpnEnableAllowed());
+
+            ConfigManager.UpdateProxySettings("127.0.0.1:3128");
+            var client = JObject.Parse(File.ReadAllText(Path.Combine(roaming, "appsettings_ZENTARIX.json")))["settings"]["client"];
+            Assert.Equal(("de", "127.0.0.1:3128"), ((string)client["language"], (string)client["proxy"]));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfigHome);
         }
     }
 

@@ -16,11 +16,12 @@ namespace JALVIVIK.VPN.Client.UserInterface.Settings
 
         public static IConfigurationRoot GetConfigurationRoot()
         {
-            // Reads the copy next to the working directory, not the roaming AppData copy the
-            // update methods edit, so edits made here are not seen through this root.
+            // Reads the copy next to the working directory with the roaming AppData copy the
+            // update methods edit, where there is one, over it.
             var configuration = new ConfigurationBuilder()
                 .SetBasePath(Directory.GetCurrentDirectory())
                 .AddJsonFile("appsettings_ZENTARIX.json")
+                .AddJsonFile(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "testBLX", "appsettings_ZENTARIX.json"), optional: true)
                 .Build();
             return configuration;
 
@@ -29,8 +30,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Settings
         }
 
         /// <summary>
-        /// Despite the name, this writes settings.client.language exactly as UpdateLanguageSettings
-        /// does.
+        /// Writes settings.client.proxy, leaving the language as it is.
         /// </summary>
         public static void UpdateProxySettings(string value)
         {
@@ -50,8 +50,8 @@ namespace JALVIVIK.VPN.Client.UserInterface.Settings
                 // survives the round trip and only the assigned value changes.
                 dynamic config = JsonConvert.DeserializeObject<ExpandoObject>(json);
 
-                // Ändere den Wert von "language"
-                config.settings.client.language = value;
+                // Ändere den Wert von "proxy"
+                config.settings.client.proxy = value;
 
                 // Serialisiere die aktualisierte Konfiguration zurück in JSON
                 string updatedJson = JsonConvert.SerializeObject(config, Formatting.Indented);
@@ -101,8 +101,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Settings
         }
 
         /// <summary>
-        /// Only updates keys that already exist under settings.&lt;subSection&gt;; it never adds
-        /// new ones despite the name.
+        /// Updates a key under settings.&lt;subSection&gt;, or adds it there when it is missing.
         /// </summary>
         public static void AddOrUpdateAppSettings(string subSection, string key, string value)
         {
@@ -124,12 +123,12 @@ namespace JALVIVIK.VPN.Client.UserInterface.Settings
                 dynamic config = JsonConvert.DeserializeObject<ExpandoObject>(json, jsonSettings);
 
                 // A null here means the subsection or key is absent or the stored value is JSON
-                // null; in every such case the file is still rewritten unchanged apart from
-                // formatting.
+                // null; a missing key is added, while a missing subsection leaves the file
+                // unchanged apart from formatting.
                 var propertyValue = GetValueFromConfig(subSection, key, config);
 
                 // Ändern des Wertes
-                if (propertyValue != null)
+                if (!Equals(propertyValue, value))
                     SetValueInConfig(subSection, key, config, value);
 
                 // Wieder in JSON umwandeln
@@ -159,13 +158,9 @@ namespace JALVIVIK.VPN.Client.UserInterface.Settings
             {
 
                 // The cast works because ExpandoObject implements IDictionary<string, object>, so
-                // an existing key is overwritten in place; an unknown key is left out rather than
-                // added.
+                // an existing key is overwritten in place and an unknown key is added.
                 var dictionary = (IDictionary<string, dynamic>)obj;
-                if (dictionary.ContainsKey(key))
-                {
-                    dictionary[key] = value;
-                }
+                dictionary[key] = value;
             }
         }
 

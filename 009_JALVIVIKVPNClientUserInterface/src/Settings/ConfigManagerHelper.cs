@@ -10,14 +10,15 @@ public static class ConfigManagerHelper
     public static IConfiguration _Configuration { get; set; }
 
     /// <summary>
-    /// Reads from the working folder, not the roaming copy that the update methods rewrite, so a
-    /// root built earlier does not reflect those writes.
+    /// Reads the working folder's file with the roaming copy that the update methods rewrite, where
+    /// there is one, over it; a root built earlier does not reflect later writes.
     /// </summary>
     public static IConfigurationRoot GetConfigurationRoot()
     {
         var builder = new ConfigurationBuilder()
           .SetBasePath(Directory.GetCurrentDirectory())
-          .AddJsonFile("appsettings_IDA.json");
+          .AddJsonFile("appsettings_IDA.json")
+          .AddJsonFile(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "testBLX", "appsettings_IDA.json"), optional: true);
 
         var configuration = builder.Build();
 
@@ -42,9 +43,9 @@ public static class ConfigManagerHelper
             dynamic jsonObj = JsonConvert.DeserializeObject<ExpandoObject>(File.ReadAllText(filePath));
 
             
-            // Throws at runtime if settings or client is missing from the file, and in that case
+            // Throws at runtime if Settings or Client is missing from the file, and in that case
             // nothing is written.
-            jsonObj.settings.client.language = value;
+            jsonObj.Settings.Client.language = value;
 
             var output = JsonConvert.SerializeObject(jsonObj, Formatting.Indented);
             
@@ -76,10 +77,9 @@ public static class ConfigManagerHelper
             
             var currentValue = GetValueFromConfig(subSection, key, dynamicSettings);
 
-            // A key whose stored JSON value is null also reads back as null here, so it is treated
-            // like a missing key and left unchanged; only keys that already exist are ever
-            // replaced, never added.
-            if (currentValue != null)
+            // A key that is missing or holds null reads back as null here and is added; a key
+            // holding another value is replaced.
+            if (!Equals(currentValue, value))
             {
                 SetValueInConfig(subSection, key, dynamicSettings, value);
             }
@@ -104,22 +104,19 @@ public static class ConfigManagerHelper
 
     private static void SetValueInConfig(string subSection, string key, dynamic config, dynamic value)
     {
-        var propertyValue = GetPropertyValue(config.settings, subSection);
+        var propertyValue = GetPropertyValue(config.Settings, subSection);
 
         if (propertyValue != null)
         {
             IDictionary<string, object> propertyDict = propertyValue;
 
-            if (propertyDict.ContainsKey(key))
-            {
-                propertyDict[key] = value;
-            }
+            propertyDict[key] = value;
         }
     }
 
     private static object GetValueFromConfig(string subSection, string key, dynamic config)
     {
-        var propertyValue = GetPropertyValue(config.settings, subSection);
+        var propertyValue = GetPropertyValue(config.Settings, subSection);
 
         if (propertyValue != null)
         {

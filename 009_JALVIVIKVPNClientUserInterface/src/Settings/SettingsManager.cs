@@ -297,9 +297,10 @@ namespace JALVIVIK.VPN.Client.UserInterface.Settings
         }
 
         /// <summary>
-        /// Reads Settings:Client:AuthenticationType as an integer. If it is missing or not numeric,
-        /// a default chosen by whether smartcard PINs exist is written, but this call still returns
-        /// Unkown. Failures in GetConfigurationRoot are not caught here.
+        /// Reads Settings:Client:AuthenticationType as the name SetAuthenticationType writes or as
+        /// its number. If it is missing or neither, a default chosen by whether smartcard PINs exist
+        /// is written, but this call still returns Unkown. Failures in GetConfigurationRoot are not
+        /// caught here.
         /// </summary>
         public AuthenticationType GetAuthenticationType()
         {
@@ -310,7 +311,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Settings
                 var configSettings = configRoot.GetSection("Settings");
                 var clientConfigSection = configSettings.GetSection("Client");
                 var configItem = clientConfigSection.GetSection("AuthenticationType");
-                authType = (AuthenticationType)Int32.Parse(configItem.Value);
+                authType = (AuthenticationType)Enum.Parse(typeof(AuthenticationType), configItem.Value);
             }
             catch (Exception)
             {
@@ -372,7 +373,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Settings
                 {
                     SetRemoteVpnAllowed(true);
                 }
-                isAllowed = System.Convert.ToBoolean(remoteAccessAllowedKey);
+                isAllowed = System.Convert.ToBoolean(System.Convert.ToInt32(remoteAccessAllowedKey));
             }
             catch (Exception)
             {
