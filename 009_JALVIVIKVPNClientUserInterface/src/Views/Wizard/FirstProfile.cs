@@ -191,7 +191,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
             {
                 lblWelcome.Text = ProfileWizardViewLanguageRsrc.lblWelcomeUlink;
                 lblWelcomeInfo.Text = ProfileWizardViewLanguageRsrc.lblWelcomeInfoUlink;
-                pictureBox1.InitialImage = ((System.Drawing.Image)(resources.GetObject("ulinkprofile")));
+                pictureBox1.Image = ((System.Drawing.Image)(resources.GetObject("ulinkprofile")));
             }
             else
             {

@@ -134,11 +134,12 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
           }
 
         }
-        catch ( Exception )
+        catch ( Exception e1 )
         {
-          // Only the common name is logged, not the PINs. After an exception the form still closes
-          // below.
-          log.Error( "Could not change Pin for " + _CommonName );
+          // Only the common name and the error are logged, not the PINs. The user is told, as for
+          // a refused change, and the form still closes below.
+          log.Error( "Could not change Pin for " + _CommonName + ": " + e1.Message );
+          MessageBox.Show( Resources.Languages.ProfileWizardViewLanguageRsrc.PinChangeFailed );
         }
 
         // Reached after success, a refused change or an exception. Only the early returns keep the
