@@ -178,82 +178,10 @@ namespace JALVIVIK.SCEP
                 ra1FileV3 = ra2FileV3 = caFile;
                 try
                 {
-                    var cert = new X509Certificate2(caFile + "-0");
-                    if (cert.Subject.Contains("RA"))
-                    {
-                        ra1FileV3 = caFile + "-0";
-                    }
-                    else if (cert.Subject.Contains("SUB"))
-                    {
-                        subCaFileV3 = caFile + "-0";
-                    }
-                    else if (cert.Subject.Contains("ROOT"))
-                    {
-                        caFileV3 = caFile + "-0";
-                    }
-
-                    cert = new X509Certificate2(caFile + "-1");
-                    if (cert.Subject.Contains("RA"))
-                    {
-                        if (ra1FileV3 == caFile)
-                        {
-                            ra1FileV3 = caFile + "-1";
-                        }
-                        else
-                        {
-                            ra2FileV3 = caFile + "-1";
-                        }
-                    }
-                    else if (cert.Subject.Contains("SUB"))
-                    {
-                        subCaFileV3 = caFile + "-1";
-                    }
-                    else if (cert.Subject.Contains("ROOT"))
-                    {
-                        caFileV3 = caFile + "-1";
-                    }
-
-                    cert = new X509Certificate2(caFile + "-2");
-                    if (cert.Subject.Contains("RA"))
-                    {
-                        if (ra1FileV3 == caFile)
-                        {
-                            ra1FileV3 = caFile + "-2";
-                        }
-                        else
-                        {
-                            ra2FileV3 = caFile + "-2";
-                        }
-                    }
-                    else if (cert.Subject.Contains("SUB"))
-                    {
-                        subCaFileV3 = caFile + "-2";
-                    }
-                    else if (cert.Subject.Contains("ROOT"))
-                    {
-                        caFileV3 = caFile + "-2";
-                    }
-
-                    cert = new X509Certificate2(caFile + "-3");
-                    if (cert.Subject.Contains("RA"))
-                    {
-                        if (ra1FileV3 == caFile)
-                        {
-                            ra1FileV3 = caFile + "-3";
-                        }
-                        else
-                        {
-                            ra2FileV3 = caFile + "-3";
-                        }
-                    }
-                    else if (cert.Subject.Contains("SUB"))
-                    {
-                        subCaFileV3 = caFile + "-3";
-                    }
-                    else if (cert.Subject.Contains("ROOT"))
-                    {
-                        caFileV3 = caFile + "-3";
-                    }
+                    CheckAndAssignCertificate(caFile + "-0");
+                    CheckAndAssignCertificate(caFile + "-1");
+                    CheckAndAssignCertificate(caFile + "-2");
+                    CheckAndAssignCertificate(caFile + "-3");
                 }
                 catch (Exception ex)
                 {
