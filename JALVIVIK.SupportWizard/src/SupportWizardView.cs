@@ -155,15 +155,15 @@ namespace JALVIVIK.SupportWizard
 
         private void OpenSaveFileDialog()
         {
-            SaveFileDialog folderBrowserDialog = new SaveFileDialog();
-            folderBrowserDialog.FileName = GetFileName();
-            DialogResult result = folderBrowserDialog.ShowDialog();
+            SaveFileDialog saveFileDialog = new SaveFileDialog();
+            saveFileDialog.FileName = GetFileName();
+            DialogResult result = saveFileDialog.ShowDialog();
             // This must be the same path CollectLogs writes the archive to; change both together.
             string tempPath = Path.GetTempPath() + @"/support.zip";
 
             if (result == DialogResult.OK)
             {
-                string chosenPath = folderBrowserDialog.FileName;
+                string chosenPath = saveFileDialog.FileName;
 
                 // Passing true overwrites an existing file at the chosen path.
                 File.Copy(tempPath, chosenPath, true);
