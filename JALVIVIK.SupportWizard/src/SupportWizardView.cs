@@ -195,8 +195,6 @@ namespace JALVIVIK.SupportWizard
         /// </summary>
         private void CollectLogs()
         {
-            var label = _loadingForm.LabelProcessing;
-
             _loadingForm.LabelDone.Invoke(new Action(() => {
                 _loadingForm.LabelDone.Visible = false;
             }));
@@ -216,7 +214,7 @@ namespace JALVIVIK.SupportWizard
                 _loadingForm.LabelProgress.Text += Resources.GenericContentsRsrc.CollectingDiagnosticData + "\r\n";
             }));
 
-            SupportWizard.Collector.GlobalCollector globalCollector = new Collector.GlobalCollector();
+            Collector.GlobalCollector globalCollector = new Collector.GlobalCollector();
 
             string globalInformation = globalCollector.CollectInformation();
             // diagnostic.txt is written before the path list is built, because the zip loop copies
@@ -270,7 +268,7 @@ namespace JALVIVIK.SupportWizard
             // found.
             logfilePaths.Add(Path.GetTempPath() + @"/openvpn.log0.log");
 
-            System.Threading.Thread.Sleep(1000);
+            Thread.Sleep(1000);
             _loadingForm.LabelProgress.Invoke(new Action(() => {
                 _loadingForm.LabelProgress.Text += Resources.GenericContentsRsrc.CollectingLogFiles + "\r\n";
             }));
@@ -353,7 +351,7 @@ namespace JALVIVIK.SupportWizard
                 }
             }
 
-            System.Threading.Thread.Sleep(1000);
+            Thread.Sleep(1000);
             _loadingForm.LabelProgress.Invoke(new Action(() => {
                 _loadingForm.LabelProgress.Text += Resources.GenericContentsRsrc.CreatingZipFile + "\r\n";
             }));
