@@ -1,8 +1,6 @@
 using System;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.Management; // Add this namespace for WMI
-using System.Security;
 
 namespace JALVIVIK.SupportWizard.Collector
 {
@@ -137,7 +135,7 @@ namespace JALVIVIK.SupportWizard.Collector
                     process.Start();
                     // Stdout is read before WaitForExit, for the same pipe reason as in
                     // GetIpConfig.
-                    string result = $"=== Routes ===\r\n" + process.StandardOutput.ReadToEnd();
+                    string result = "=== Routes ===\r\n" + process.StandardOutput.ReadToEnd();
                     string error = process.StandardError.ReadToEnd();
                     process.WaitForExit();
 

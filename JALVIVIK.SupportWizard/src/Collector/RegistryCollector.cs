@@ -33,7 +33,7 @@ namespace JALVIVIK.SupportWizard.Collector
         /// Keys are indented two spaces per depth, and their values one level deeper. For example,
         /// a key at depth 2 gets 4 spaces and its values get 6.
         /// </summary>
-        public  void DumpKeyRecursively(RegistryKey rootKey, string subKeyPath, StringBuilder result, int indentLevel)
+        public void DumpKeyRecursively(RegistryKey rootKey, string subKeyPath, StringBuilder result, int indentLevel)
         {
             using (RegistryKey? key = rootKey.OpenSubKey(subKeyPath))
             {

@@ -1,6 +1,4 @@
-using Microsoft.Win32;
 using System;
-using System.Management;
 using System.Text;
 
 namespace JALVIVIK.SupportWizard.Collector
