@@ -278,7 +278,7 @@ namespace JALVIVIK.WWH.Client.Commands
                         {
                             using (StreamReader sr = new StreamReader(stream))
                             {
-                                serverResponse = (string)sr.ReadToEnd();
+                                serverResponse = sr.ReadToEnd();
                             }
                         }
                     }

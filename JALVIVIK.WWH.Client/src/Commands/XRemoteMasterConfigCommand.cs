@@ -41,7 +41,7 @@ namespace JALVIVIK.WWH.Client.Commands
         /// </summary>
         private string prepareXRemoteMasterJSONConfiguration(XRemoteMasterConfig xRemoteMasterConfig)
         {
-            return JsonConvert.SerializeObject((JArray)prepareXRemoteMasterConfiguration(xRemoteMasterConfig));
+            return JsonConvert.SerializeObject(prepareXRemoteMasterConfiguration(xRemoteMasterConfig));
         }
     }
 }
