@@ -102,7 +102,7 @@ namespace JALVIVIK.WWH.Client.Commands
                     }
                     else if (exc.Status == WebExceptionStatus.Timeout)
                     {
-                        error = WwhError.CONNECT_TIMEOUT; ;
+                        error = WwhError.CONNECT_TIMEOUT;
                     }
                     else
                     {
@@ -216,7 +216,7 @@ namespace JALVIVIK.WWH.Client.Commands
                 }
                 else if (exc.Status == WebExceptionStatus.Timeout)
                 {
-                    error = WwhError.CONNECT_TIMEOUT; ;
+                    error = WwhError.CONNECT_TIMEOUT;
                 }
                 else
                 {
