@@ -213,16 +213,14 @@ public class WWHEngine
 
 										case "status":
 											{
-												var jsonRPC = processStatusCalls(rsp);
-												jsonRpcFunctionList.Add(jsonRPC);
+												jsonRpcFunctionList.Add(processStatusCalls(rsp));
 
 												nextAction = WWHRequestAction.CallFunction;
 											}
 											break;
 
 										case "set":
-											var jsonRPC2 = processSetCalls(rsp);
-											jsonRpcFunctionList.Add(jsonRPC2);
+											jsonRpcFunctionList.Add(processSetCalls(rsp));
 
 											nextAction = WWHRequestAction.CallFunction;
 											break;
@@ -230,8 +228,7 @@ public class WWHEngine
 										case "call":
 											// Calls are handed to the host exactly like "set"
 											// requests.
-											var jsonRPC3 = processSetCalls(rsp);
-											jsonRpcFunctionList.Add(jsonRPC3);
+											jsonRpcFunctionList.Add(processSetCalls(rsp));
 
 											nextAction = WWHRequestAction.CallFunction;
 											break;

@@ -34,8 +34,7 @@ namespace JALVIVIK.WWH.Client.Commands
                     }
                     // Result, key and action are written as JSON strings, with quotes, backslashes
                     // and control characters escaped.
-                    string _result = JsonConvert.ToString(response.JsonResponse);
-                    clientResponse += "{\"key\":" + JsonConvert.ToString(response.Key) + ",\"result\":" + _result + ",\"error\":null,\"action\":" + JsonConvert.ToString(response.action) + ",\"val1\":\"\"  }";
+                    clientResponse += "{\"key\":" + JsonConvert.ToString(response.Key) + ",\"result\":" + JsonConvert.ToString(response.JsonResponse) + ",\"error\":null,\"action\":" + JsonConvert.ToString(response.action) + ",\"val1\":\"\"  }";
                     isFirst = false;
                 }
             }
