@@ -39,10 +39,10 @@ namespace JALVIVIK.Heartbeat.Interfaces.Dto
     public class Artifact
     {
         public Guid SoftwareArtifactId;
-        public int Size;
         /// <summary>
         /// Size is an int, so artifacts of 2 GiB or more cannot be represented.
         /// </summary>
+        public int Size;
         public string Sha256Hash = "";
         public string fileName = "";
         public string downloadLinkFile = "";
