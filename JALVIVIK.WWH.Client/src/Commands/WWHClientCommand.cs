@@ -102,7 +102,7 @@ namespace JALVIVIK.WWH.Client.Commands
                     }
                     else if (exc.Status == WebExceptionStatus.Timeout)
                     {
-                        error = WwhError.CONNECT_TIMEOUT; ;
+                        error = WwhError.CONNECT_TIMEOUT;
                     }
                     else
                     {
@@ -216,7 +216,7 @@ namespace JALVIVIK.WWH.Client.Commands
                 }
                 else if (exc.Status == WebExceptionStatus.Timeout)
                 {
-                    error = WwhError.CONNECT_TIMEOUT; ;
+                    error = WwhError.CONNECT_TIMEOUT;
                 }
                 else
                 {
@@ -278,7 +278,7 @@ namespace JALVIVIK.WWH.Client.Commands
                         {
                             using (StreamReader sr = new StreamReader(stream))
                             {
-                                serverResponse = (string)sr.ReadToEnd();
+                                serverResponse = sr.ReadToEnd();
                             }
                         }
                     }
