@@ -37,8 +37,8 @@ namespace JALVIVIK.SCEP
         private string p12File = Path.GetTempPath() + scepCertP12;
         private ILogger log = Log.ForContext(typeof(ScepManager));
 
-        private string opensslExc = string.Empty;
-        private string sscepExc = string.Empty;
+        private string opensslExecutable = string.Empty;
+        private string sscepExecutable = string.Empty;
         private string passphrase = phrase;
         private string scepUrl = string.Empty;
 
@@ -46,11 +46,11 @@ namespace JALVIVIK.SCEP
 
         private bool v3Mode = false;
 
-        public ScepManager(string scepUrl, string sscepExc, string opensslExc)
+        public ScepManager(string scepUrl, string sscepExecutable, string opensslExecutable)
         {
             this.scepUrl = scepUrl;
-            this.sscepExc = sscepExc;
-            this.opensslExc = opensslExc;
+            this.sscepExecutable = sscepExecutable;
+            this.opensslExecutable = opensslExecutable;
         }
 
         private void Init()
@@ -124,7 +124,7 @@ namespace JALVIVIK.SCEP
             Log.Information("Getting CA...");
 
             Process cmd = new Process();
-            cmd.StartInfo.FileName = sscepExc;
+            cmd.StartInfo.FileName = sscepExecutable;
             cmd.StartInfo.Arguments = $"getca -u {QuoteArgument(scepUrl)} -c \"{caFile}\" -v";
             cmd.StartInfo.WorkingDirectory = "";
             cmd.StartInfo.UseShellExecute = false;
@@ -330,7 +330,7 @@ namespace JALVIVIK.SCEP
 
             {
                 Process cmd = new Process();
-                cmd.StartInfo.FileName = opensslExc;
+                cmd.StartInfo.FileName = opensslExecutable;
                 cmd.StartInfo.Arguments = $"req -config \"{csrConfigFile}\" -newkey rsa:2048 -keyout \"{privateKeyFile}\" -out \"{csrFile}\" -nodes";
                 cmd.StartInfo.WorkingDirectory = "";
                 cmd.StartInfo.UseShellExecute = false;
@@ -370,7 +370,7 @@ namespace JALVIVIK.SCEP
             log.Information("Enroll certificate...");
 
             Process cmd = new Process();
-            cmd.StartInfo.FileName = sscepExc;
+            cmd.StartInfo.FileName = sscepExecutable;
             if (v3Mode)
             {
                 cmd.StartInfo.Arguments = $"enroll -u {QuoteArgument(scepUrl)} -E 3des -S sha256 -c \"{ra1FileV3}\" -e \"{ra2FileV3}\" -k \"{privateKeyFile}\" -r \"{csrFile}\" -l \"{certFile}\" -v";
@@ -426,7 +426,7 @@ namespace JALVIVIK.SCEP
 
             {
                 Process cmd = new Process();
-                cmd.StartInfo.FileName = opensslExc;
+                cmd.StartInfo.FileName = opensslExecutable;
                 cmd.StartInfo.Arguments = $"pkcs12 -export -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -out \"{p12File}\" -inkey \"{privateKeyFile}\" -in \"{certFile}\" -passout pass:{passphrase}";
 
                 cmd.StartInfo.WorkingDirectory = "";
