@@ -83,12 +83,12 @@ namespace JALVIVIK.SCEP
             // delete all of them
             try
             {
-                var directory = System.IO.Path.GetDirectoryName(caFile);
+                var directory = Path.GetDirectoryName(caFile);
                 if (string.IsNullOrEmpty(directory))
                 {
                     return;
                 }
-                var matching = System.IO.Directory.GetFiles(directory, $"{scepCa}-*");
+                var matching = Directory.GetFiles(directory, $"{scepCa}-*");
                 foreach (var path in matching)
                 {
                     DeleteIfPresent(path);
@@ -106,11 +106,11 @@ namespace JALVIVIK.SCEP
         {
             try
             {
-                if (!System.IO.File.Exists(path))
+                if (!File.Exists(path))
                 {
                     return;
                 };
-                System.IO.File.Delete(path);
+                File.Delete(path);
                 log.Debug("Removed temporary scep file {0}", path);
             }
             catch (Exception ex)
@@ -303,11 +303,11 @@ namespace JALVIVIK.SCEP
             string configTmpl = string.Empty;
             if (v3Mode)
             {
-                configTmpl = rm.GetString("SCEP_CONFIG_FILE_V3", System.Globalization.CultureInfo.CurrentCulture);
+                configTmpl = rm.GetString("SCEP_CONFIG_FILE_V3", CultureInfo.CurrentCulture);
             }
             else
             {
-                configTmpl = rm.GetString("SCEP_CONFIG_FILE", System.Globalization.CultureInfo.CurrentCulture);
+                configTmpl = rm.GetString("SCEP_CONFIG_FILE", CultureInfo.CurrentCulture);
             }
             var config = string.Format(configTmpl, commonName);
             try
