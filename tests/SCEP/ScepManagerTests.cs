@@ -14,7 +14,7 @@ namespace Tests.SCEP;
 public class ScepManagerTests : IDisposable
 {
     private const string Openssl = "/usr/bin/openssl";
-    private const string CnPrefix = "i7-scep-test-";
+    private const string CnPrefix = "scep-test-";
     private static readonly string Sscep = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sscep.exe");
     private readonly TcpListener server = new TcpListener(IPAddress.Loopback, 0);
     private readonly List<string> folders = new();
@@ -56,7 +56,7 @@ public class ScepManagerTests : IDisposable
     private string StandInAnswering(params int[] order)
     {
         Assert.True(new ScepManager(Url, Sscep, Openssl).GetCa());
-        var folder = Path.Combine(Path.GetTempPath(), "i7-sscep-" + Guid.NewGuid().ToString("N"));
+        var folder = Path.Combine(Path.GetTempPath(), "sscep-" + Guid.NewGuid().ToString("N"));
         folders.Add(folder);
         Directory.CreateDirectory(Path.Combine(folder, "sscep-ca"));
         File.Copy(Sscep, Path.Combine(folder, "sscep.exe"));
