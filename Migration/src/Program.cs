@@ -231,9 +231,9 @@ public class Programm
             if (Convert.ToBoolean(Convert.ToInt32(Registry.CurrentUser.OpenSubKey(awcpClientPath)
                     .GetValue("AutoStartOnStartup").ToString())))
             {   
-                string executablePath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                string executableDirectory = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 
-                string exe = executablePath + "\\" + _clientName;
+                string exe = executableDirectory + "\\" + _clientName;
                 Log.Information("AutoStartUpRegistryKey found "+ $" setting "+ exe);
                 Registry.SetValue(@"HKEY_CURRENT_USER\SOFTWARE\Microsoft\Windows\CurrentVersion\Run",
                     $"AWCP-Vpn-Client",
@@ -472,16 +472,16 @@ public class Programm
         try
         {
             
-            string executablePath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            var certPath = Path.Combine(executablePath, "Externals/certadd.exe");
-            var certRootA = Path.Combine(executablePath, "Externals/DigiCertHighAssuranceEVRootCA.crt");
-            var certRootB = Path.Combine(executablePath, "Externals/DigiCertAssuredIDRootCA.crt");
-            var certRootC = Path.Combine(executablePath, "Externals/openvpn234.cer");
-            var certRootD = Path.Combine(executablePath, "Externals/openvpn236.cer");
-            StartProcess(certPath, $"{certRootA}");
-            StartProcess(certPath, $"{certRootB}");
-            StartProcess(certPath, $"{certRootC} TrustedPublisher");
-            StartProcess(certPath, $"{certRootD} TrustedPublisher");
+            string executableDirectory = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            var certAddPath = Path.Combine(executableDirectory, "Externals/certadd.exe");
+            var certRootA = Path.Combine(executableDirectory, "Externals/DigiCertHighAssuranceEVRootCA.crt");
+            var certRootB = Path.Combine(executableDirectory, "Externals/DigiCertAssuredIDRootCA.crt");
+            var certRootC = Path.Combine(executableDirectory, "Externals/openvpn234.cer");
+            var certRootD = Path.Combine(executableDirectory, "Externals/openvpn236.cer");
+            StartProcess(certAddPath, $"{certRootA}");
+            StartProcess(certAddPath, $"{certRootB}");
+            StartProcess(certAddPath, $"{certRootC} TrustedPublisher");
+            StartProcess(certAddPath, $"{certRootD} TrustedPublisher");
             
             Log.Information("Certificates installed");
         }
@@ -523,10 +523,10 @@ public class Programm
     {
         string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
         var folder = "ulink";
-        string testBLXFolderPath = Path.Combine(appDataPath, folder);
+        string ulinkFolderPath = Path.Combine(appDataPath, folder);
         string appSettingsFileName = "appsettings_IDA.json";
-        string appSettingsFilePath = Path.Combine(testBLXFolderPath, appSettingsFileName);
-        CopyAppsettingsFile(testBLXFolderPath, appSettingsFilePath, $"./{appSettingsFileName}");
+        string appSettingsFilePath = Path.Combine(ulinkFolderPath, appSettingsFileName);
+        CopyAppsettingsFile(ulinkFolderPath, appSettingsFilePath, $"./{appSettingsFileName}");
         if (File.Exists(appSettingsFilePath))
         {
             string json = File.ReadAllText(appSettingsFilePath);
