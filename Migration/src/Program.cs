@@ -57,7 +57,7 @@ public class Programm
     }
     
     private static void MigrateRegistryKeys() {
-            string velreTroKey = @"SOFTWARE\WOW6432Node\velretro";
+            string velretroKey = @"SOFTWARE\WOW6432Node\velretro";
             string awcpKey = @"SOFTWARE\WOW6432Node\AWCP";
 
             // Ensures the AWCP machine key exists even when none of the source subkeys do.
@@ -69,9 +69,9 @@ public class Programm
             
             MigrateRegistryValues(Registry.LocalMachine, @"SOFTWARE\WOW6432Node\velretro\scep", @"SOFTWARE\WOW6432Node\AWCP\scep", deleteOriginal: true);
             
-            var aw = Registry.LocalMachine.OpenSubKey(velreTroKey, true);
+            var velretroMachineKey = Registry.LocalMachine.OpenSubKey(velretroKey, true);
 
-            aw.DeleteSubKey("OpenVPNSettings");
+            velretroMachineKey.DeleteSubKey("OpenVPNSettings");
         }
     
     /// <summary>
@@ -165,13 +165,13 @@ public class Programm
             var awcpClient = Registry.CurrentUser.OpenSubKey(awcpClientPath);
             if (awcpClient != null)
             {
-                var lan = GetLanguage(awcpClient);
-                if (lan != null)
+                var language = GetLanguage(awcpClient);
+                if (language != null)
                 {
                     // Any value containing a lowercase "de" maps to "de", and everything else maps
                     // to "en". For example, "de-DE" gives "de", while "fr-FR" and "DE" give "en".
                     // A missing key or value falls back to "de".
-                    userSettings.Language = lan.Contains("de") ? "de" : "en";
+                    userSettings.Language = language.Contains("de") ? "de" : "en";
                 }
                 else
                 {
@@ -536,11 +536,11 @@ public class Programm
             };
             dynamic config = null;
           
-            dynamic subconfig = null;
+            dynamic currentValue = null;
             try
             {
                 config = JsonConvert.DeserializeObject<ExpandoObject>(json,settings);
-                subconfig = GetValueFromConfig(subSection, key, config);
+                currentValue = GetValueFromConfig(subSection, key, config);
             }
             catch (Exception e)
             {
@@ -551,7 +551,7 @@ public class Programm
 
             // This is null when the section or key is missing or the stored value is JSON null,
             // and then nothing is set.
-            if (subconfig != null)
+            if (currentValue != null)
             {
                 SetValueInConfig(subSection, key, config, value);
  
@@ -600,12 +600,12 @@ public class Programm
         return null;
     }
     
-    static dynamic GetPropertyValue(dynamic obj, string propertyName)
+    static dynamic GetPropertyValue(dynamic node, string propertyName)
     {
 
         // The conversion works for ExpandoObject nodes. A section that is an array or a plain
         // value throws here.
-        IDictionary<string, dynamic> appSettingsDictionary = obj;
+        IDictionary<string, dynamic> appSettingsDictionary = node;
 
         if (appSettingsDictionary.ContainsKey(propertyName))
         {
@@ -722,12 +722,12 @@ public class Programm
     /// The key must already exist, since a missing key makes the SetValue call fail. Values are
     /// always written as strings.
     /// </summary>
-    private static void SetAsAWCPRegistry(RegistryKey registry, string subSection, string item2, string item3)
+    private static void SetAsAWCPRegistry(RegistryKey registry, string subKeyPath, string valueName, string value)
     {  
         
-        using (var key = registry.OpenSubKey(subSection, true))
+        using (var key = registry.OpenSubKey(subKeyPath, true))
         {
-            key.SetValue(item2, item3, RegistryValueKind.String);
+            key.SetValue(valueName, value, RegistryValueKind.String);
             key.Close();
         }
        
