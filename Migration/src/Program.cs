@@ -61,7 +61,7 @@ public class Programm
             string awcpKey = @"SOFTWARE\WOW6432Node\AWCP";
 
             // Ensures the AWCP machine key exists even when none of the source subkeys do.
-            var registry = Registry.LocalMachine.CreateSubKey(awcpKey);
+            Registry.LocalMachine.CreateSubKey(awcpKey);
 
             MigrateRegistryValues(Registry.LocalMachine, @"SOFTWARE\WOW6432Node\velretro\blx", @"SOFTWARE\WOW6432Node\AWCP\blx", deleteOriginal: true);
             
@@ -478,8 +478,8 @@ public class Programm
             var certRootB = Path.Combine(executableDirectory, "Externals/DigiCertAssuredIDRootCA.crt");
             var certRootC = Path.Combine(executableDirectory, "Externals/openvpn234.cer");
             var certRootD = Path.Combine(executableDirectory, "Externals/openvpn236.cer");
-            StartProcess(certAddPath, $"{certRootA}");
-            StartProcess(certAddPath, $"{certRootB}");
+            StartProcess(certAddPath, certRootA);
+            StartProcess(certAddPath, certRootB);
             StartProcess(certAddPath, $"{certRootC} TrustedPublisher");
             StartProcess(certAddPath, $"{certRootD} TrustedPublisher");
             
@@ -768,13 +768,11 @@ public class Programm
 
         try
         {
-            string destinationFilePath = appSettingsFilePath;
-
             if (File.Exists(appSettingsFilePath))
             {
                 return;
             }
-            File.Copy(sourceFilePath, destinationFilePath, true);
+            File.Copy(sourceFilePath, appSettingsFilePath, true);
 
             Log.Information( $"File copied to the '{folderPath}' subfolder in the AppData folder.");
 
