@@ -1,5 +1,4 @@
 using JALVIVIK.VPN.Client.UserInterface.Resources.Languages;
-using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.Wizard;
 using JALVIVIK.VPN.Client.UserInterface.ViewHelpers.ResourceHelper;
 
 namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.Wizard;
@@ -20,8 +19,7 @@ public class ErrorHelper
 
     public System.Windows.Forms.DialogResult BuildErrorBox()
     {
-        var loadLangRsrc1 = string.Empty;
-        var title = string.Empty;
+        var header = string.Empty;
 
         MultiLanguageHelper.BuildLanguageHelperFor(new ProfileWizardViewLanguageRsrc().ToString());
 
@@ -30,18 +28,16 @@ public class ErrorHelper
         // discarded.
         _LangRsrcWizardHelper = MultiLanguageHelper.BuildLanguageHelperFor(_ProfileWizardResource);
 
-        loadLangRsrc1 = _LangRsrcWizardHelper.GetTranslation("lblErrorHeader");
+        header = _LangRsrcWizardHelper.GetTranslation("lblErrorHeader");
 
         var lblErrorText = _LangRsrcWizardHelper.GetTranslation("lblErrorText");
         var lblErrorExamples = _LangRsrcWizardHelper.GetTranslation("lblErrorExamples");
 		
         // The blank line keeps the examples visually apart from the explanation in the message
         // box.
-        var lblErrorText2 = lblErrorText + "\n\n" + lblErrorExamples; 
+        var message = lblErrorText + "\n\n" + lblErrorExamples; 
 		
-        System.Windows.Forms.MessageBoxIcon Icon1 = System.Windows.Forms.MessageBoxIcon.Exclamation;
-        System.Windows.Forms.MessageBoxButtons OKB1 = System.Windows.Forms.MessageBoxButtons.RetryCancel;
         // The chosen button is returned to the caller.
-        return System.Windows.Forms.MessageBox.Show(lblErrorText2, loadLangRsrc1, OKB1, Icon1);
+        return System.Windows.Forms.MessageBox.Show(message, header, System.Windows.Forms.MessageBoxButtons.RetryCancel, System.Windows.Forms.MessageBoxIcon.Exclamation);
     }
 } // end class ErrorHelper
