@@ -124,17 +124,17 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.DetailDialogs
         private void SetBottomBorderForAllTextBoxes()
         {
             // Only direct children of the form are visited.
-            foreach (var o in Controls.OfType<TextBox>())
+            foreach (var textBox in Controls.OfType<TextBox>())
             {
-                SetTextBoxBottomBorder(o);
+                SetTextBoxBottomBorder(textBox);
             }
         }
 
         private void SetBottomBorderForAllComboBoxes()
         {
-            foreach (var o in Controls.OfType<ComboBox>())
+            foreach (var comboBox in Controls.OfType<ComboBox>())
             {
-                SetBottomBorder(o);
+                SetBottomBorder(comboBox);
             }
         }
 
@@ -261,23 +261,22 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.DetailDialogs
 
         private void ValidateEntries()
         {
-            bool validationSucceeded = true;
+            bool entryMissing = true;
             if (comboBoxAuthenticationType.SelectedItem != null && comboBoxAuthenticationType.SelectedItem.ToString().Equals("none", StringComparison.OrdinalIgnoreCase))
             {
-                // Despite its name, validationSucceeded is true when a required entry is missing.
                 // With "None" selected, only the host, port and a selection are required.
-                validationSucceeded = (txtBxIp.Text == string.Empty || txtBxPort.Text == string.Empty || comboBoxAuthenticationType.SelectedIndex == -1);
+                entryMissing = (txtBxIp.Text == string.Empty || txtBxPort.Text == string.Empty || comboBoxAuthenticationType.SelectedIndex == -1);
             }
             else
             {
                 // Basic and Ntlm also need a non-empty user name and password.
-                validationSucceeded = (txtBxIp.Text == string.Empty || txtBxPort.Text == string.Empty || txtBxUsername.Text == string.Empty || txtBxPassword.Text == string.Empty || comboBoxAuthenticationType.SelectedIndex == -1);
+                entryMissing = (txtBxIp.Text == string.Empty || txtBxPort.Text == string.Empty || txtBxUsername.Text == string.Empty || txtBxPassword.Text == string.Empty || comboBoxAuthenticationType.SelectedIndex == -1);
             }
             var ipDnsResult = ValidateIPandDNS(txtBxIp.Text);
             var isEnabled = true;
             // Save is disabled only while the proxy toggle is on. With the proxy off, Save stays
             // enabled whatever the fields hold.
-            if (toggleBtnActiveProxyServerDetails.Checked && (validationSucceeded || !ipDnsResult || comboBoxAuthenticationType.SelectedIndex == -1))
+            if (toggleBtnActiveProxyServerDetails.Checked && (entryMissing || !ipDnsResult || comboBoxAuthenticationType.SelectedIndex == -1))
             {
                 isEnabled = false;
             }
@@ -309,8 +308,8 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.DetailDialogs
         private void labelIpDns_MouseHover(object sender, EventArgs e)
         {
             log.Information("");
-            ToolTip l = new();
-            l.SetToolTip(sender as Label, "IP-Format: xxx.xxx.xxx.xxx");
+            ToolTip toolTip = new();
+            toolTip.SetToolTip(sender as Label, "IP-Format: xxx.xxx.xxx.xxx");
         }
 
         private void buttonClose_Click(object sender, EventArgs e)
