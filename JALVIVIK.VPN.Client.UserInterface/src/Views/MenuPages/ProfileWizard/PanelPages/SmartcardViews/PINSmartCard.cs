@@ -24,7 +24,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
     private Settings.DeviceWatcher? _DeviceWatcher;
 
     private TapStatus _TapStatus = TapStatus.NO_TAP_FOUND;
-    private TapManager? _Tm;
+    private TapManager? _TapManager;
 
     private string _CommonName = string.Empty;
     private string _ErrorText = string.Empty;
@@ -72,9 +72,9 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
     {
       // Covers only TextBoxes placed directly on the form, so it must run after
       // InitializeComponent.
-      foreach ( var c in Controls.OfType<TextBox>() )
+      foreach ( var textBox in Controls.OfType<TextBox>() )
       {
-        SetBottomBorder( c );
+        SetBottomBorder( textBox );
       }
     }
 
@@ -99,16 +99,15 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
 
     private void btnSubmit_Click( object sender, EventArgs e )
     {
-      var certificateSubject = CertificateHelper.GetCertificateSubject( false );
-      _CommonName = certificateSubject;
+      _CommonName = CertificateHelper.GetCertificateSubject( false );
 
-      PinCryptoHelper mySavePin = new PinCryptoHelper();
+      PinCryptoHelper pinCryptoHelper = new PinCryptoHelper();
       {
         try
         {
           // If the helper rejects the new PIN for this common name, return with the form still
           // open and the token untouched.
-          if ( !mySavePin.IsPinOk( txtBoxNewPin.Text, _CommonName ) ) return;
+          if ( !pinCryptoHelper.IsPinOk( txtBoxNewPin.Text, _CommonName ) ) return;
 
           _YubicoManager = new YubicoManager();
 
@@ -212,9 +211,9 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
 
     private void SetLabelTextForValidation( bool newPinsAreEqual, bool newPinDiffersFromCurrent, bool newPinHasCorrectLength )
     {
-      var errorText1 = Resources.Languages.ProfileWizardViewLanguageRsrc.lblErrNewPinsNotEqual;
-      var errorText2 = Resources.Languages.ProfileWizardViewLanguageRsrc.lblErrNewPinsSameAsCurrent;
-      var errorText3 = Resources.Languages.ProfileWizardViewLanguageRsrc.lblErrPinIsTooShort;
+      var pinsNotEqualText = Resources.Languages.ProfileWizardViewLanguageRsrc.lblErrNewPinsNotEqual;
+      var sameAsCurrentText = Resources.Languages.ProfileWizardViewLanguageRsrc.lblErrNewPinsSameAsCurrent;
+      var tooShortText = Resources.Languages.ProfileWizardViewLanguageRsrc.lblErrPinIsTooShort;
 
       var errorMessage = string.Empty;
 
@@ -222,15 +221,15 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
       // "1234" against "1235" shows only the mismatch text.
       if ( !newPinsAreEqual )
       {
-        errorMessage = errorText1;
+        errorMessage = pinsNotEqualText;
       }
       else if ( !newPinDiffersFromCurrent )
       {
-        errorMessage = errorText2;
+        errorMessage = sameAsCurrentText;
       }
       else if ( !newPinHasCorrectLength )
       {
-        errorMessage = errorText3;
+        errorMessage = tooShortText;
       }
       else
       {
