@@ -129,10 +129,10 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
 
                 // The whole request must finish within 1.5 seconds. A timeout cancels it and
                 // throws, so a slow server is handled the same as an unreachable one.
-                var cancellationToken = new CancellationTokenSource(TimeSpan.FromSeconds(1.5));
-                var testRequest = await client.GetAsync(_configuration["Settings:ConnectivityCheckUrl"] ?? "http://www.connectivity-check.example/", cancellationToken.Token);
+                var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(1.5));
+                var response = await client.GetAsync(_configuration["Settings:ConnectivityCheckUrl"] ?? "http://www.connectivity-check.example/", timeout.Token);
                 // A non-success HTTP status also counts as a failure and lands in the catch below.
-                testRequest.EnsureSuccessStatusCode();
+                response.EnsureSuccessStatusCode();
                 // A check that passes after the proxy was set takes the hint away again.
                 this.SafeInvoke(x => x.lblProxy.Visible = x.btnProxy.Visible = false);
             }
@@ -155,9 +155,9 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
 
         private void SetBottomBorderForAllComboBoxes()
         {
-            foreach (var textBox in this.Controls.OfType<ComboBox>())
+            foreach (var comboBox in this.Controls.OfType<ComboBox>())
             {
-                SetBottomBorderComboBox(textBox);
+                SetBottomBorderComboBox(comboBox);
             }
         }
 
@@ -197,7 +197,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
             {
                 lblWelcome.Text = ProfileWizardViewLanguageRsrc.lblWelcomeBlx;
                 lblWelcomeInfo.Text = ProfileWizardViewLanguageRsrc.lblWelcomeInfoBlx;
-                pictureBox1.Image = (System.Drawing.Image)ViewHelpers.ResourceHelper.ResourceCollection.Images.FirstProfile_BLX;
+                pictureBox1.Image = ViewHelpers.ResourceHelper.ResourceCollection.Images.FirstProfile_BLX;
             }
         }
 
