@@ -7,7 +7,6 @@ using JALVIVIK.VPN.Client.UserInterface.Smartcard;
 using JALVIVIK.VPN.Client.UserInterface.ViewHelpers;
 using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard;
 using JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelPages.SoftwareCertViews;
-using JALVIVIK.VPN.Client.UserInterface.Views.Wizard;
 using JALVIVIK.VPN.Client.UserInterface.Views.Wizard.Details;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -233,19 +232,19 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
 
         private void StartSmartcardSetup()
         {
-            string commonname = _smartcardSetupView.CommonName;
-            bool pinChanged = false;
+            string commonName = _smartcardSetupView.CommonName;
+            bool pinAccepted = false;
             string pin = _smartcardSetupView.Pin;
             PinCryptoHelper.CheckIfPinsExists();
-            PinCryptoHelper.IsNextGenInitialized(commonname);
+            PinCryptoHelper.IsNextGenInitialized(commonName);
 
-            // pinChanged means success on either path: the default PIN was replaced, or the
+            // pinAccepted means success on either path: the default PIN was replaced, or the
             // entered PIN was accepted for this common name.
             if (_smartcardSetupView.UsesDefaultPin)
             {
-                pinChanged = _yubicoManager.ChangeDefaultPin(pin);
+                pinAccepted = _yubicoManager.ChangeDefaultPin(pin);
 
-                if (!pinChanged)
+                if (!pinAccepted)
                 {
                     MessageBox.Show(ProfileWizardViewLanguageRsrc.PinChangeFailed);
                     log.Information("Change default pin failed");
@@ -253,15 +252,15 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
             }
             else
             {
-                pinChanged = new PinCryptoHelper().IsPinOk(pin, commonname);
-                if (!pinChanged)
+                pinAccepted = new PinCryptoHelper().IsPinOk(pin, commonName);
+                if (!pinAccepted)
                 {
                     MessageBox.Show(ProfileWizardViewLanguageRsrc.lblValidSmartCard);
                     log.Information("Entered wrong pin");
                 }
             }
 
-            if (!pinChanged)
+            if (!pinAccepted)
             {
                 return;
             }
@@ -273,7 +272,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
             btnBack.Visible = false;
             btnCancel.Visible = false;
             SetPageContent(_smartcardSuccessView);
-            PinCryptoHelper.SavePin(commonname, pin);
+            PinCryptoHelper.SavePin(commonName, pin);
 
             // The PIN is stored through SavePin above, not in the user data, which keeps an empty
             // password.
@@ -283,7 +282,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
                 AuthStatus = false,
                 isSelected = false,
                 SmartCardPassword = string.Empty,
-                CertificateCommonName = commonname,
+                CertificateCommonName = commonName,
                 Username = _profileBasics.ProfileNameTextBox.Text,
             });
 
@@ -374,9 +373,9 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.Wizard
             var scepConfigPath = baseDir + scepPath;
             var opensslConfPath = baseDir + opensslPath;
 
-            var scepm = new ScepManager(scepUrl, Path.GetFullPath(scepConfigPath), Path.GetFullPath(opensslConfPath));
+            var scepManager = new ScepManager(scepUrl, Path.GetFullPath(scepConfigPath), Path.GetFullPath(opensslConfPath));
 
-            ScepStatus status = scepm.RequestCertificate(certCommonName);
+            ScepStatus status = scepManager.RequestCertificate(certCommonName);
 
             // Check if Scepstatus is ok
             if (status != ScepStatus.OK)
