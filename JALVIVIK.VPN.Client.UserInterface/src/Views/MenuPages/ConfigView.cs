@@ -19,16 +19,16 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
         private readonly IConfiguration _configuration;
         private static ILogger log = Serilog.Log.ForContext(typeof(ConfigView));
         private AppContext _appContext;
-        private UserDataStore _userDataService;
+        private UserDataStore _userDataStore;
         private bool _suppressSelectedIndexChanged = false;
         private ToolTip toolTip = new();
         private ResourceCollection ResourceCollection = new();
 
-        public ConfigView(UserDataStore userDataService, AppContext appContext, IConfiguration configuration)
+        public ConfigView(UserDataStore userDataStore, AppContext appContext, IConfiguration configuration)
         {
             _configuration = configuration;
             _appContext = appContext;
-            _userDataService = userDataService;
+            _userDataStore = userDataStore;
 
             _appContext.OnSelectedProfileUpdated += OnSelectedProfileChanged;
             _appContext.VPNStatusChangedEventHandler += OnVpnStatusChanged;
@@ -76,7 +76,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
         {
             // Only the first profile with isSelected is used. If none is selected, the labels keep
             // their current text.
-            UserData? userData = _userDataService.GetUserDataList().Find((userData) => userData.isSelected == true);
+            UserData? userData = _userDataStore.GetUserDataList().Find((userData) => userData.isSelected == true);
 
             if (userData is null)
                 return;
@@ -85,8 +85,8 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
             // the labels are filled from the profile selected then.
             if (String.IsNullOrEmpty(userData.Username))
             {
-                new ProfilesOverViewDetailDialog(_appContext, _userDataService, _configuration).ShowDialog();
-                userData = _userDataService.GetUserDataList().Find((userData) => userData.isSelected == true);
+                new ProfilesOverViewDetailDialog(_appContext, _userDataStore, _configuration).ShowDialog();
+                userData = _userDataStore.GetUserDataList().Find((userData) => userData.isSelected == true);
             }
 
             OnSelectedProfileChanged(this, userData);
@@ -119,15 +119,15 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
 
         private void SetLanguageComboBoxSelectionByOS()
         {
-            _userDataService.GetLanguage();
-            string? userLanguage = _userDataService.GetLanguage();
+            _userDataStore.GetLanguage();
+            string? userLanguage = _userDataStore.GetLanguage();
 
             // A null or empty stored language falls back to "en" and is saved, so later reads
             // return a value.
             if (String.IsNullOrEmpty(userLanguage))
             {
                 userLanguage = "en";
-                _userDataService.UpdateLanguage(userLanguage);
+                _userDataStore.UpdateLanguage(userLanguage);
             }
 
             // The flag is raised only while the selection is set in code. This stops
@@ -149,7 +149,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
 
         private void EditProxyServer_Click(object sender, EventArgs e)
         {
-            var proxySettings = _userDataService.GetProxySetting();
+            var proxySettings = _userDataStore.GetProxySetting();
             ProxyServerDetailDialog proxyServerDetailsView = new ProxyServerDetailDialog(_appContext, proxySettings);
 
             Button? btn = sender as Button;
@@ -160,7 +160,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
             // finished. Nothing is stored when the dialog is closed without saving.
             if (proxyServerDetailsView.Saved)
             {
-                _userDataService.UpdateProxySettings(proxyServerDetailsView.ProxySetting);
+                _userDataStore.UpdateProxySettings(proxyServerDetailsView.ProxySetting);
                 lblContentProxyServerStatus.SafeInvoke(x => x.Text = proxyServerDetailsView.ProxySetting.UseProxy ? GenericContentsRsrc.activeY : GenericContentsRsrc.activeN);
             }
         }
@@ -170,17 +170,17 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
             Button? btn = sender as Button;
             RemoveFocusBorder(btn);
 
-            ProfilesOverViewDetailDialog profilesView = new ProfilesOverViewDetailDialog(_appContext, _userDataService, _configuration);
+            ProfilesOverViewDetailDialog profilesView = new ProfilesOverViewDetailDialog(_appContext, _userDataStore, _configuration);
             ShowView(profilesView, sender as Button);
         }
 
         private void AddNewProfile_Click(object sender, EventArgs e)
         {
-            AddProfileWizard newProfileWithDetailsView = new AddProfileWizard(_appContext, _userDataService, _configuration);
+            AddProfileWizard wizard = new AddProfileWizard(_appContext, _userDataStore, _configuration);
 
             Button? btn = sender as Button;
             RemoveFocusBorder(btn);
-            ShowView(newProfileWithDetailsView, sender as Button);
+            ShowView(wizard, sender as Button);
         }
 
         private void buttonEditProxyServerSettings_MouseHover(object sender, EventArgs e)
@@ -262,7 +262,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
 
             // The language is stored first, and then SetLabelValues refreshes every label and
             // checkbox from the stored settings.
-            _userDataService.UpdateLanguage(userLanguage);
+            _userDataStore.UpdateLanguage(userLanguage);
             SetLabelValues();
         }
 
@@ -274,22 +274,22 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
             lblHeaderLanguage.SafeInvoke(x => x.Text = ConfigViewLanguageRsrc.language);
             lblHeaderProfile.SafeInvoke(x => x.Text = GenericContentsRsrc.profile);
 
-            var proxySettings = _userDataService.GetProxySetting();
+            var proxySettings = _userDataStore.GetProxySetting();
 
             lblContentProxyServerStatus.SafeInvoke(x => x.Text = proxySettings.UseProxy ? GenericContentsRsrc.activeY : GenericContentsRsrc.NoProxyServerConfigured);
             lblTitleAuthType.SafeInvoke(x => x.Text = GenericContentsRsrc.authType);
-            UserData? selected = _userDataService.GetUserDataList().Find((userData) => userData.isSelected == true);
+            UserData? selected = _userDataStore.GetUserDataList().Find((userData) => userData.isSelected == true);
             lblContentAuthType.SafeInvoke((x) => x.Text = selected?.AuthenticationType == AuthenticationType.Smartcard ? GenericContentsRsrc.smartcard : _appContext.GetSoftwareCertificateText());
-            bool showTaskBar = _userDataService.GetShowTaskbarSetting();
+            bool showTaskBar = _userDataStore.GetShowTaskbarSetting();
             // Setting Checked raises CheckedChanged when the value differs, so these lines also
             // run the update handlers. Those handlers write the same value back to the store or to
             // the autostart setting.
             checkboxTaskbar.SafeInvoke(x => x.Checked = showTaskBar);
-            checkBoxWwhLegacy.SafeInvoke(x => x.Checked = _userDataService.GetWwhIsLegacyVersion());
-            cbDisableRemoteVpn.SafeInvoke(x => x.Checked = _userDataService.GetDisableRemoteVpn());
+            checkBoxWwhLegacy.SafeInvoke(x => x.Checked = _userDataStore.GetWwhIsLegacyVersion());
+            cbDisableRemoteVpn.SafeInvoke(x => x.Checked = _userDataStore.GetDisableRemoteVpn());
 
-            var sm = new SettingsManager("", "");
-            cbAutostart.SafeInvoke(x => x.Checked = sm.IsAutoStartOnSystemStartUp());
+            var settingsManager = new SettingsManager("", "");
+            cbAutostart.SafeInvoke(x => x.Checked = settingsManager.IsAutoStartOnSystemStartUp());
             checkboxTaskbar.SafeInvoke(x => x.Text = ConfigViewLanguageRsrc.CheckBoxShowTaskbarIcon);
             checkBoxWwhLegacy.SafeInvoke(x => x.Text = ConfigViewLanguageRsrc.CheckBoxWwhLegacy);
             cbDisableRemoteVpn.SafeInvoke(x => x.Text = ConfigViewLanguageRsrc.CheckBoxDisableRemoteVpn);
@@ -323,36 +323,36 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
         /// </summary>
         private void checkboxTaskbar_CheckedChanged(object sender, EventArgs e)
         {
-            _userDataService.UpdateShowInTaskbar(checkboxTaskbar.Checked);
+            _userDataStore.UpdateShowInTaskbar(checkboxTaskbar.Checked);
         }
 
         private void checkBoxWwhLegacy_CheckedChanged(object sender, EventArgs e)
         {
-            AsyncHelper.RunAsync(() => { _userDataService.UpdateWwhLegacy(checkBoxWwhLegacy.Checked); });
+            AsyncHelper.RunAsync(() => { _userDataStore.UpdateWwhLegacy(checkBoxWwhLegacy.Checked); });
         }
 
         private void cbAutostart_CheckedChanged(object sender, EventArgs e)
         {
-            var sm = new SettingsManager("", "");
+            var settingsManager = new SettingsManager("", "");
 
             // Each toggle writes the system autostart setting immediately. No separate save step
             // exists.
             if (cbAutostart.Checked)
             {
                 // Autostart aktivieren
-                sm.SetAutoStartOnSystemStartUp(true);
+                settingsManager.SetAutoStartOnSystemStartUp(true);
             }
             else
             {
                 // Autostart deaktivieren
-                sm.SetAutoStartOnSystemStartUp(false);
+                settingsManager.SetAutoStartOnSystemStartUp(false);
             }
             
         }
 
         private void cbDisableRemoteVpn_CheckedChanged(object sender, EventArgs e)
         {
-            _userDataService.UpdateDisableRemoteVpn(cbDisableRemoteVpn.Checked);
+            _userDataStore.UpdateDisableRemoteVpn(cbDisableRemoteVpn.Checked);
         }
 
         private void pictureBox2_MouseHover(object sender, EventArgs e)
