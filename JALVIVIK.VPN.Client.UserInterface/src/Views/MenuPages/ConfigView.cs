@@ -119,7 +119,6 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages
 
         private void SetLanguageComboBoxSelectionByOS()
         {
-            _userDataStore.GetLanguage();
             string? userLanguage = _userDataStore.GetLanguage();
 
             // A null or empty stored language falls back to "en" and is saved, so later reads
