@@ -210,7 +210,7 @@ public class SmartcardSetup : Form
         lblTitle.Location = new Point(15, 15);
         lblTitle.Name = "lblTitle";
 
-                lblInfo.Font = new Font("Arial", 10.2F);
+        lblInfo.Font = new Font("Arial", 10.2F);
         lblInfo.Location = new Point(15, 42);
         lblInfo.Size = new Size(580, 46);
         lblInfo.Name = "lblInfo";

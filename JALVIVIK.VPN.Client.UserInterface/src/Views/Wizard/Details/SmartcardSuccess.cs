@@ -46,12 +46,12 @@ public class SmartcardSuccess : Form
         lblTitle.Location = new Point(15, 15);
         lblTitle.Name = "lblTitle";
 
-                lblInfoSuccess.Font = new Font("Arial", 10.2F);
+        lblInfoSuccess.Font = new Font("Arial", 10.2F);
         lblInfoSuccess.Location = new Point(15, 42);
         lblInfoSuccess.Size = new Size(580, 54);
         lblInfoSuccess.Name = "lblInfoSuccess";
 
-                lblProceed.Font = new Font("Arial", 10.2F);
+        lblProceed.Font = new Font("Arial", 10.2F);
         lblProceed.Location = new Point(15, 100);
         lblProceed.Size = new Size(580, 54);
         lblProceed.Name = "lblProceed";
