@@ -86,9 +86,9 @@ public class ProfileBasics : Form
         }
     }
 
-    private static void SetBottomBorderComboBox(System.Windows.Forms.ComboBox comboBox)
+    private static void SetBottomBorderComboBox(ComboBox comboBox)
     {
-        var bottomBorderPanel = new System.Windows.Forms.Panel
+        var bottomBorderPanel = new Panel
         {
             Height = 1,
             BackColor = Color.Black,
@@ -131,7 +131,7 @@ public class ProfileBasics : Form
     {
         // Any non-empty text counts, including whitespace. MaxLength caps the name at 16
         // characters.
-        _textEntered = (txtBxName.Text) != string.Empty;
+        _textEntered = txtBxName.Text != string.Empty;
 
         ValidateForm();
     }
