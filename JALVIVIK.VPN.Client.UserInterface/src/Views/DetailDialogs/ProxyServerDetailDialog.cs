@@ -201,7 +201,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.DetailDialogs
         }
 
         /// <summary>
-        /// saves the inputs his proxyView
+        /// Saves the inputs as this dialog's ProxySetting
         /// </summary>
         private void btnSaveProxyServerDetails_Click(object sender, EventArgs e)
         {

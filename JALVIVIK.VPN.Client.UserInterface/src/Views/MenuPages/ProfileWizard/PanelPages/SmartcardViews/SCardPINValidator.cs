@@ -24,7 +24,7 @@ namespace JALVIVIK.VPN.Client.UserInterface.Views.MenuPages.ProfileWizard.PanelP
             return newPin != currentPin;
         }
         /// <summary>
-        /// Verfiies the correct lenght of the given new pin
+        /// Verifies the correct length of the given new pin
         /// </summary>
         public static bool NewPinHasCorrectLength(string newPin)
         {
