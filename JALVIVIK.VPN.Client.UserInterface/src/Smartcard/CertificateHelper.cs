@@ -212,7 +212,7 @@ public static class CertificateHelper
             // Get the current reader state.
             if ((lRetVal = WinSCard.SCardGetStatusChange(hSC, INFINITE, astate, (uint)astate.Length)) == SCARD_S_SUCCESS)
             {
-              sci.nEventState = (WinSCard.SCStates)(int)astate[i].dwEventState;
+              sci.nEventState = (WinSCard.SCStates)astate[i].dwEventState;
               if (astate[i].cbAtr > 0 && astate[i].rgbAtr != null)
               {
                 sci.vbATR = new byte[(int)(astate[i].cbAtr)];
@@ -343,9 +343,8 @@ public static class CertificateHelper
 
         if (Settings.WinCrypt.CryptAcquireContext(ref pbCert, container + buff.ToString(), csp, dwProvType, CRYPT_SILENT))
         {
-          // Matches the AT_KEYEXCHANGE (1) and AT_SIGNATURE (2) constants above: next-gen cards
-          // use the exchange key, the others the signature key.
-          uint keyType = (uint)(GlobalContext.UsesNextGenSc() ? 1 : 2);
+          // Next-gen cards use the exchange key, the others the signature key.
+          uint keyType = GlobalContext.UsesNextGenSc() ? AT_KEYEXCHANGE : AT_SIGNATURE;
           // hSC is reused as the key handle; the smartcard context was already released above.
           if (Settings.WinCrypt.CryptGetUserKey(pbCert, keyType, ref hSC))
           {
