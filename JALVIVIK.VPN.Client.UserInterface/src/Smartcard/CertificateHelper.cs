@@ -124,14 +124,14 @@ public static class CertificateHelper
 
     IntPtr hSC = IntPtr.Zero;
     IntPtr hProv = IntPtr.Zero;
-    IntPtr pbCert = IntPtr.Zero;
+    IntPtr hContainerProv = IntPtr.Zero;
     IntPtr pCertContext = IntPtr.Zero;
 
     IntPtr pCC = IntPtr.Zero;
     ArrayList al = new ArrayList();
     string csp = null;
     string container = null;
-    StringBuilder mszReaders = new StringBuilder(1024);
+    StringBuilder mszCards = new StringBuilder(1024);
     StringBuilder cspval = new StringBuilder(1024);
     StringBuilder buff = null;
     List<string> Readers = new List<string>();
@@ -151,8 +151,8 @@ public static class CertificateHelper
     uint lRetVal;
 
     bool bFindCert = false;
-    bool bFoundDigSig = false;
-    bool bFoundInitiatorUsage = false;
+    bool bFoundOrgUnit = false;
+    bool bFoundOrganization = false;
 
     X509Certificate2 certificate = null;
     WinSCard.SCConfig scconfig = new WinSCard.SCConfig();
@@ -226,11 +226,11 @@ public static class CertificateHelper
               nBytes = 1024;
               // nBytes is reset before each call because the API overwrites it with the length it
               // used.
-              if ((lRetVal = WinSCard.SCardListCards(hSC, sci.vbATR, null, 0, mszReaders, ref nBytes)) == SCARD_S_SUCCESS)
+              if ((lRetVal = WinSCard.SCardListCards(hSC, sci.vbATR, null, 0, mszCards, ref nBytes)) == SCARD_S_SUCCESS)
               {
-                if (mszReaders != null)
+                if (mszCards != null)
                 {
-                  string szCards = mszReaders.ToString();
+                  string szCards = mszCards.ToString();
                   nBytes = 1024;
                   if ((lRetVal = (uint)UserInterface.Settings.WinCrypt.SCardGetCardTypeProviderName(hSC, szCards, SCARD_PROVIDER_CSP, cspval, ref nBytes)) == SCARD_S_SUCCESS)
                   {
@@ -341,12 +341,12 @@ public static class CertificateHelper
           break;
         }
 
-        if (Settings.WinCrypt.CryptAcquireContext(ref pbCert, container + buff.ToString(), csp, dwProvType, CRYPT_SILENT))
+        if (Settings.WinCrypt.CryptAcquireContext(ref hContainerProv, container + buff.ToString(), csp, dwProvType, CRYPT_SILENT))
         {
           // Next-gen cards use the exchange key, the others the signature key.
           uint keyType = GlobalContext.UsesNextGenSc() ? AT_KEYEXCHANGE : AT_SIGNATURE;
           // hSC is reused as the key handle; the smartcard context was already released above.
-          if (Settings.WinCrypt.CryptGetUserKey(pbCert, keyType, ref hSC))
+          if (Settings.WinCrypt.CryptGetUserKey(hContainerProv, keyType, ref hSC))
           {
             // The first call with a null buffer only returns the certificate length.
             if (Settings.WinCrypt.CryptGetKeyParam(hSC, KP_CERTIFICATE, null, ref dwCertLen, 0))
@@ -396,13 +396,13 @@ public static class CertificateHelper
                         // Check organization.
                         if (sPart.Contains("O=velretro"))
                         {
-                          bFoundInitiatorUsage = true;
+                          bFoundOrganization = true;
                         }
 
                         // Check organization unit.
                         if (sPart.Contains("OU=smartcard"))
                         {
-                          bFoundDigSig = true;
+                          bFoundOrgUnit = true;
                         }
 
                         // Get Common name.
@@ -416,8 +416,8 @@ public static class CertificateHelper
 
                       }else{
                         if(certificate.IssuerName.Name.Contains("AWCP") || certificate.IssuerName.Name.Contains("Big-LinX")){
-                            bFoundInitiatorUsage = true;
-                            bFoundDigSig = true;
+                            bFoundOrganization = true;
+                            bFoundOrgUnit = true;
                             foreach (string sPart in sPartInfo)
                             {
                               // Get Common name.
@@ -430,7 +430,7 @@ public static class CertificateHelper
                            continue;
                         }
                       }
-                      if (bFoundInitiatorUsage & bFoundDigSig)
+                      if (bFoundOrganization & bFoundOrgUnit)
                       {
                         // Trimmed to match the trimmed common name used for the PIN file names.
                         cn = cn.Trim();
@@ -489,10 +489,10 @@ public static class CertificateHelper
             loggerProvider.Error("CryptGetUserKey failed." + errorCode.ToString());
           }
 
-          if (pbCert != IntPtr.Zero)
+          if (hContainerProv != IntPtr.Zero)
           {
-            Settings.WinCrypt.CryptReleaseContext(pbCert, 0);
-            pbCert = IntPtr.Zero;
+            Settings.WinCrypt.CryptReleaseContext(hContainerProv, 0);
+            hContainerProv = IntPtr.Zero;
           }
         }
         else
