@@ -128,8 +128,8 @@ public class PinCryptoHelper
       entropy = string.Empty;
     }
 
-    byte[] decryptedData = Encrypt(keyType, Encoding.UTF8.GetBytes(plainText), Encoding.UTF8.GetBytes(entropy), description);
-    return Convert.ToBase64String(decryptedData);
+    byte[] encryptedData = Encrypt(keyType, Encoding.UTF8.GetBytes(plainText), Encoding.UTF8.GetBytes(entropy), description);
+    return Convert.ToBase64String(encryptedData);
   }
 
   /// <summary>
@@ -244,9 +244,8 @@ public class PinCryptoHelper
       entropy = string.Empty;
     }
 
-    byte[] bEncPin = Decrypt(encryptedData, System.Text.Encoding.UTF8.GetBytes(entropy), out description);
-    string sPin = System.Text.Encoding.UTF8.GetString(bEncPin);
-    return sPin;
+    byte[] bClrPin = Decrypt(encryptedData, System.Text.Encoding.UTF8.GetBytes(entropy), out description);
+    return System.Text.Encoding.UTF8.GetString(bClrPin);
   }
 
   /// <summary>
@@ -425,7 +424,6 @@ public class PinCryptoHelper
     // commonName must not be null.
     commonName = commonName.Trim();
 
-    string decryptionHelper = PIN_ENTROPY;  // Same as pinverif.exe
     string description;
     string clearPin = "";
 
@@ -435,7 +433,7 @@ public class PinCryptoHelper
 
     try
     {
-      clearPin = Decrypt(encrPin, decryptionHelper, out description);
+      clearPin = Decrypt(encrPin, PIN_ENTROPY, out description); // Same entropy as pinverif.exe
     }
     catch (Exception)
     {
@@ -462,7 +460,6 @@ public class PinCryptoHelper
 public static bool SavePin(string commonName, string pin)
 {
     Log.Information("Saving pin");
-    string decryptionHelper = PIN_ENTROPY; // Same as pinverif.exe
     commonName = commonName.Trim();
     pin += "\0"; // this is added as the pin must be 5 chars long. 
     byte[] encrPin;
@@ -489,7 +486,7 @@ public static bool SavePin(string commonName, string pin)
     
     // ASCII encoding turns any non-ASCII character into '?'.
     byte[] bClrPin = Encoding.ASCII.GetBytes(pin);
-    byte[] entropy = Encoding.ASCII.GetBytes(decryptionHelper);
+    byte[] entropy = Encoding.ASCII.GetBytes(PIN_ENTROPY); // Same entropy as pinverif.exe
     try
     {
       // The user key means only the same Windows user can decrypt the stored PIN.
