@@ -184,10 +184,10 @@ namespace JALVIVIK.VPN.Client.UserInterface.Settings
             LoadTlsAuthPath(ref oVCP.m_strTlsAuthKey);
 
             // Connection parameters
-            oVCP.bProxy = (int)loadSingleParameter("UseProxy", (int)0, true) == 1 ? true : false;
+            oVCP.bProxy = (int)loadSingleParameter("UseProxy", 0, true) == 1 ? true : false;
             // Only a stored 1 counts as true. With nothing stored, the template supplies 1 and
             // saves it, so retry is on by default.
-            oVCP.bRetry = (int)loadSingleParameter("ProxyRetry", (int)0, true) == 1 ? true : false;
+            oVCP.bRetry = (int)loadSingleParameter("ProxyRetry", 0, true) == 1 ? true : false;
             oVCP.strProxyNameIP = (String)loadSingleParameter("ProxyIP", String.Empty, true);
             oVCP.strProxyPort = (String)loadSingleParameter("ProxyPort", String.Empty, true);
             oVCP.strUsername = (String)loadSingleParameter("ProxyUser", String.Empty, true);
@@ -274,9 +274,9 @@ namespace JALVIVIK.VPN.Client.UserInterface.Settings
                 case "CA":
                     return "velretro-st-ca-chain.pem";
                 case "UseProxy":
-                    return (int)0;
+                    return 0;
                 case "ProxyRetry":
-                    return (int)1;
+                    return 1;
                 case "ProxyIP":
                     return String.Empty;
                 case "ProxyPort":
