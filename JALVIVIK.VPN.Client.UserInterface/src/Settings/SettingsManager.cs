@@ -368,12 +368,12 @@ namespace JALVIVIK.VPN.Client.UserInterface.Settings
             try
             {
                 var configRoot = ConfigManagerHelper.GetConfigurationRoot();
-                var remoteAccessAllowedKey = configRoot.GetSection("Settings").GetSection("Client").GetSection("RemoteVpnEnable").Value;
-                if (remoteAccessAllowedKey == null)
+                var remoteVpnEnableValue = configRoot.GetSection("Settings").GetSection("Client").GetSection("RemoteVpnEnable").Value;
+                if (remoteVpnEnableValue == null)
                 {
                     SetRemoteVpnAllowed(true);
                 }
-                isAllowed = System.Convert.ToBoolean(System.Convert.ToInt32(remoteAccessAllowedKey));
+                isAllowed = System.Convert.ToBoolean(System.Convert.ToInt32(remoteVpnEnableValue));
             }
             catch (Exception)
             {
@@ -510,10 +510,10 @@ namespace JALVIVIK.VPN.Client.UserInterface.Settings
             try
             {
                 var configRoot = ConfigManagerHelper.GetConfigurationRoot();
-                var bandwidthSection = configRoot.GetSection("Settings").GetSection("OutgoingBandwidthLimit").Value;
-                if (bandwidthSection != null && bandwidthSection != "")
+                var bandwidthLimitValue = configRoot.GetSection("Settings").GetSection("OutgoingBandwidthLimit").Value;
+                if (bandwidthLimitValue != null && bandwidthLimitValue != "")
                 {
-                    bandwidthLimit = System.Convert.ToInt32(bandwidthSection);
+                    bandwidthLimit = System.Convert.ToInt32(bandwidthLimitValue);
                     if (bandwidthLimit <= 0) bandwidthLimit = -1;
                 }
                 else
