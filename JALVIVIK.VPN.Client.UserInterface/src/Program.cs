@@ -149,13 +149,12 @@ static class Program
 
         try
         {
-            string destFilePath = appSettingsFilePath;
             if (File.Exists(appSettingsFilePath))
             {
                 return;
             }
 
-            File.Copy(sourceFilePath, destFilePath, true);
+            File.Copy(sourceFilePath, appSettingsFilePath, true);
             Log.Information("File copied to the '" + folderPath + "' subfolder in the AppData folder.");
         }
         catch (Exception)
@@ -399,8 +398,7 @@ static class Program
     {
         IntPtr target = IntPtr.Zero;
         var currentProcess = Process.GetCurrentProcess();
-        var processesByName = GetInstanceProcesses();
-        foreach (var process in processesByName)
+        foreach (var process in GetInstanceProcesses())
         {
             // Reading MainModule of a process of another user or bitness can throw; such a
             // process is skipped.
