@@ -18,12 +18,11 @@ namespace JALVIVIK.VPN.Client.UserInterface.Settings
         {
             // Reads the copy next to the working directory with the roaming AppData copy the
             // update methods edit, where there is one, over it.
-            var configuration = new ConfigurationBuilder()
+            return new ConfigurationBuilder()
                 .SetBasePath(Directory.GetCurrentDirectory())
                 .AddJsonFile("appsettings_ZENTARIX.json")
                 .AddJsonFile(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "testBLX", "appsettings_ZENTARIX.json"), optional: true)
                 .Build();
-            return configuration;
 
 
 

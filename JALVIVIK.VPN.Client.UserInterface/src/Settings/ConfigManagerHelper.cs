@@ -15,14 +15,11 @@ public static class ConfigManagerHelper
     /// </summary>
     public static IConfigurationRoot GetConfigurationRoot()
     {
-        var builder = new ConfigurationBuilder()
+        return new ConfigurationBuilder()
           .SetBasePath(Directory.GetCurrentDirectory())
           .AddJsonFile("appsettings_IDA.json")
-          .AddJsonFile(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "testBLX", "appsettings_IDA.json"), optional: true);
-
-        var configuration = builder.Build();
-
-        return configuration;
+          .AddJsonFile(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "testBLX", "appsettings_IDA.json"), optional: true)
+          .Build();
     }
 
     public static void UpdateLanguageSettings(string value)

@@ -53,16 +53,14 @@ namespace JALVIVIK.VPN.Client.UserInterface.ViewHelpers.ResourceHelper
 
         private string GetRegistryPath()
         {
-            var keyPath = $"{this.BaseRegHKeyStr}\\{this.RegSubStr}\\{this.RegAwcpStr}\\{this.RegClientStr}";
-            return keyPath;
+            return $"{this.BaseRegHKeyStr}\\{this.RegSubStr}\\{this.RegAwcpStr}\\{this.RegClientStr}";
         }
 
         private object GetRegistryObject()
         {
             // GetValue returns null for a missing key and the empty-string default for a missing
             // value. LoadLanguageCode treats both alike.
-            var langCode = Microsoft.Win32.Registry.GetValue(this.GetRegistryPath(), this.LanguageStr, string.Empty);
-            return langCode;
+            return Microsoft.Win32.Registry.GetValue(this.GetRegistryPath(), this.LanguageStr, string.Empty);
         }
     }
 }
