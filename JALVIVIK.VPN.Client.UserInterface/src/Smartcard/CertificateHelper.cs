@@ -115,7 +115,7 @@ public static class CertificateHelper
   public static string GetCertificateSubject(bool bSilent)
   {
 
-    Serilog.ILogger loggerProvider = Serilog.Log.ForContext(typeof(CertificateHelper));
+    Serilog.ILogger log = Serilog.Log.ForContext(typeof(CertificateHelper));
 
     byte[] DnieAtr = new byte[] { 0x3B, 0x95, 0x95, 0x40, 0xFF, 0xAE, 0x01, 0x03, 0x00, 0x00 };
     byte[] DnieAtrAlt = new byte[] { 0x3B, 0x9B, 0x95, 0x40, 0xFF, 0x61, 0x64, 0x73, 0x74, 0x65, 0x63, 0x42, 0x4C, 0x58, 0x31, 0x30 };
@@ -238,7 +238,7 @@ public static class CertificateHelper
                   }
                   else
                   {
-                    loggerProvider.Error("SCardGetCardTypeProviderName failed ({0:X}).", lRetVal);
+                    log.Error("SCardGetCardTypeProviderName failed ({0:X}).", lRetVal);
                   }
                 }
                 else
@@ -248,12 +248,12 @@ public static class CertificateHelper
               }
               else
               {
-                loggerProvider.Error("SCardListCards failed ({0:X}).", lRetVal);
+                log.Error("SCardListCards failed ({0:X}).", lRetVal);
               }
             }
             else
             {
-              loggerProvider.Error("SCardGetStatusChange failed ({0:X}).", lRetVal);
+              log.Error("SCardGetStatusChange failed ({0:X}).", lRetVal);
             }
 
             // If the card state is present
@@ -279,12 +279,12 @@ public static class CertificateHelper
         }
         else
         {
-          loggerProvider.Error("SCardListReaders failed ({0:X}) when requesting readers.", lRetVal);
+          log.Error("SCardListReaders failed ({0:X}) when requesting readers.", lRetVal);
         }
       }
       else if (lRetVal != 0x8010002e)
       {
-        loggerProvider.Error("SCardListReaders failed ({0:X}) when requesting buffer size.", lRetVal);
+        log.Error("SCardListReaders failed ({0:X}) when requesting buffer size.", lRetVal);
       }
 
       // Free SC context.
@@ -293,7 +293,7 @@ public static class CertificateHelper
     }
     else
     {
-      loggerProvider.Error("SCardEstablishContext failed ({0:X}).", lRetVal);
+      log.Error("SCardEstablishContext failed ({0:X}).", lRetVal);
     }
 
     // If not at least 1 smart card was detected, return.
@@ -317,8 +317,8 @@ public static class CertificateHelper
       return null;
     }
 
-    loggerProvider.Information("Container " + container);
-    loggerProvider.Information("Provider " + csp);
+    log.Information("Container " + container);
+    log.Information("Provider " + csp);
 
     // Open a handle to the smart card context
     if (Settings.WinCrypt.CryptAcquireContext(ref hProv, container, csp, dwProvType, CRYPT_SILENT))
@@ -334,7 +334,7 @@ public static class CertificateHelper
       dwEnumFlags = CRYPT_NEXT;
       do
       {
-        loggerProvider.Debug("Param: " + buff);
+        log.Debug("Param: " + buff);
 
         if (bFindCert)
         {
@@ -361,7 +361,7 @@ public static class CertificateHelper
                 byte[] certBytes = new byte[dwCertLen];
                 Marshal.Copy(pCC, certBytes, 0, (int)dwCertLen);
                 certificate = new X509Certificate2(certBytes);
-                loggerProvider.Debug("Found a certificate");
+                log.Debug("Found a certificate");
 
                 // Iterate extensions.
                 foreach (System.Security.Cryptography.X509Certificates.X509Extension x509ext in certificate.Extensions)
@@ -370,7 +370,7 @@ public static class CertificateHelper
                   // DigitalSignature set.
                   if (x509ext.GetType() == typeof(System.Security.Cryptography.X509Certificates.X509KeyUsageExtension))
                   {
-                    loggerProvider.Debug("Found an extension, name: " + certificate.SubjectName.Name);
+                    log.Debug("Found an extension, name: " + certificate.SubjectName.Name);
                     // Check extension flags and derive certificate subject from info fields.
                     if ((((System.Security.Cryptography.X509Certificates.X509KeyUsageExtension)x509ext).KeyUsages &
                         System.Security.Cryptography.X509Certificates.X509KeyUsageFlags.DigitalSignature) ==
@@ -378,7 +378,7 @@ public static class CertificateHelper
                     {
                       // Certificate subject.
                       string[] sPartInfo = certificate.SubjectName.Name.Split(',');
-                      loggerProvider.Debug("Flag match: DigitalSignature");
+                      log.Debug("Flag match: DigitalSignature");
                       // Legacy cards need both the O and OU matches in the subject; next-gen cards
                       // are accepted by issuer name instead.
                       if (!GlobalContext.UsesNextGenSc())
@@ -389,7 +389,7 @@ public static class CertificateHelper
                         {
                           continue;
                         }
-                        loggerProvider.Debug("Examining parts..");
+                        log.Debug("Examining parts..");
                         // We expect O=velretro and OU=smartcard in certificate subject.
                       foreach (string sPart in sPartInfo)
                       {
@@ -434,7 +434,7 @@ public static class CertificateHelper
                       {
                         // Trimmed to match the trimmed common name used for the PIN file names.
                         cn = cn.Trim();
-                        loggerProvider.Debug("Found: " + cn + ", will now set isFindCert and break out");
+                        log.Debug("Found: " + cn + ", will now set isFindCert and break out");
                         bFindCert = true;
                         // Set together with bFindCert, so the container loop stops on the next
                         // pass.
@@ -442,7 +442,7 @@ public static class CertificateHelper
                       }
                       else
                       {
-                        loggerProvider.Debug("..not for us");
+                        log.Debug("..not for us");
                       }
                     }
                   }
@@ -464,7 +464,7 @@ public static class CertificateHelper
               }
               else
               {
-                loggerProvider.Error("CryptGetKeyParam (2) failed.");
+                log.Error("CryptGetKeyParam (2) failed.");
               }
 
               if (pCC != IntPtr.Zero)
@@ -475,7 +475,7 @@ public static class CertificateHelper
             }
             else
             {
-              loggerProvider.Error("CryptGetKeyParam (1) failed.");
+              log.Error("CryptGetKeyParam (1) failed.");
             }
             if (hSC != IntPtr.Zero)
             {
@@ -486,7 +486,7 @@ public static class CertificateHelper
           else
           {
             int errorCode = Marshal.GetLastWin32Error();
-            loggerProvider.Error("CryptGetUserKey failed." + errorCode.ToString());
+            log.Error("CryptGetUserKey failed." + errorCode.ToString());
           }
 
           if (hContainerProv != IntPtr.Zero)
@@ -497,7 +497,7 @@ public static class CertificateHelper
         }
         else
         {
-          loggerProvider.Error("CryptAcquireContext (2) failed.");
+          log.Error("CryptAcquireContext (2) failed.");
         }
       } while (Settings.WinCrypt.CryptGetProvParam(hProv, PP_ENUMCONTAINERS, buff, ref dwBuffLen, dwEnumFlags));
 
@@ -510,19 +510,19 @@ public static class CertificateHelper
     else
     {
       int errorCode = Marshal.GetLastWin32Error();
-      loggerProvider.Error("CryptAcquireContext (1) failed with error {0:X}", errorCode);
+      log.Error("CryptAcquireContext (1) failed with error {0:X}", errorCode);
     }
 
     // The static cn may still hold a name from an earlier call, so only bFindCert decides whether
     // it is returned.
     if (bFindCert)
     {
-      loggerProvider.Information("Found certificate with CommonName ({0}).", cn);
+      log.Information("Found certificate with CommonName ({0}).", cn);
       return cn;
     }
     else
     {
-      loggerProvider.Information("No certificate found.");
+      log.Information("No certificate found.");
       return null;
     }
   }
