@@ -1,7 +1,6 @@
 using JALVIVIK.VPN.Client.UserInterface.Settings;
 using JALVIVIK.VPN.Client.UserInterface.ViewHelpers;
 using System.Collections.Generic;
-using UVpnClient = JALVIVIK.VPN.Client.UserInterface.VPN;
 
 namespace JALVIVIK.VPN.Client.UserInterface.VPN
 {
