@@ -115,7 +115,7 @@ public static class CertificateHelper
   public static string GetCertificateSubject(bool bSilent)
   {
 
-    Serilog.ILogger loggerProvider = Serilog.Log.ForContext(typeof(CertificateHelper));
+    Serilog.ILogger log = Serilog.Log.ForContext(typeof(CertificateHelper));
 
     byte[] DnieAtr = new byte[] { 0x3B, 0x95, 0x95, 0x40, 0xFF, 0xAE, 0x01, 0x03, 0x00, 0x00 };
     byte[] DnieAtrAlt = new byte[] { 0x3B, 0x9B, 0x95, 0x40, 0xFF, 0x61, 0x64, 0x73, 0x74, 0x65, 0x63, 0x42, 0x4C, 0x58, 0x31, 0x30 };
@@ -124,14 +124,14 @@ public static class CertificateHelper
 
     IntPtr hSC = IntPtr.Zero;
     IntPtr hProv = IntPtr.Zero;
-    IntPtr pbCert = IntPtr.Zero;
+    IntPtr hContainerProv = IntPtr.Zero;
     IntPtr pCertContext = IntPtr.Zero;
 
     IntPtr pCC = IntPtr.Zero;
     ArrayList al = new ArrayList();
     string csp = null;
     string container = null;
-    StringBuilder mszReaders = new StringBuilder(1024);
+    StringBuilder mszCards = new StringBuilder(1024);
     StringBuilder cspval = new StringBuilder(1024);
     StringBuilder buff = null;
     List<string> Readers = new List<string>();
@@ -151,8 +151,8 @@ public static class CertificateHelper
     uint lRetVal;
 
     bool bFindCert = false;
-    bool bFoundDigSig = false;
-    bool bFoundInitiatorUsage = false;
+    bool bFoundOrgUnit = false;
+    bool bFoundOrganization = false;
 
     X509Certificate2 certificate = null;
     WinSCard.SCConfig scconfig = new WinSCard.SCConfig();
@@ -212,7 +212,7 @@ public static class CertificateHelper
             // Get the current reader state.
             if ((lRetVal = WinSCard.SCardGetStatusChange(hSC, INFINITE, astate, (uint)astate.Length)) == SCARD_S_SUCCESS)
             {
-              sci.nEventState = (WinSCard.SCStates)(int)astate[i].dwEventState;
+              sci.nEventState = (WinSCard.SCStates)astate[i].dwEventState;
               if (astate[i].cbAtr > 0 && astate[i].rgbAtr != null)
               {
                 sci.vbATR = new byte[(int)(astate[i].cbAtr)];
@@ -226,11 +226,11 @@ public static class CertificateHelper
               nBytes = 1024;
               // nBytes is reset before each call because the API overwrites it with the length it
               // used.
-              if ((lRetVal = WinSCard.SCardListCards(hSC, sci.vbATR, null, 0, mszReaders, ref nBytes)) == SCARD_S_SUCCESS)
+              if ((lRetVal = WinSCard.SCardListCards(hSC, sci.vbATR, null, 0, mszCards, ref nBytes)) == SCARD_S_SUCCESS)
               {
-                if (mszReaders != null)
+                if (mszCards != null)
                 {
-                  string szCards = mszReaders.ToString();
+                  string szCards = mszCards.ToString();
                   nBytes = 1024;
                   if ((lRetVal = (uint)UserInterface.Settings.WinCrypt.SCardGetCardTypeProviderName(hSC, szCards, SCARD_PROVIDER_CSP, cspval, ref nBytes)) == SCARD_S_SUCCESS)
                   {
@@ -238,7 +238,7 @@ public static class CertificateHelper
                   }
                   else
                   {
-                    loggerProvider.Error("SCardGetCardTypeProviderName failed ({0:X}).", lRetVal);
+                    log.Error("SCardGetCardTypeProviderName failed ({0:X}).", lRetVal);
                   }
                 }
                 else
@@ -248,12 +248,12 @@ public static class CertificateHelper
               }
               else
               {
-                loggerProvider.Error("SCardListCards failed ({0:X}).", lRetVal);
+                log.Error("SCardListCards failed ({0:X}).", lRetVal);
               }
             }
             else
             {
-              loggerProvider.Error("SCardGetStatusChange failed ({0:X}).", lRetVal);
+              log.Error("SCardGetStatusChange failed ({0:X}).", lRetVal);
             }
 
             // If the card state is present
@@ -279,12 +279,12 @@ public static class CertificateHelper
         }
         else
         {
-          loggerProvider.Error("SCardListReaders failed ({0:X}) when requesting readers.", lRetVal);
+          log.Error("SCardListReaders failed ({0:X}) when requesting readers.", lRetVal);
         }
       }
       else if (lRetVal != 0x8010002e)
       {
-        loggerProvider.Error("SCardListReaders failed ({0:X}) when requesting buffer size.", lRetVal);
+        log.Error("SCardListReaders failed ({0:X}) when requesting buffer size.", lRetVal);
       }
 
       // Free SC context.
@@ -293,7 +293,7 @@ public static class CertificateHelper
     }
     else
     {
-      loggerProvider.Error("SCardEstablishContext failed ({0:X}).", lRetVal);
+      log.Error("SCardEstablishContext failed ({0:X}).", lRetVal);
     }
 
     // If not at least 1 smart card was detected, return.
@@ -317,8 +317,8 @@ public static class CertificateHelper
       return null;
     }
 
-    loggerProvider.Information("Container " + container);
-    loggerProvider.Information("Provider " + csp);
+    log.Information("Container " + container);
+    log.Information("Provider " + csp);
 
     // Open a handle to the smart card context
     if (Settings.WinCrypt.CryptAcquireContext(ref hProv, container, csp, dwProvType, CRYPT_SILENT))
@@ -334,20 +334,19 @@ public static class CertificateHelper
       dwEnumFlags = CRYPT_NEXT;
       do
       {
-        loggerProvider.Debug("Param: " + buff);
+        log.Debug("Param: " + buff);
 
         if (bFindCert)
         {
           break;
         }
 
-        if (Settings.WinCrypt.CryptAcquireContext(ref pbCert, container + buff.ToString(), csp, dwProvType, CRYPT_SILENT))
+        if (Settings.WinCrypt.CryptAcquireContext(ref hContainerProv, container + buff.ToString(), csp, dwProvType, CRYPT_SILENT))
         {
-          // Matches the AT_KEYEXCHANGE (1) and AT_SIGNATURE (2) constants above: next-gen cards
-          // use the exchange key, the others the signature key.
-          uint keyType = (uint)(GlobalContext.UsesNextGenSc() ? 1 : 2);
+          // Next-gen cards use the exchange key, the others the signature key.
+          uint keyType = GlobalContext.UsesNextGenSc() ? AT_KEYEXCHANGE : AT_SIGNATURE;
           // hSC is reused as the key handle; the smartcard context was already released above.
-          if (Settings.WinCrypt.CryptGetUserKey(pbCert, keyType, ref hSC))
+          if (Settings.WinCrypt.CryptGetUserKey(hContainerProv, keyType, ref hSC))
           {
             // The first call with a null buffer only returns the certificate length.
             if (Settings.WinCrypt.CryptGetKeyParam(hSC, KP_CERTIFICATE, null, ref dwCertLen, 0))
@@ -362,7 +361,7 @@ public static class CertificateHelper
                 byte[] certBytes = new byte[dwCertLen];
                 Marshal.Copy(pCC, certBytes, 0, (int)dwCertLen);
                 certificate = new X509Certificate2(certBytes);
-                loggerProvider.Debug("Found a certificate");
+                log.Debug("Found a certificate");
 
                 // Iterate extensions.
                 foreach (System.Security.Cryptography.X509Certificates.X509Extension x509ext in certificate.Extensions)
@@ -371,7 +370,7 @@ public static class CertificateHelper
                   // DigitalSignature set.
                   if (x509ext.GetType() == typeof(System.Security.Cryptography.X509Certificates.X509KeyUsageExtension))
                   {
-                    loggerProvider.Debug("Found an extension, name: " + certificate.SubjectName.Name);
+                    log.Debug("Found an extension, name: " + certificate.SubjectName.Name);
                     // Check extension flags and derive certificate subject from info fields.
                     if ((((System.Security.Cryptography.X509Certificates.X509KeyUsageExtension)x509ext).KeyUsages &
                         System.Security.Cryptography.X509Certificates.X509KeyUsageFlags.DigitalSignature) ==
@@ -379,7 +378,7 @@ public static class CertificateHelper
                     {
                       // Certificate subject.
                       string[] sPartInfo = certificate.SubjectName.Name.Split(',');
-                      loggerProvider.Debug("Flag match: DigitalSignature");
+                      log.Debug("Flag match: DigitalSignature");
                       // Legacy cards need both the O and OU matches in the subject; next-gen cards
                       // are accepted by issuer name instead.
                       if (!GlobalContext.UsesNextGenSc())
@@ -390,20 +389,20 @@ public static class CertificateHelper
                         {
                           continue;
                         }
-                        loggerProvider.Debug("Examining parts..");
+                        log.Debug("Examining parts..");
                         // We expect O=velretro and OU=smartcard in certificate subject.
                       foreach (string sPart in sPartInfo)
                       {
                         // Check organization.
                         if (sPart.Contains("O=velretro"))
                         {
-                          bFoundInitiatorUsage = true;
+                          bFoundOrganization = true;
                         }
 
                         // Check organization unit.
                         if (sPart.Contains("OU=smartcard"))
                         {
-                          bFoundDigSig = true;
+                          bFoundOrgUnit = true;
                         }
 
                         // Get Common name.
@@ -417,8 +416,8 @@ public static class CertificateHelper
 
                       }else{
                         if(certificate.IssuerName.Name.Contains("AWCP") || certificate.IssuerName.Name.Contains("Big-LinX")){
-                            bFoundInitiatorUsage = true;
-                            bFoundDigSig = true;
+                            bFoundOrganization = true;
+                            bFoundOrgUnit = true;
                             foreach (string sPart in sPartInfo)
                             {
                               // Get Common name.
@@ -431,11 +430,11 @@ public static class CertificateHelper
                            continue;
                         }
                       }
-                      if (bFoundInitiatorUsage & bFoundDigSig)
+                      if (bFoundOrganization & bFoundOrgUnit)
                       {
                         // Trimmed to match the trimmed common name used for the PIN file names.
                         cn = cn.Trim();
-                        loggerProvider.Debug("Found: " + cn + ", will now set isFindCert and break out");
+                        log.Debug("Found: " + cn + ", will now set isFindCert and break out");
                         bFindCert = true;
                         // Set together with bFindCert, so the container loop stops on the next
                         // pass.
@@ -443,7 +442,7 @@ public static class CertificateHelper
                       }
                       else
                       {
-                        loggerProvider.Debug("..not for us");
+                        log.Debug("..not for us");
                       }
                     }
                   }
@@ -465,7 +464,7 @@ public static class CertificateHelper
               }
               else
               {
-                loggerProvider.Error("CryptGetKeyParam (2) failed.");
+                log.Error("CryptGetKeyParam (2) failed.");
               }
 
               if (pCC != IntPtr.Zero)
@@ -476,7 +475,7 @@ public static class CertificateHelper
             }
             else
             {
-              loggerProvider.Error("CryptGetKeyParam (1) failed.");
+              log.Error("CryptGetKeyParam (1) failed.");
             }
             if (hSC != IntPtr.Zero)
             {
@@ -487,18 +486,18 @@ public static class CertificateHelper
           else
           {
             int errorCode = Marshal.GetLastWin32Error();
-            loggerProvider.Error("CryptGetUserKey failed." + errorCode.ToString());
+            log.Error("CryptGetUserKey failed." + errorCode.ToString());
           }
 
-          if (pbCert != IntPtr.Zero)
+          if (hContainerProv != IntPtr.Zero)
           {
-            Settings.WinCrypt.CryptReleaseContext(pbCert, 0);
-            pbCert = IntPtr.Zero;
+            Settings.WinCrypt.CryptReleaseContext(hContainerProv, 0);
+            hContainerProv = IntPtr.Zero;
           }
         }
         else
         {
-          loggerProvider.Error("CryptAcquireContext (2) failed.");
+          log.Error("CryptAcquireContext (2) failed.");
         }
       } while (Settings.WinCrypt.CryptGetProvParam(hProv, PP_ENUMCONTAINERS, buff, ref dwBuffLen, dwEnumFlags));
 
@@ -511,19 +510,19 @@ public static class CertificateHelper
     else
     {
       int errorCode = Marshal.GetLastWin32Error();
-      loggerProvider.Error("CryptAcquireContext (1) failed with error {0:X}", errorCode);
+      log.Error("CryptAcquireContext (1) failed with error {0:X}", errorCode);
     }
 
     // The static cn may still hold a name from an earlier call, so only bFindCert decides whether
     // it is returned.
     if (bFindCert)
     {
-      loggerProvider.Information("Found certificate with CommonName ({0}).", cn);
+      log.Information("Found certificate with CommonName ({0}).", cn);
       return cn;
     }
     else
     {
-      loggerProvider.Information("No certificate found.");
+      log.Information("No certificate found.");
       return null;
     }
   }
