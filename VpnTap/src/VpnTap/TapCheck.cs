@@ -122,11 +122,11 @@ namespace VpnTap
             {
                 if (mo["Description"].ToString().Contains("TAP-Win"))
                 {
-                    string hardwareId = "";
+                    string deviceName = "";
                     string netEnum = mo["PNPDeviceID"].ToString();
                     string strTapVersion = "";
 
-                    hardwareId = mo["Name"].ToString();
+                    deviceName = mo["Name"].ToString();
                     NetworkInterface? tapInterface;
                     tapInterface = GetNetworkInterface(mo["NetConnectionID"].ToString());
 
@@ -137,7 +137,7 @@ namespace VpnTap
                     TapAdapter tapAdapter = new TapAdapter();
                     tapAdapter.NetworkInterface = tapInterface;
                     tapAdapter.Version = strTapVersion;
-                    tapAdapter.Name = hardwareId;
+                    tapAdapter.Name = deviceName;
                     tapAdapter.Description = mo["Description"].ToString();
                     tapAdapter.NetConnectionID = mo["NetConnectionID"].ToString();
                     tapAdapter.NetConnectionStatus = Convert.ToInt32(mo["NetConnectionStatus"].ToString());

@@ -74,11 +74,11 @@ namespace VpnTap
                     if (mo["Description"].ToString().Contains("TAP-Win") &&
                         !(mo["Description"].ToString().Contains("OpenVPN Connect")))
                     {
-                        string hardwareId = "";
+                        string deviceName = "";
                         string netEnum = mo["PNPDeviceID"].ToString();
                         string tapVersion = "";
 
-                        hardwareId = mo["Name"].ToString();
+                        deviceName = mo["Name"].ToString();
                         NetworkInterface tapInterface;
                         // Null for disabled adapters, because GetAllNetworkInterfaces does not
                         // list them.
@@ -89,7 +89,7 @@ namespace VpnTap
                         TapAdapter tapAdapter = new TapAdapter();
                         tapAdapter.NetworkInterface = tapInterface;
                         tapAdapter.Version = tapVersion;
-                        tapAdapter.Name = hardwareId;
+                        tapAdapter.Name = deviceName;
                         tapAdapter.Description = mo["Description"].ToString();
                         tapAdapter.NetConnectionID = mo["NetConnectionID"].ToString();
                         tapAdapter.NetConnectionStatus = Convert.ToInt32(mo["NetConnectionStatus"].ToString());
