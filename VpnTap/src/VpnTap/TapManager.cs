@@ -161,11 +161,11 @@ public class TapManager
         {
             return;
         }
-        TapAdapter base_ = inspector.Adapter.FirstOrDefault(HasOwnName);
-        if (base_ is not null)
+        TapAdapter namedAdapter = inspector.Adapter.FirstOrDefault(HasOwnName);
+        if (namedAdapter is not null)
         {
-            log.Information("Adopting existing adapter {0} from a previous version", base_.NetConnectionID);
-            ClaimAdapter(base_);
+            log.Information("Adopting existing adapter {0} from a previous version", namedAdapter.NetConnectionID);
+            ClaimAdapter(namedAdapter);
         }
     }
 
@@ -220,8 +220,8 @@ public class TapManager
                 return TapRepairStatus.TAP_CHECK_FAILED;
             }
 
-            TapAdapter base_;
-            TapStatus status = GetTapStatus(inspector, out base_);
+            TapAdapter okAdapter;
+            TapStatus status = GetTapStatus(inspector, out okAdapter);
 
             // The signature is the status plus every adapter's name and version, so a repeat means
             // the previous action had no visible effect.
@@ -270,11 +270,11 @@ public class TapManager
                     }
                     break;
                 case TapStatus.TAP_OK:
-                    if (base_ is not null && !string.IsNullOrWhiteSpace(base_.NetConnectionID))
+                    if (okAdapter is not null && !string.IsNullOrWhiteSpace(okAdapter.NetConnectionID))
                     {
                         // The name is stored only once everything checks out, so CurrentTapName
                         // follows the adapter that actually works.
-                        TapSettings.CurrentTapName = base_.NetConnectionID;
+                        TapSettings.CurrentTapName = okAdapter.NetConnectionID;
                     }
                     return TapRepairStatus.TAP_OK;
                 case TapStatus.TAP_VERSION_INVALID:
