@@ -319,8 +319,7 @@ public class TapManager
 
     TapStatus GetTapStatus(TapInspector inspector)
     {
-        TapAdapter adapter = new TapAdapter();
-        return GetTapStatus(inspector, out adapter);
+        return GetTapStatus(inspector, out _);
     }
 
     /// <summary>
