@@ -26,10 +26,10 @@ namespace VpnTap
         private Thread tapCheckThread;
         private TapCheckState checkState;
         private string adapterName;
-        private string tapVersion;
+        private string minTapVersion;
         private bool tapInstalled = false;
 
-        public TapCheck(string adapterName, string tapVersion)
+        public TapCheck(string adapterName, string minTapVersion)
         {
             // An 8-byte IntPtr means a 64-bit process. The WoW6432Node key is preferred, and the
             // native key is used when that one has no Path value.
@@ -45,7 +45,7 @@ namespace VpnTap
             // Allow caller to explicitly tell us which adapter and version
             // they want to use (e.g. to support multiple ALT_* channels).
             this.adapterName = adapterName;
-            this.tapVersion = tapVersion;
+            this.minTapVersion = minTapVersion;
         }
 
         public void StartCheck()
@@ -338,7 +338,7 @@ namespace VpnTap
         {
             if (!System.Version.TryParse(version, out Version curVersion))
                 return false;
-            Version minVersion = new System.Version(tapVersion);
+            Version minVersion = new System.Version(minTapVersion);
 
             int compReturn = curVersion.CompareTo(minVersion);
             // if tap version wer found versionA is the same or newer than minVersion we get a result of 0 or more
