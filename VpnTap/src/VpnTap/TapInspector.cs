@@ -215,8 +215,8 @@ namespace VpnTap
                 return true;
             }
 
-            Version tapv;
-            if (!System.Version.TryParse(tapVersion, out tapv))
+            Version curVersion;
+            if (!System.Version.TryParse(tapVersion, out curVersion))
             {
                 //Given the tap version is unparsable lets not block it in case the future allows unparsable versions to be ok
                 log.Error("Adapter tap version '"+tapVersion+"' is not a valid version, treating as ok");
@@ -224,14 +224,14 @@ namespace VpnTap
             }
 
 
-            Version mtapv;
-            if (!System.Version.TryParse(minTapVersion, out mtapv))
+            Version minVersion;
+            if (!System.Version.TryParse(minTapVersion, out minVersion))
             {
                 log.Error("Required tap version '" + minTapVersion + "' is not a valid version, treating adapter as ok");
                 return true;
             }
 
-            return tapv >= mtapv;
+            return curVersion >= minVersion;
         }
     }
 }
