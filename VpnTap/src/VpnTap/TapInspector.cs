@@ -12,10 +12,6 @@ namespace VpnTap
     /// </summary>
     public class TapInspector
     {
-        /// <summary>
-        /// Builds the adapter list, preferring WMI and falling back to System.Net when the WMI
-        /// query throws.
-        /// </summary>
         private ILogger log = Log.ForContext<TapInspector>();
 
         private List<TapAdapter> currentAdapter = new List<TapAdapter>();
@@ -38,7 +34,8 @@ namespace VpnTap
         public bool UsedFallbackEnumeration { get; private set; } = false;
 
         /// <summary>
-        /// Updates the list of tap adapters
+        /// Builds the adapter list, preferring WMI and falling back to System.Net when the WMI
+        /// query throws.
         /// </summary>
         public void UpdateAdapter()
         {
