@@ -1,6 +1,3 @@
-using JALVIVIK.VPN.TAP.Modules;
-using Serilog;
-
 namespace JALVIVIK.VPN.TAP.Modules;
 
 /// <summary>
