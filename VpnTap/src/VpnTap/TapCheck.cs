@@ -388,14 +388,14 @@ namespace VpnTap
 
             Process tapInstall = new Process();
 
-            string openVPNPath = AppDomain.CurrentDomain.BaseDirectory;
+            string insttapPath = AppDomain.CurrentDomain.BaseDirectory;
 
-            if (openVPNPath != null)
+            if (insttapPath != null)
             {
-                openVPNPath += @"VPN\insttap.exe";
-                log.Information(openVPNPath ?? "");
+                insttapPath += @"VPN\insttap.exe";
+                log.Information(insttapPath ?? "");
 
-                tapInstall.StartInfo.FileName = openVPNPath;
+                tapInstall.StartInfo.FileName = insttapPath;
                 tapInstall.StartInfo.Arguments = args;
                 tapInstall.StartInfo.CreateNoWindow = true;
                 tapInstall.StartInfo.UseShellExecute = true;

@@ -180,14 +180,14 @@ namespace VpnTap
             var success = false;
             var proc = new Process();
 
-            var openVPNPath = AppDomain.CurrentDomain.BaseDirectory;
+            var insttapPath = AppDomain.CurrentDomain.BaseDirectory;
             // BaseDirectory ends with a separator, so appending "VPN\..." gives a valid path.
-            if (openVPNPath != null)
+            if (insttapPath != null)
             {
-                openVPNPath += @"VPN/insttap.exe";
-                log.Information(openVPNPath ?? "");
+                insttapPath += @"VPN/insttap.exe";
+                log.Information(insttapPath ?? "");
 
-                proc.StartInfo.FileName = openVPNPath;
+                proc.StartInfo.FileName = insttapPath;
                 proc.StartInfo.Arguments = "add";
                 proc.StartInfo.CreateNoWindow = true;
                 proc.StartInfo.UseShellExecute = true;
