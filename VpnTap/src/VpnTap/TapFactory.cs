@@ -181,7 +181,7 @@ namespace VpnTap
             var proc = new Process();
 
             var insttapPath = AppDomain.CurrentDomain.BaseDirectory;
-            // BaseDirectory ends with a separator, so appending "VPN\..." gives a valid path.
+            // BaseDirectory ends with a separator, so appending "VPN/..." gives a valid path.
             if (insttapPath != null)
             {
                 insttapPath += @"VPN/insttap.exe";
