@@ -314,7 +314,7 @@ namespace VpnTap
 
             // REPAIRED makes checkLoop run CheckAdapters again to verify the new adapter.
             checkState = TapCheckState.REPAIRED;
-        } // checkAdapter
+        } // CheckAdapters
 
         protected NetworkInterface? GetNetworkInterface(string name)
         {
@@ -341,7 +341,7 @@ namespace VpnTap
             Version minVersion = new System.Version(minTapVersion);
 
             int compReturn = curVersion.CompareTo(minVersion);
-            // if tap version wer found versionA is the same or newer than minVersion we get a result of 0 or more
+            // if tap version wer found curVersion is the same or newer than minVersion we get a result of 0 or more
             if (compReturn > 0)
                 return true;
             else if (compReturn < 0)
