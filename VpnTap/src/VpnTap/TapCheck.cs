@@ -26,10 +26,10 @@ namespace VpnTap
         private Thread tapCheckThread;
         private TapCheckState checkState;
         private string adapterName;
-        private string tapVersion;
+        private string minTapVersion;
         private bool tapInstalled = false;
 
-        public TapCheck(string adapterName, string tapVersion)
+        public TapCheck(string adapterName, string minTapVersion)
         {
             // An 8-byte IntPtr means a 64-bit process. The WoW6432Node key is preferred, and the
             // native key is used when that one has no Path value.
@@ -45,7 +45,7 @@ namespace VpnTap
             // Allow caller to explicitly tell us which adapter and version
             // they want to use (e.g. to support multiple ALT_* channels).
             this.adapterName = adapterName;
-            this.tapVersion = tapVersion;
+            this.minTapVersion = minTapVersion;
         }
 
         public void StartCheck()
@@ -122,11 +122,11 @@ namespace VpnTap
             {
                 if (mo["Description"].ToString().Contains("TAP-Win"))
                 {
-                    string hardwareId = "";
+                    string deviceName = "";
                     string netEnum = mo["PNPDeviceID"].ToString();
                     string strTapVersion = "";
 
-                    hardwareId = mo["Name"].ToString();
+                    deviceName = mo["Name"].ToString();
                     NetworkInterface? tapInterface;
                     tapInterface = GetNetworkInterface(mo["NetConnectionID"].ToString());
 
@@ -137,7 +137,7 @@ namespace VpnTap
                     TapAdapter tapAdapter = new TapAdapter();
                     tapAdapter.NetworkInterface = tapInterface;
                     tapAdapter.Version = strTapVersion;
-                    tapAdapter.Name = hardwareId;
+                    tapAdapter.Name = deviceName;
                     tapAdapter.Description = mo["Description"].ToString();
                     tapAdapter.NetConnectionID = mo["NetConnectionID"].ToString();
                     tapAdapter.NetConnectionStatus = Convert.ToInt32(mo["NetConnectionStatus"].ToString());
@@ -314,7 +314,7 @@ namespace VpnTap
 
             // REPAIRED makes checkLoop run CheckAdapters again to verify the new adapter.
             checkState = TapCheckState.REPAIRED;
-        } // checkAdapter
+        } // CheckAdapters
 
         protected NetworkInterface? GetNetworkInterface(string name)
         {
@@ -338,10 +338,10 @@ namespace VpnTap
         {
             if (!System.Version.TryParse(version, out Version curVersion))
                 return false;
-            Version minVersion = new System.Version(tapVersion);
+            Version minVersion = new System.Version(minTapVersion);
 
             int compReturn = curVersion.CompareTo(minVersion);
-            // if tap version wer found versionA is the same or newer than minVersion we get a result of 0 or more
+            // if tap version wer found curVersion is the same or newer than minVersion we get a result of 0 or more
             if (compReturn > 0)
                 return true;
             else if (compReturn < 0)
@@ -388,14 +388,14 @@ namespace VpnTap
 
             Process tapInstall = new Process();
 
-            string openVPNPath = AppDomain.CurrentDomain.BaseDirectory;
+            string insttapPath = AppDomain.CurrentDomain.BaseDirectory;
 
-            if (openVPNPath != null)
+            if (insttapPath != null)
             {
-                openVPNPath += @"VPN\insttap.exe";
-                log.Information(openVPNPath ?? "");
+                insttapPath += @"VPN\insttap.exe";
+                log.Information(insttapPath ?? "");
 
-                tapInstall.StartInfo.FileName = openVPNPath;
+                tapInstall.StartInfo.FileName = insttapPath;
                 tapInstall.StartInfo.Arguments = args;
                 tapInstall.StartInfo.CreateNoWindow = true;
                 tapInstall.StartInfo.UseShellExecute = true;

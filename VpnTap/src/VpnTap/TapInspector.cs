@@ -12,10 +12,6 @@ namespace VpnTap
     /// </summary>
     public class TapInspector
     {
-        /// <summary>
-        /// Builds the adapter list, preferring WMI and falling back to System.Net when the WMI
-        /// query throws.
-        /// </summary>
         private ILogger log = Log.ForContext<TapInspector>();
 
         private List<TapAdapter> currentAdapter = new List<TapAdapter>();
@@ -38,7 +34,8 @@ namespace VpnTap
         public bool UsedFallbackEnumeration { get; private set; } = false;
 
         /// <summary>
-        /// Updates the list of tap adapters
+        /// Builds the adapter list, preferring WMI and falling back to System.Net when the WMI
+        /// query throws.
         /// </summary>
         public void UpdateAdapter()
         {
@@ -74,11 +71,11 @@ namespace VpnTap
                     if (mo["Description"].ToString().Contains("TAP-Win") &&
                         !(mo["Description"].ToString().Contains("OpenVPN Connect")))
                     {
-                        string hardwareId = "";
+                        string deviceName = "";
                         string netEnum = mo["PNPDeviceID"].ToString();
                         string tapVersion = "";
 
-                        hardwareId = mo["Name"].ToString();
+                        deviceName = mo["Name"].ToString();
                         NetworkInterface tapInterface;
                         // Null for disabled adapters, because GetAllNetworkInterfaces does not
                         // list them.
@@ -89,7 +86,7 @@ namespace VpnTap
                         TapAdapter tapAdapter = new TapAdapter();
                         tapAdapter.NetworkInterface = tapInterface;
                         tapAdapter.Version = tapVersion;
-                        tapAdapter.Name = hardwareId;
+                        tapAdapter.Name = deviceName;
                         tapAdapter.Description = mo["Description"].ToString();
                         tapAdapter.NetConnectionID = mo["NetConnectionID"].ToString();
                         tapAdapter.NetConnectionStatus = Convert.ToInt32(mo["NetConnectionStatus"].ToString());
@@ -215,8 +212,8 @@ namespace VpnTap
                 return true;
             }
 
-            Version tapv;
-            if (!System.Version.TryParse(tapVersion, out tapv))
+            Version curVersion;
+            if (!System.Version.TryParse(tapVersion, out curVersion))
             {
                 //Given the tap version is unparsable lets not block it in case the future allows unparsable versions to be ok
                 log.Error("Adapter tap version '"+tapVersion+"' is not a valid version, treating as ok");
@@ -224,14 +221,14 @@ namespace VpnTap
             }
 
 
-            Version mtapv;
-            if (!System.Version.TryParse(minTapVersion, out mtapv))
+            Version minVersion;
+            if (!System.Version.TryParse(minTapVersion, out minVersion))
             {
                 log.Error("Required tap version '" + minTapVersion + "' is not a valid version, treating adapter as ok");
                 return true;
             }
 
-            return tapv >= mtapv;
+            return curVersion >= minVersion;
         }
     }
 }
