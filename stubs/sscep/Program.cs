@@ -1,4 +1,4 @@
-// Stand-in for sscep, the SCEP client ScepManager (002) runs; not the real program. It plays client
+// Stand-in for sscep, the SCEP client ScepManager runs; not the real program. It plays client
 // and CA at once: it connects to the host and port of the -u URL (an unreachable URL fails as it
 // would), answers getca from a test CA (root, sub CA, RA signature and RA encryption certificates)
 // that it makes once with the real openssl in sscep-ca/ beside this exe, and answers enroll by

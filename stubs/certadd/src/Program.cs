@@ -1,4 +1,4 @@
-// Stand-in for certadd.exe, the maker's certificate installer that the migration tool (001) starts
+// Stand-in for certadd.exe, the maker's certificate installer that the migration tool starts
 // as "certadd <certificate file> [store name]". It adds the file's certificate to that store (default
 // Root) of Mono's certificate store for the current user (~/.config/.mono/certs).
 using System.Security.Cryptography.X509Certificates;

@@ -1,4 +1,4 @@
-// Stand-in for openvpn.exe, the host program the VPN library (003) starts; real OpenVPN is not on
+// Stand-in for openvpn.exe, the host program the VPN library starts; real OpenVPN is not on
 // this machine and Linux OpenVPN rejects the Windows options the client passes. Client mode takes
 // the command line OpenVPNCmdLineFactory builds, serves the management interface (password file,
 // state on, log on, hold release, bytecount N, signal SIGTERM; >STATE: lines in the 2.4 layout,
