@@ -976,13 +976,13 @@ namespace JALVIVIK.VPN.Client
 
         public static bool IsRunningOverRDP()
         {
-            uint CurrentSessionId;
+            uint CurrentProcessId;
             int RetVal;
 
             // The process id is compared through its session. A session other than the active
             // console session counts as remote. If the lookup fails, the result is false.
-            CurrentSessionId = GetCurrentProcessId();
-            RetVal = ProcessIdToSessionId(CurrentSessionId, out uint MySessionId);
+            CurrentProcessId = GetCurrentProcessId();
+            RetVal = ProcessIdToSessionId(CurrentProcessId, out uint MySessionId);
             if (RetVal != 0)
             {
                 if (MySessionId != WTSGetActiveConsoleSessionId())
