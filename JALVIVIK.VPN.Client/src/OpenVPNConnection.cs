@@ -430,10 +430,10 @@ namespace JALVIVIK.VPN.Client
             return true;
         }
 
-        private void TcpResponseEvent(TcpResponseEventArgs eObject)
+        private void TcpResponseEvent(TcpResponseEventArgs e)
         {
             if (OpenVpnResponse != null)
-                OpenVpnResponse(this, eObject);
+                OpenVpnResponse(this, e);
         }
 
         private void parseFatalMessages(string message)
@@ -921,7 +921,7 @@ namespace JALVIVIK.VPN.Client
             SendSigTerm();
         }
 
-        private void OpenVpnProcessMessage(object oObject, TcpResponseEventArgs arg)
+        private void OpenVpnProcessMessage(object sender, TcpResponseEventArgs arg)
         {
             ControlStateInternal(arg.MessageText);
         }

@@ -5,7 +5,7 @@ namespace JALVIVIK.VPN.Client
     /// <summary>
     /// Handler signature for events carrying a TcpResponseEventArgs.
     /// </summary>
-    public delegate void TcpResponseEventHandler(Object oObject, TcpResponseEventArgs eObject);
+    public delegate void TcpResponseEventHandler(Object sender, TcpResponseEventArgs e);
 
     /// <summary>
     /// Carries one text message as a public field.
