@@ -185,8 +185,8 @@ namespace JALVIVIK.VPN.Client
 
                     ChangeStatus(VpnConnectionState.DISCONNECTED);
 
-                    OpenVPNProcessFactory of = new OpenVPNProcessFactory(context);
-                    vpnProcess = of.GetNewOpenVPNProcess();
+                    OpenVPNProcessFactory processFactory = new OpenVPNProcessFactory(context);
+                    vpnProcess = processFactory.GetNewOpenVPNProcess();
                     // A missing command line or rejected config ends the whole run at once. Later
                     // servers are not tried and EXITED is not raised.
                     if (vpnProcess == null)

@@ -26,12 +26,12 @@ namespace JALVIVIK.VPN.Client
 		/// </summary>
 		public Process GetNewOpenVPNProcess() 
 		{
-			OpenVPNCmdLineFactory cf = new OpenVPNCmdLineFactory(context);
+			OpenVPNCmdLineFactory cmdLineFactory = new OpenVPNCmdLineFactory(context);
 			string strWorkDir = Path.GetDirectoryName(Assembly.GetAssembly(typeof(OpenVPNConnection)).Location);
 			string strCmdLine;
 			try
 			{
-				strCmdLine = cf.GetCmdLine();
+				strCmdLine = cmdLineFactory.GetCmdLine();
 			}
 			catch (InvalidVpnServerConfigException exc)
 			{
