@@ -22,7 +22,7 @@ namespace JALVIVIK.VPN.Client
 	{
         private readonly ILogger log = Log.ForContext<OpenVPNConnection>();
         private StreamReader ovpnStreamReader = null;
-        private StreamWriter ovpnStreamWrite = null;
+        private StreamWriter ovpnStreamWriter = null;
         private VPNStatusChangedEventHandler VPNStatusChangedEventHandler;
         private VPNErrorEventHandler VPNErrorEventHandler;
 
@@ -234,7 +234,7 @@ namespace JALVIVIK.VPN.Client
                                 Stream stream = mgmtConn.GetStream();
 
                                 ovpnStreamReader = new StreamReader(stream);
-                                ovpnStreamWrite = new StreamWriter(stream);
+                                ovpnStreamWriter = new StreamWriter(stream);
                                 string response = "";
 
                                 #region Login to OpenVPN Management Interface
@@ -414,13 +414,13 @@ namespace JALVIVIK.VPN.Client
         /// </summary>
         public bool SendCmdToOpenVpn(string cmd)
         {
-            if (ovpnStreamWrite == null)
+            if (ovpnStreamWriter == null)
                 return false;
 
             try
             {
-                ovpnStreamWrite.WriteLine(cmd);
-                ovpnStreamWrite.Flush();
+                ovpnStreamWriter.WriteLine(cmd);
+                ovpnStreamWriter.Flush();
             }
             catch (Exception e)
             {
