@@ -282,13 +282,13 @@ namespace JALVIVIK.VPN.Client
                 return ResolveFilePlaceholder(token.Groups[1].Value, server);
             }
 
-            // Quotes were already removed during tokenizing, so any quote still inside a value
-            // means a malformed entry.
             if (value.IndexOf('%') >= 0)
             {
                 throw new InvalidVpnServerConfigException($"Unexpected '%' in value '{value}'.");
             }
 
+            // Quotes were already removed during tokenizing, so any quote still inside a value
+            // means a malformed entry.
             if (value.IndexOf('"') >= 0)
             {
                 throw new InvalidVpnServerConfigException($"Unexpected quote in value '{value}'.");
