@@ -22,7 +22,7 @@ namespace JALVIVIK.VPN.Client
 	{
         private readonly ILogger log = Log.ForContext<OpenVPNConnection>();
         private StreamReader ovpnStreamReader = null;
-        private StreamWriter ovpnStreamWrite = null;
+        private StreamWriter ovpnStreamWriter = null;
         private VPNStatusChangedEventHandler VPNStatusChangedEventHandler;
         private VPNErrorEventHandler VPNErrorEventHandler;
 
@@ -185,8 +185,8 @@ namespace JALVIVIK.VPN.Client
 
                     ChangeStatus(VpnConnectionState.DISCONNECTED);
 
-                    OpenVPNProcessFactory of = new OpenVPNProcessFactory(context);
-                    vpnProcess = of.GetNewOpenVPNProcess();
+                    OpenVPNProcessFactory processFactory = new OpenVPNProcessFactory(context);
+                    vpnProcess = processFactory.GetNewOpenVPNProcess();
                     // A missing command line or rejected config ends the whole run at once. Later
                     // servers are not tried and EXITED is not raised.
                     if (vpnProcess == null)
@@ -234,7 +234,7 @@ namespace JALVIVIK.VPN.Client
                                 Stream stream = mgmtConn.GetStream();
 
                                 ovpnStreamReader = new StreamReader(stream);
-                                ovpnStreamWrite = new StreamWriter(stream);
+                                ovpnStreamWriter = new StreamWriter(stream);
                                 string response = "";
 
                                 #region Login to OpenVPN Management Interface
@@ -414,13 +414,13 @@ namespace JALVIVIK.VPN.Client
         /// </summary>
         public bool SendCmdToOpenVpn(string cmd)
         {
-            if (ovpnStreamWrite == null)
+            if (ovpnStreamWriter == null)
                 return false;
 
             try
             {
-                ovpnStreamWrite.WriteLine(cmd);
-                ovpnStreamWrite.Flush();
+                ovpnStreamWriter.WriteLine(cmd);
+                ovpnStreamWriter.Flush();
             }
             catch (Exception e)
             {
@@ -430,10 +430,10 @@ namespace JALVIVIK.VPN.Client
             return true;
         }
 
-        private void TcpResponseEvent(TcpResponseEventArgs eObject)
+        private void TcpResponseEvent(TcpResponseEventArgs e)
         {
             if (OpenVpnResponse != null)
-                OpenVpnResponse(this, eObject);
+                OpenVpnResponse(this, e);
         }
 
         private void parseFatalMessages(string message)
@@ -921,7 +921,7 @@ namespace JALVIVIK.VPN.Client
             SendSigTerm();
         }
 
-        private void OpenVpnProcessMessage(object oObject, TcpResponseEventArgs arg)
+        private void OpenVpnProcessMessage(object sender, TcpResponseEventArgs arg)
         {
             ControlStateInternal(arg.MessageText);
         }
@@ -976,13 +976,13 @@ namespace JALVIVIK.VPN.Client
 
         public static bool IsRunningOverRDP()
         {
-            uint CurrentSessionId;
+            uint CurrentProcessId;
             int RetVal;
 
             // The process id is compared through its session. A session other than the active
             // console session counts as remote. If the lookup fails, the result is false.
-            CurrentSessionId = GetCurrentProcessId();
-            RetVal = ProcessIdToSessionId(CurrentSessionId, out uint MySessionId);
+            CurrentProcessId = GetCurrentProcessId();
+            RetVal = ProcessIdToSessionId(CurrentProcessId, out uint MySessionId);
             if (RetVal != 0)
             {
                 if (MySessionId != WTSGetActiveConsoleSessionId())
