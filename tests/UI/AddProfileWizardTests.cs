@@ -20,9 +20,9 @@ namespace Tests.UI;
 // (beside the tests) and Debian's openssl; a loopback listener stands for the SCEP server.
 public class AddProfileWizardTests : IDisposable
 {
-    private const string CnPrefix = "i13-wizard-test-";
+    private const string CnPrefix = "wizard-test-";
     private readonly TcpListener _scepServer = new TcpListener(IPAddress.Loopback, 0);
-    private readonly string _dir = Path.Combine(Path.GetTempPath(), "i13-wizard-" + Guid.NewGuid().ToString("N"));
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "wizard-" + Guid.NewGuid().ToString("N"));
     private readonly IConfiguration _configuration;
     private readonly UiContext _appContext;
     private readonly UserDataStore _store;
@@ -162,7 +162,7 @@ public class AddProfileWizardTests : IDisposable
     [Fact]
     public void CommonNameGoesOnOnlyWhenNotBlankAndNotUsedByAProfile()
     {
-        var file = Path.Combine(Path.GetTempPath(), "i9-wizard-" + Guid.NewGuid().ToString("N") + ".json");
+        var file = Path.Combine(Path.GetTempPath(), "wizard-" + Guid.NewGuid().ToString("N") + ".json");
         var store = new UserDataStore(file);
         store.AddUserData(new UserData { Username = "Work", AuthenticationType = AuthenticationType.SoftwareCertificate, CertificateCommonName = "user-a1" });
         var appContext = new UiContext(new ConfigurationBuilder().Build(), new ClientErrorHandler());

@@ -25,7 +25,7 @@ public class ConfigViewTests : IDisposable
     private const string RunKey = @"Software\Microsoft\Windows\CurrentVersion\Run";
     private const string RunValue = "MELLARA-Vpn-Client";
 
-    private readonly string _dir = Path.Combine(Path.GetTempPath(), "i10-config-" + Guid.NewGuid().ToString("N"));
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "config-" + Guid.NewGuid().ToString("N"));
     private readonly string _file;
     private readonly string _oldDir = Environment.CurrentDirectory;
     private readonly CultureInfo _oldCulture = Thread.CurrentThread.CurrentUICulture;

@@ -19,7 +19,7 @@ public class ProfilesOverViewDetailDialogTests
     [Fact]
     public void SwitchingSavesTheChosenProfileAsTheOnlySelectedOneAndTellsTheViews()
     {
-        var file = Path.Combine(Path.GetTempPath(), "i9-profiles-" + Guid.NewGuid().ToString("N") + ".json");
+        var file = Path.Combine(Path.GetTempPath(), "profiles-" + Guid.NewGuid().ToString("N") + ".json");
         var store = new UserDataStore(file);
         store.AddUserData(new UserData { Username = "Work", AuthenticationType = AuthenticationType.SoftwareCertificate, CertificateCommonName = "user-a1", isSelected = true });
         store.AddUserData(new UserData { Username = "Home", AuthenticationType = AuthenticationType.Smartcard, CertificateCommonName = "card-user9" });

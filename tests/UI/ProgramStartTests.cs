@@ -15,7 +15,7 @@ public class ProgramStartTests
     [Fact]
     public void ContainerBuildsTheMainWindowWhoseMenuShowsEachPageInTheSavedLanguage()
     {
-        var appData = Path.Combine(Path.GetTempPath(), "i9-ui-" + Guid.NewGuid().ToString("N"));
+        var appData = Path.Combine(Path.GetTempPath(), "ui-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(appData, "Telsarel"));
         File.WriteAllText(Path.Combine(appData, "Telsarel", "userdata.json"),
             "{\"Language\":\"de\",\"UserDataList\":[{\"Username\":\"Profil 1\",\"AuthenticationType\":1,\"CertificateCommonName\":\"cn-1\",\"isSelected\":true}]}");

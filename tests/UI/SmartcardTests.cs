@@ -22,7 +22,7 @@ namespace Tests.UI;
 public class SmartcardTests : IDisposable
 {
     private const string PinVariable = "{5D4523F2-7C03-40e0-8599-A0B8904C1618}";
-    private readonly string _dir = Path.Combine(Path.GetTempPath(), "i9-card-" + Guid.NewGuid().ToString("N"));
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "card-" + Guid.NewGuid().ToString("N"));
     private readonly Dictionary<string, string> _oldVariables = new();
     private readonly string _oldDir = Environment.CurrentDirectory;
 

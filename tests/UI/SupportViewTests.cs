@@ -13,7 +13,7 @@ namespace Tests.UI;
 
 public class SupportViewTests : IDisposable
 {
-    private readonly string _dir = Path.Combine(Path.GetTempPath(), "i10-support-" + Guid.NewGuid().ToString("N"));
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "support-" + Guid.NewGuid().ToString("N"));
     private readonly string _oldDir = Environment.CurrentDirectory;
     private readonly SupportView _view;
 
@@ -49,8 +49,8 @@ public class SupportViewTests : IDisposable
     public void OpenLogShowsTheNewestClientLog()
     {
         var id = Guid.NewGuid().ToString("N");
-        var older = Path.Combine(Path.GetTempPath(), $"AwcpVpnClientLog-i10-{id}-a.txt");
-        var newer = Path.Combine(Path.GetTempPath(), $"AwcpVpnClientLog-i10-{id}-b.txt");
+        var older = Path.Combine(Path.GetTempPath(), $"AwcpVpnClientLog-{id}-a.txt");
+        var newer = Path.Combine(Path.GetTempPath(), $"AwcpVpnClientLog-{id}-b.txt");
         try
         {
             File.WriteAllText(older, "older log");

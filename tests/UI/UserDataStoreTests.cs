@@ -9,7 +9,7 @@ namespace Tests.UI;
 
 public class UserDataStoreTests : IDisposable
 {
-    private readonly string _dir = Path.Combine(Path.GetTempPath(), "i9-store-" + Guid.NewGuid().ToString("N"));
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "store-" + Guid.NewGuid().ToString("N"));
     private readonly string _file;
 
     public UserDataStoreTests()

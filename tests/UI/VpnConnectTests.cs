@@ -28,7 +28,7 @@ namespace Tests.UI;
 [Collection("VPN")]
 public class VpnConnectTests : IDisposable
 {
-    private readonly string userDataFile = Path.Combine(Path.GetTempPath(), "i12-ui-" + Guid.NewGuid().ToString("N"), "userdata.json");
+    private readonly string userDataFile = Path.Combine(Path.GetTempPath(), "ui-" + Guid.NewGuid().ToString("N"), "userdata.json");
     private readonly object savedProcessId = Registry.GetValue(BLXCRegistry.GetUserKeyName(), "OVPID", null);
     private readonly BlockingCollection<VPNStatusChangedEventArg> pending = new();
     private readonly ClientErrorHandler errors;
